@@ -1,0 +1,20 @@
+using Auth.API.Common.Config.VideoConfigs.StreamVideo;
+using Auth.API.Const;
+using Auth.API.Dtos.MembershipDto;
+using Auth.API.Dtos.UserAccountDto;
+using Auth.API.Dtos.UserManagementDto;
+using Auth.API.Helpers;
+using Microsoft.AspNetCore.Http;
+using System.ComponentModel.DataAnnotations;
+
+namespace Auth.API.Dtos
+{
+    /// <summary>
+    /// Identifies the application configuration that a request applies to.
+    /// </summary>
+    public class ApplicationRequest
+    {
+        [Required]
+        public int ApplicationConfigId { get; set; }
+    }
+}

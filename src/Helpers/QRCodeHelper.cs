@@ -1,0 +1,45 @@
+using System;
+using System.Net.WebSockets;
+using Microsoft.AspNetCore.Http;
+using System.IO;
+using QRCoder;
+
+namespace Auth.API.Helpers
+{
+    public static class QRCodeHelper
+    {
+        /// <summary>
+        /// Returns the QR image as a base64 data URI for use as an img source. ECC level Q lets a
+        /// reader recover from about a quarter of the code being damaged, and each module is drawn
+        /// 20 pixels wide.
+        /// </summary>
+        public static string GenerateQRCode(string qrText)
+        {
+            var qrGenerator = new QRCodeGenerator();
+            var qrCodeData = qrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q, false, false, QRCodeGenerator.EciMode.Default, -1);
+            var qrCode = new QRCode(qrCodeData);
+            var qrBitmap = qrCode.GetGraphic(20);
+
+            var ms = new MemoryStream();
+            qrBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+
+            byte[] byteImage = ms.ToArray();
+
+            // string of the image
+            var imgString = Convert.ToBase64String(byteImage);
+
+            var imageData = $"data:image/png;base64,{imgString}";   
+
+            return imageData;
+        }
+
+        private static byte[] BitmapToBytes(System.Drawing.Bitmap img)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                img.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Linq.Expressions;
+using Auth.API.Context;
+using Auth.API.Helpers;
+using Auth.API.Models;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using RestSharp;
+using AutoMapper;
+using Auth.API.Dtos;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using static Auth.API.Dtos.OccupationDto;
+using Auth.API.Dtos.HRM;
+using Newtonsoft.Json;
+using Auth.API.Dtos.ApplicationConfigDto;
+using Auth.API.Helpers.Attributes;
+using Auth.API.Dtos.AuthDto;
+using System.Drawing.Imaging;
+using Auth.API.Helpers.Exceptions;
+using Auth.API.Interfaces.Services;
+using Auth.API.Interfaces.Repos;
+using Microsoft.Extensions.Configuration;
+using QRCoder;
+
+namespace Auth.API.Repos
+{
+    public partial class AuthRepository : IAuthRepository
+    {
+        /// <summary>
+        /// Returns one page of active users with UserTypeId 3 for the given application config,
+        /// newest first; page is 1-based, so page 1 skips nothing and page 3 with count 20 skips 40
+        /// rows.
+        /// </summary>
+        public async Task<GetMOEUserResponse> GetMOEUserList(int page, int count, int applicationConfigId, string token)
+        {
+            // Read once and captured by the query projection, so every name, address, city and
+            // township in this response uses the same encoding.
+            var isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
+            var userList = new GetMOEUserResponse
+            {
+                UserList = new List<UserInfo>()
+            };
+            // Distinct runs before ordering and paging, so duplicate projected rows are removed
+            // first and cannot take up slots on a page.
+            var userListtttt = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId
+            && x.UserTypeId == 3
+            && x.IsActive == true
+            ).Select(u => new UserInfo
+            {
+                Id = u.Id,
+                RegistrationNo = u.UniqueId,
+                Name = isZawgyi == true ? Rabbit.Uni2Zg(u.Name) : u.Name,
+                PhoneNo = u.PhoneNo,
+                Email = u.Email,
+                OccupationId = u.OccupationId,
+                Occupation = u.Occupation.Name,
+                Url = _context.UserImage.Where(x => x.UserId == u.Id).Select(x=>x.MiniUrl).SingleOrDefault(),
+                FacebookId = u.FacebookId,
+                Address = isZawgyi == true ? Rabbit.Uni2Zg(u.Address) : u.Address,
+                CreatedDate = u.CreatedDate,
+                UpdatedDate = u.UpdatedDate,
+                UserTypeId = u.UserTypeId,
+                IsActive = u.IsActive
+            }).Distinct().OrderByDescending(x => x.CreatedDate).Skip((page - 1) * count).Take(count).ToListAsync();
+
+            if (userListtttt.Count > 0)
+            {
+                foreach (var user in userListtttt)
+                {
+                    // Each user costs two sequential calls to the other service, so a page of 20
+                    // users makes 40 calls, one after another.
+                    user.City = await _deliServices.GetCityName(token, user.CityId);
+                    user.Township = await _deliServices.GetTownshipName(token, user.TownshipId);
+
+                    // Conversion happens after the lookup because the other service returns the
+                    // names as they are stored, not in the caller's encoding.
+                    user.City = isZawgyi == true ? Rabbit.Uni2Zg(user.City) : user.City;
+                    user.Township = isZawgyi == true ? Rabbit.Uni2Zg(user.Township) : user.Township;
+                }
+            }
+
+            userList.UserList = userListtttt;
+            // This is the size of the returned page, not the total number of matching users.
+            userList.Count = userListtttt.Count();
+
+
+
+
+
+            return userList;
+        }
+        public async Task<List<GetMultiUserResponse>> GetMultiUser(string ids, int applicationConfigId, string token, bool isTester,bool isShowAllUser)
+        {
+
+            List<GetMultiUserResponse> results = new List<GetMultiUserResponse>();
+            var isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
+            // ids must hold a single integer; a list or any non-numeric text makes int.Parse throw
+            // before the database is queried.
+            var mmm = int.Parse(ids);
+            var qq = await _context.User.Where(x => x.CreatorId == mmm).Select(x=>x.Id).ToListAsync();
+            // The requested user is added so the result includes that user along with the accounts
+            // whose CreatorId points to it.
+            qq.Add(mmm);
+
+            if (isShowAllUser == true)
+            {
+                
+                var userListtttt = await _context.User.Where(x =>
+                
+                x.ApplicationConfigId == applicationConfigId 
+                && x.IsActive == true
+                && qq.Contains(x.Id)
+                
+                ).Select(u => new GetMultiUserResponse
+                {
+                    Id = u.Id,
+                    Name = isZawgyi == true ? Rabbit.Uni2Zg(u.Name) : u.Name,
+                    RegistrationNo = u.UniqueId,
+                    PhoneNo = u.PhoneNo,
+                    IsActive = u.IsActive,
+                    IsSelected = false,
+                    IsLent = u.IsLent,
+                    IsReceived = u.IsReceived,
+                    IsMiniPermission = u.IsMiniPermission
+
+                }).ToListAsync();
+                results = userListtttt;
+            }
+            else
+            {
+                // Returns only the requested user, and only if it is active in this application
+                // config; otherwise the list is empty.
+                var userListtttt = await _context.User.Where(x =>
+
+                x.ApplicationConfigId == applicationConfigId
+                && x.IsActive == true
+                && x.Id == int.Parse(ids)
+
+                ).Select(u => new GetMultiUserResponse
+                {
+                    Id = u.Id,
+                    Name = isZawgyi == true ? Rabbit.Uni2Zg(u.Name) : u.Name,
+                    RegistrationNo = u.UniqueId,
+                    PhoneNo = u.PhoneNo,
+                    IsActive = u.IsActive,
+                    IsSelected = false,
+                    IsLent = u.IsLent,
+                    IsReceived = u.IsReceived,
+                    IsMiniPermission = u.IsMiniPermission
+                }).ToListAsync();
+                results = userListtttt;
+            }
+            
+
+
+            return results;
+        }
+
+
+    }
+}
