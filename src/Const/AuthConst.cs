@@ -143,15 +143,19 @@ namespace Auth.API.Const
 
         public static string DOWNLOAD_QRCODE_LINK_PATH { get; set; }
 
+        public static string MESSAGE_SMS_POH_URL { get; set; }
+        public static string MESSAGE_VMG_URL { get; set; }
+        public static string CORE_API_PATH { get; set; }
+        public static string CORE_API_V2_PATH { get; set; }
+        public static string FCM_SEND_URL { get; set; }
+
         /// <summary>
         /// Reads Config/AppSetting.config next to the binaries; a missing file or key, or a value
         /// that will not parse, throws here and stops start-up.
         /// </summary>
         public static void loadConfigData()
         {
-            // The path uses a backslash separator, which Path.Combine does not convert, so on
-            // Linux it becomes part of the file name.
-            string configFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\AppSetting.config");
+            string configFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "AppSetting.config");
             XElement configSettings = XElement.Load(configFolderPath);
             XMLRetriever xmlRetriever = new XMLRetriever(configSettings);
 
@@ -228,6 +232,12 @@ namespace Auth.API.Const
             SELLER_ANDRIOD_LINK_PATH = xmlRetriever.GetParameter(PARAM_APPLICATION + ".sellerandriodlink");
 
             DOWNLOAD_QRCODE_LINK_PATH = xmlRetriever.GetParameter(PARAM_APPLICATION + ".downloadqrcode");
+
+            MESSAGE_SMS_POH_URL = xmlRetriever.GetParameter(PARAM_MESSAGETEMPLATES_SMS_POH + ".url");
+            MESSAGE_VMG_URL = xmlRetriever.GetParameter(PARAM_MESSAGETEMPLATES_SMS_VMG + ".url");
+            CORE_API_PATH = xmlRetriever.GetParameter(PARAM_APPLICATION + ".coreApi");
+            CORE_API_V2_PATH = xmlRetriever.GetParameter(PARAM_APPLICATION + ".coreApiV2");
+            FCM_SEND_URL = xmlRetriever.GetParameter(PARAM_APPLICATION + ".fcmSendUrl");
         }
     }
 }

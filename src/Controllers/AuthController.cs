@@ -12,17 +12,12 @@ using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
 using Auth.API.Dtos.LoggerService;
 using Auth.API.Dtos.MembershipDto;
-using Auth.Dtos.AuthDto;
 using System.Net;
 using Auth.API.Helpers;
 using System.Net.Mail;
 using Microsoft.AspNetCore.Authorization;
 using System.Reflection;
-using Auth.Helpers;
 using Microsoft.AspNetCore.Http;
-using Auth.Dtos.MembershipDto;
-using Ecommerce.API.Helpers;
-using AuthDto.AuthDto;
 
 namespace Auth.API.Controllers
 {
@@ -952,7 +947,7 @@ namespace Auth.API.Controllers
             if (userName != null)
                 isTester = userName.ToLower().StartsWith("norberatest");
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.GetMultiUser(ids, applicationConfigId, token, isTester, isShowAllUser);
+            var response = await _repo.Multi(ids, token, isShowAllUser, applicationConfigId);
             return Ok(response);
         }
 
@@ -968,7 +963,7 @@ namespace Auth.API.Controllers
             if (userName != null)
                 isTester = userName.ToLower().StartsWith("norberatest");
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.GetMultiUserbyPaging(request, token, isTester);
+            var response = await _repo.GetMultiUsers(request, token, isTester);
             return Ok(response);
         }
 
@@ -988,7 +983,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUser(SearchUserRequest req)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.SearchUser(req, token);
+            var response = await _repo.SearchUsers(token, req);
             return Ok(response);
         }
 
@@ -998,7 +993,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByFieldName(SearchUserByFieldNameRequest req)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.SearchUserByFieldName(req, token);
+            var response = await _repo.searchUserByFieldName(req, token);
             return Ok(response);
         }
 
@@ -1008,7 +1003,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> GetCurrentUser([FromQuery]string ids, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.GetCurrentUser(ids, applicationConfigId, token);
+            var response = await _repo.GetOrderUser(ids, applicationConfigId, token);
             return Ok(response);
         }
 
@@ -1018,7 +1013,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> GetMOEBuyer([FromQuery]int page, int count, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.GetMOEBuyer(page, count, applicationConfigId, token);
+            var response = await _repo.GetMOEUserList(page, count, applicationConfigId, token);
             return Ok(response);
         }
 
@@ -1037,7 +1032,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByRegNo(string RegNo, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.SearchUserByRegNo(RegNo, applicationConfigId, token);
+            var response = await _repo.GetDataByRegistrationNoAndName(RegNo, applicationConfigId, token);
             return Ok(response);
         }
         [Authorize]
@@ -1046,7 +1041,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByOccupationId(int OccupationId, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.SearchUserByOccupationId(OccupationId, applicationConfigId, token);
+            var response = await _repo.SearchUserByNameWithOccupation(OccupationId, applicationConfigId, token);
             return Ok(response);
         }
 
@@ -1320,7 +1315,7 @@ namespace Auth.API.Controllers
                 bool isTester = false;
                 if (userName != null)
                     isTester = userName.ToLower().StartsWith("norberatest");
-                var response = await _repo.GetSellerList(applicationConfigId, token, isTester);
+                var response = await _repo.GetAllSellers(applicationConfigId, token, isTester);
                 return Ok(response);
             }
             catch (Exception e)
@@ -1346,7 +1341,7 @@ namespace Auth.API.Controllers
                         return StatusCode(401, "Unauthorized");
                     }
                 }
-                var response = await _repo.GetSellerInfo(userId, applicationConfigId, token);
+                var response = await _repo.GetSellerById(userId, applicationConfigId, token);
                 return Ok(response);
             }
             catch (Exception e)
@@ -1403,7 +1398,7 @@ namespace Auth.API.Controllers
                 WebClient w = new WebClient();
                 message = WebUtility.UrlEncode(message);
                 var brandname = WebUtility.UrlEncode(Const.AuthConst.MESSAGE_VMG_BRAND_NAME);
-                string request = $"http://api.vmgmyanmar.com/api/VMGAPI.asmx/BulkSendSms?msisdn={toPhoneNo}&alias={brandname}&message={message}&sendTime=&authenticateUser={Const.AuthConst.MESSAGE_VMG_USER_NAME}&authenticatePass={Const.AuthConst.MESSAGE_VMG_PASSWORD}";
+                string request = $"{Const.AuthConst.MESSAGE_VMG_URL}api/VMGAPI.asmx/BulkSendSms?msisdn={toPhoneNo}&alias={brandname}&message={message}&sendTime=&authenticateUser={Const.AuthConst.MESSAGE_VMG_USER_NAME}&authenticatePass={Const.AuthConst.MESSAGE_VMG_PASSWORD}";
                 log.Info("SMS request => " + request.Substring(0, request.IndexOf("&authenticatePass=")));
                 string ret = w.DownloadString(request);
                 log.Info("SMS response => " + ret);
@@ -1745,7 +1740,7 @@ namespace Auth.API.Controllers
         {
             try
             {
-                var response = await _repo.ImageRecovery(appConfigId);
+                var response = await _repo.EditImage(appConfigId);
                 return Ok(response);
             }
 
@@ -2289,7 +2284,7 @@ namespace Auth.API.Controllers
         {
             try
             {
-                var response = await _repo.GetQuestions(ApplicationConfigId);
+                var response = await _repo.GetQuestionsAndAnswers(ApplicationConfigId);
                 return Ok(response);
             }
 
@@ -2354,7 +2349,7 @@ namespace Auth.API.Controllers
                 {
                     return Unauthorized();
                 }
-                var response = await _repo.GetUsers(req, appConfigId);
+                var response = await _repo.GetUsers(appConfigId, req);
                 return Ok(response);
             }
 

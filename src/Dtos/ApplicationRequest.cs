@@ -1,8 +1,5 @@
-using Auth.API.Common.Config.VideoConfigs.StreamVideo;
 using Auth.API.Const;
 using Auth.API.Dtos.MembershipDto;
-using Auth.API.Dtos.UserAccountDto;
-using Auth.API.Dtos.UserManagementDto;
 using Auth.API.Helpers;
 using Microsoft.AspNetCore.Http;
 using System.ComponentModel.DataAnnotations;

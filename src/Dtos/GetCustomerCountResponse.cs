@@ -1,4 +1,3 @@
-using Auth.API.Dtos.UserAccountDto;
 using Auth.API.Helpers;
 using System.ComponentModel.DataAnnotations;
 

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Xml.Linq;
 using Auth.API.Const;
-using Auth.API.Common.Config.VideoConfigs.StreamVideo;
 
 namespace Auth.API.Helpers
 {

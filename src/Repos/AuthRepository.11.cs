@@ -15,10 +15,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Auth.Models;
 using Newtonsoft.Json;
-using Auth.API.Data;
-using AMMSDataContext.AMMSModel;
-using SavedAddress;
-using SavedAddress.Models;
 
 namespace Auth.API.Repos
 {
@@ -308,7 +304,7 @@ namespace Auth.API.Repos
                 lastUniqueId = null;
 
                 user = new User { Email = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "email", UniqueId = lastUniqueId
-                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = request.RoldId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserRole.Buyer && request.ApplicationConfigId == 45) ? true : false };
+                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = request.RoldId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
 
                 var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
 
@@ -351,7 +347,7 @@ namespace Auth.API.Repos
                 if (request.CustomizeRoleId != 0) customizeRoleId = request.CustomizeRoleId;
 
                 user = new User { PhoneNo = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "phone", UniqueId = lastUniqueId
-                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (roleId == (int)EnumType.UserRole.Buyer && request.ApplicationConfigId == 45) ? true : false };
+                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (roleId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
                 var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
 
                 if (user.UserToken != null)

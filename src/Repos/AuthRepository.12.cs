@@ -7,7 +7,6 @@ using Auth.API.Models;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.Extensions.Configuration;
 using System.Security.Cryptography;
-using GoogleAuthenticatorExample.Models;
 using RestSharp;
 using Auth.API.Dtos;
 using System.Net.Http;
@@ -26,7 +25,6 @@ using AutoMapper;
 using Auth.API.Context;
 using Microsoft.AspNetCore.Http;
 using System.Net.Mail;
-using Auth.Dtos.AuthDto;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
 using System.Net.Mime;
@@ -39,6 +37,8 @@ using log4net.Repository.Hierarchy;
 using log4net.Core;
 using QRCoder;
 using Microsoft.Extensions.Options;
+using AuthDto = Auth.API.Dtos.AuthDto;
+using ResponseStatus = Auth.API.Dtos.ResponseStatus;
 
 namespace Auth.API.Repos
 {

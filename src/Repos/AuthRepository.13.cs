@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

@@ -8,7 +8,6 @@ using Auth.API.Helpers;
 using Auth.API.Interfaces.Repos;
 using Auth.API.Interfaces.Services;
 using Auth.API.Models;
-using Auth.Dtos.MembershipDto;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -465,7 +464,7 @@ namespace Auth.API.Repos
                     MethodName = "GetApplicationSetting",
                     Status = "fail",
                     ActionName = "GetApplicationSetting",
-                    StatusCode = ((int)EnumLogInfo.ERROR).ToString(),
+                    StatusCode = ((int)StatusCode.Status500).ToString(),
                     IsNeedPushNotiSent = false,
                     AdditionalReqJson = "",
                 };

@@ -15,6 +15,7 @@ using Microsoft.EntityFrameworkCore;
 using Auth.API.Helpers;
 using Newtonsoft.Json;
 using static Auth.API.Const.AuthConst;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {
@@ -244,18 +245,6 @@ namespace Auth.API.Repos
 
 
 
-        public async Task<List<AuthDto.GetAllSendingSettingResponse>> GetAllSendingSetting(AuthDto.GetAllSendingSettingRequest request)
-        {
-            // Only the action name is filled in; the other response fields keep their default
-            // values.
-            var menu = await _context.SendingSetting.Where(x => x.ApplicationConfigId == request.ApplicationConfigId )
-                    .Select(x => new GetAllSendingSettingResponse
-                    {
-                        ActionName = x.SendingActionType.ActionName,
-                    }).ToListAsync() ;
-            return menu;
-        }
-
         public async Task<ResponseStatus> SendNotification(int UserId, int applicatinConfigId)
         {
             var response = new ResponseStatus();
@@ -468,7 +457,7 @@ namespace Auth.API.Repos
                 bool isEmail = false;
                 // Only active users of the Buyer user type can sign in here, even though the
                 // method serves outside sellers.
-                var userTypeId =(int)UserType.Buyer;
+                var userTypeId =(int)EnumType.UserType.Buyer;
                 if ((digitsOnly))
                 {
 

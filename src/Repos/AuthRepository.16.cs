@@ -7,11 +7,9 @@ using Auth.API.Dtos.AuthDto;
 using Auth.API.Interfaces.Services;
 using Auth.API.Dtos;
 using Auth.API.Dtos.LoggerService;
-using Auth.API.Dtos.AuthDto.SendingSetting;
 using Auth.API.Models;
 using Auth.API.Const;
 using Auth.API.Helpers;
-using Auth.API.Helpers.DateTimeHelpers;
 using AutoMapper;
 using Auth.API.Interfaces.Repos;
 using log4net;
@@ -22,15 +20,9 @@ using Microsoft.EntityFrameworkCore;
 
 
 using Newtonsoft.Json;
-using static Auth.API.Dtos.AuthDto.GetAllPayService;
-using Auth.Dtos.Privilege;
-using Auth.API.Const.PayServiceCode;
 using Amazon.S3;
 using Auth.Models;
 using Amazon.S3.Model;
-using Auth.API.Chat_Logic.Const;
-using Auth.API.Const.ChatConst;
-using Auth.API.Services.ServiceConstants;
 
 namespace Auth.API.Repos
 {
@@ -72,46 +64,6 @@ namespace Auth.API.Repos
                 _logService.Error(logReq, ex);
 
                 throw ex;
-            }
-        }
-        public async Task<GetQuestionsAndAnswersRespond> GetQuestions(int ApplicationConfigId)
-        {
-            try
-            {
-
-                GetQuestionsAndAnswersRespond res = new GetQuestionsAndAnswersRespond();
-                List<Questions> questionList = await _context.SecurityQuestion
-                                                                .Where(x => x.IsActive == true && x.ApplicationConfigId == ApplicationConfigId)
-                                                                .Select(x => new Questions
-                                                                {
-                                                                    QuestionID = x.Id,
-                                                                    QuestionText = x.QuestionOrAnswer
-                                                                }).ToListAsync();
-
-
-
-                for (int i = 0; i < questionList.Count; i++)
-                {
-                    Questions getAnswer = questionList[i];
-                    List<Options> AnswerTBL = await _context.SecurityAnswer.Where(x => x.IsActive == true && x.ApplicationConfigId == ApplicationConfigId && x.SecurityQuestionId == getAnswer.QuestionID)
-                                                                            .Select(x => new Options
-                                                                            {
-                                                                                OptionsID = x.Id,
-                                                                                OptionsText = x.AnswerText
-                                                                            }).ToListAsync();
-
-                    questionList[i].Options = AnswerTBL;
-
-                }
-                res.questions = questionList;
-
-
-                return res;
-
-            }
-            catch (Exception e)
-            {
-                throw e;
             }
         }
         public async Task<ResponseStatus> AddToRecord(Dtos.AuthDto.AddRecordsRequest req, int userId, int AppConfigId)
@@ -196,171 +148,6 @@ namespace Auth.API.Repos
             }
         }
 
-        public async Task<GetRecordsRespond> GetRecords(int userID, int appConfigId)
-        {
-            try
-            {
-
-                DateTime birthdate = await _context.User.Where(x => x.Id == userID && x.IsActive == true).Select(y => (DateTime)y.DateOfBirth).FirstOrDefaultAsync();
-                bool hasViber = await _context.User.Where(x => x.Id == userID && x.IsActive == true).Select(y => (bool)y.HasViberWithPhoneNO).FirstOrDefaultAsync();
-                //Question,Answer,AnswerDetail
-                List<UserSurveyRecord> records = await _context.UserSurveyRecord
-                                                                .Where(x => x.UserId == userID && x.IsActive == true && x.ApplicationConfigId == appConfigId)
-                                                                .ToListAsync();
-                List<int> grp = records.Select(x => x.QuestionId).Distinct().ToList();
-                List<Records> req = new List<Records>();
-
-                req.Add(new Records
-                {
-                    Question = Constants.DateOfBirth,
-                    Answer = new List<string> { birthdate.ToString("yyyy/MM/dd") },
-                    AnswerDetail = ""
-                });
-                req.Add(new Records
-                {
-                    Question = Constants.HasWhatsapp,
-                    Answer = new List<string> { hasViber ? Constants.Yes : Constants.No },
-                    AnswerDetail = ""
-                });
-
-                for (int i = 0; i < grp.Count; i++)
-                {
-                    List<UserSurveyRecord> srr = records.Where(x => x.QuestionId == grp[i]).ToList();
-                    Records r = new Records();
-
-                    for (int j = 0; j < srr.Count; j++)
-                    {
-                        //question
-                        string text = await _context.SecurityQuestion
-                                                                    .Where(x => x.Id == srr[j].QuestionId
-                                                                            && x.ApplicationConfigId == appConfigId)
-                                                                    .Select(x => x.QuestionOrAnswer)
-                                                                    .FirstOrDefaultAsync();
-                        r.Question = text;
-                        //answer
-                        if (srr[j].AnswerId > 0)
-                        {
-                            string answer = await _context.SecurityAnswer
-                                                                        .Where(x => x.Id == srr[j].AnswerId
-                                                                                && x.ApplicationConfigId == appConfigId)
-                                                                        .Select(x => x.AnswerText)
-                                                                        .FirstOrDefaultAsync();
-
-                            r.Answer.Add(answer);
-
-                        }
-                    }
-                    string ansdetail = await _context.UserSurveyRecord
-                                                                    .Where(x => x.UserId == userID
-                                                                            && x.IsActive == true
-                                                                            && x.ApplicationConfigId == appConfigId
-                                                                            && x.QuestionId == grp[i])
-                                                                    .Select(x => x.AnswerDetail)
-                                                                    .FirstOrDefaultAsync();
-                    r.AnswerDetail = ansdetail;
-
-                    req.Add(r);
-
-                }
-
-
-
-                GetRecordsRespond res = new GetRecordsRespond
-                {
-                    Records = req
-
-                };
-                return res;
-
-            }
-            catch (Exception e)
-            {
-                throw e;
-            }
-
-        }
-        public async Task<GetUsersRespond> GetUsers(GetUsersRequest req, int appConfigId)
-        {
-            try
-            {
-
-                var activeUser = await _context.User.Include(u => u.Reason)
-                                                    .Include(u => u.Location)
-                                                    .Where(x => x.IsActive == true
-                                                        && x.UserTypeId == AuthConst.USER_TYPE_NORMAL_USER
-                                                        && x.Reason.IsActive == true
-                                                        && x.ApplicationConfigId == appConfigId).Select(x => new Users
-                                                        {
-                                                            UserID = x.Id,
-                                                            UserName = x.Name,
-                                                            PhoneNo = x.PhoneNo,
-                                                            Email = x.Email,
-                                                            Address = x.Address,
-                                                            Longitude = x.Location.Longitude,
-                                                            Latitude = x.Location.Latitude,
-                                                            CreatedDate = x.CreatedDate,
-                                                            IsReceiveNoti = x.IsReceiveNoti,
-                                                            IsNormalUser = (x.PhoneNo == null ? false : true),
-                                                            ReasonID = (x.Reason == null ? 0 : x.Reason.ReasonId),
-                                                            ReasonText = (x.Reason == null ? string.Empty : x.Reason.ReasonText),
-                                                        })
-                                                        .OrderByDescending(x => x.CreatedDate)
-                                                        .ToListAsync();
-
-                //UserID
-                var SearchResult = activeUser;
-
-                //sorting
-                switch (req.SortingCol)
-                {
-                    case (int)Enums.sortingUser.ID:
-                        SearchResult = (bool)req.SortingDes ? activeUser.OrderBy(a => a.UserID).ToList() :
-                                 activeUser.OrderByDescending(a => a.UserID).ToList();
-                        break;
-                    case (int)Enums.sortingUser.UserName:
-                        SearchResult = (bool)req.SortingDes ? activeUser.OrderBy(a => a.UserName).ToList() :
-                                    activeUser.OrderByDescending(a => a.UserName).ToList();
-                        break;
-                    case (int)Enums.sortingUser.RegistedDate:
-                        SearchResult = (bool)req.SortingDes ? activeUser.OrderBy(a => a.CreatedDate).ToList() :
-                                    activeUser.OrderByDescending(a => a.CreatedDate).ToList();
-                        break;
-                    case (int)Enums.sortingUser.MMUnicodeUserName:
-                        SearchResult = (bool)req.SortingDes ? activeUser.OrderBy(a => a.UserName).ToList() :
-                                    activeUser.OrderByDescending(a => a.UserName).ToList();
-                        break;
-
-                    default:
-                        break;
-                }
-
-
-                int totalCount = activeUser.Count;
-                //pagination
-                int TotalPage = (int)Math.Ceiling((double)totalCount / req.PageSize);
-                var paginatedData = SearchResult.Skip(req.PageIndex * req.PageSize).Take(req.PageSize).ToList();
-
-
-                var fillerResult = new GetUsersRespond
-                {
-                    Pagination = new Pagination
-                    {
-                        TotalPage = TotalPage,
-                        TotalItemCount = totalCount,
-                        PageIndex = req.PageIndex,
-                        PageSize = req.PageSize,
-                        SortingCol = req.SortingCol,
-                        SortingDes = (bool)req.SortingDes,
-                    },
-                };
-
-                return fillerResult;
-            }
-            catch (System.Exception e)
-            {
-                throw e;
-            }
-        }
         public async Task<GetUserNameListRespond> GetUserNameList(GetUserNameListRequest req, int appConfigId)
         {
             try

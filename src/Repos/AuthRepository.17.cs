@@ -39,26 +39,5 @@ namespace Auth.API.Repos
             return list;
         }
 
-        /// <summary>
-        /// Returns every sending setting of the config unfiltered; an unknown config gives an empty
-        /// list.
-        /// </summary>
-        public async Task<List<GetAllSendingSettingResponse>> GetAllSendingSetting(GetAllSendingSettingRequest request)
-        {
-            var list = await (from c in _context.CategorySendingSetting
-                where c.ApplicationConfigId == request.ApplicationConfigId
-                select new GetAllSendingSettingResponse
-                {
-                    Id = c.Id,
-                    ProductCategoryId = c.ProductCategoryId,
-                    SendingPriceItemWeight = c.SendingPriceItemWeight,
-                    PerItemWeight = c.PerItemWeight,
-                    PriceUpPerItemWeight = c.PriceUpPerItemWeight,
-                    NextUpPriceUpPerAdd = c.NextUpPriceUpPerAdd,
-                    RedUrl = c.RedUrl,
-                    GreenUrl = c.GreenUrl
-                }).ToListAsync();
-            return list;
-        }
     }
 }

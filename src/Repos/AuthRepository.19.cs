@@ -10,7 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
-using Auth.API.Dtos.Commons;
 using Auth.API.Dtos.LoggerService;
 using Auth.API.Dtos.MembershipDto;
 using Newtonsoft.Json;

@@ -6,8 +6,6 @@ using Auth.API.Context;
 using Auth.API.Const;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
-using Auth.API.Dtos.UserDevice;
-using Auth.API.Exceptions.Http;
 using Auth.API.Helpers;
 using Auth.API.Interfaces.Repos;
 using Auth.API.Interfaces.Services;
@@ -18,7 +16,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
-using Dto = Auth.API.Dtos.UserDevice;
 using Microsoft.AspNetCore.Authorization;
 
 

@@ -9,6 +9,7 @@ using Auth.API.Interfaces.Repos;
 using Auth.API.Models;
 using log4net;
 using Microsoft.EntityFrameworkCore;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

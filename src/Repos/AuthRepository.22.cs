@@ -11,14 +11,9 @@ using AutoMapper;
 using Auth.API.Dtos;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using static Auth.API.Dtos.OccupationDto;
-using Auth.API.Dtos.HRM;
 using Newtonsoft.Json;
-using Auth.API.Dtos.ApplicationConfigDto;
-using Auth.API.Helpers.Attributes;
 using Auth.API.Dtos.AuthDto;
 using System.Drawing.Imaging;
-using Auth.API.Helpers.Exceptions;
 using Auth.API.Interfaces.Services;
 using Auth.API.Interfaces.Repos;
 using Microsoft.Extensions.Configuration;
@@ -91,73 +86,6 @@ namespace Auth.API.Repos
 
             return userList;
         }
-        public async Task<List<GetMultiUserResponse>> GetMultiUser(string ids, int applicationConfigId, string token, bool isTester,bool isShowAllUser)
-        {
-
-            List<GetMultiUserResponse> results = new List<GetMultiUserResponse>();
-            var isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
-            // ids must hold a single integer; a list or any non-numeric text makes int.Parse throw
-            // before the database is queried.
-            var mmm = int.Parse(ids);
-            var qq = await _context.User.Where(x => x.CreatorId == mmm).Select(x=>x.Id).ToListAsync();
-            // The requested user is added so the result includes that user along with the accounts
-            // whose CreatorId points to it.
-            qq.Add(mmm);
-
-            if (isShowAllUser == true)
-            {
-                
-                var userListtttt = await _context.User.Where(x =>
-                
-                x.ApplicationConfigId == applicationConfigId 
-                && x.IsActive == true
-                && qq.Contains(x.Id)
-                
-                ).Select(u => new GetMultiUserResponse
-                {
-                    Id = u.Id,
-                    Name = isZawgyi == true ? Rabbit.Uni2Zg(u.Name) : u.Name,
-                    RegistrationNo = u.UniqueId,
-                    PhoneNo = u.PhoneNo,
-                    IsActive = u.IsActive,
-                    IsSelected = false,
-                    IsLent = u.IsLent,
-                    IsReceived = u.IsReceived,
-                    IsMiniPermission = u.IsMiniPermission
-
-                }).ToListAsync();
-                results = userListtttt;
-            }
-            else
-            {
-                // Returns only the requested user, and only if it is active in this application
-                // config; otherwise the list is empty.
-                var userListtttt = await _context.User.Where(x =>
-
-                x.ApplicationConfigId == applicationConfigId
-                && x.IsActive == true
-                && x.Id == int.Parse(ids)
-
-                ).Select(u => new GetMultiUserResponse
-                {
-                    Id = u.Id,
-                    Name = isZawgyi == true ? Rabbit.Uni2Zg(u.Name) : u.Name,
-                    RegistrationNo = u.UniqueId,
-                    PhoneNo = u.PhoneNo,
-                    IsActive = u.IsActive,
-                    IsSelected = false,
-                    IsLent = u.IsLent,
-                    IsReceived = u.IsReceived,
-                    IsMiniPermission = u.IsMiniPermission
-                }).ToListAsync();
-                results = userListtttt;
-            }
-            
-
-
-            return results;
-        }
-
 
     }
 }

@@ -18,6 +18,7 @@ using System.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using RestSharp;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {
@@ -28,7 +29,7 @@ namespace Auth.API.Repos
         /// of ids; ids that match no user, belong to another application or are inactive are
         /// silently dropped.
         /// </summary>
-        private async Task<List<AuthDto.GetMultiUserResponse>> Multi(string ids, string token, bool isShowAllUser, int applicationConfigId)
+        public async Task<List<AuthDto.GetMultiUserResponse>> Multi(string ids, string token, bool isShowAllUser, int applicationConfigId)
         {
             // Int32.Parse throws on any non-numeric or empty segment, so "1,,2" or a trailing
             // comma fails the whole call; duplicate ids collapse to one user.

@@ -6,9 +6,7 @@ using Auth.API.Interfaces.Repos;
 using Microsoft.EntityFrameworkCore;
 using Auth.API.Models;
 using Auth.API.Context;
-using Auth.Dtos;
 using Auth.API.Dtos;
-using Auth.Dtos.AuthDto;
 using System.Security.Cryptography;
 using System.Net.Mail;
 using Auth.API.Dtos.AuthDto;
@@ -16,7 +14,6 @@ using QRCoder;
 using System.Drawing.Imaging;
 using RestSharp;
 using Newtonsoft.Json;
-using Auth.API.Dtos.External;
 using Auth.API.Helpers;
 
 namespace Auth.API.Repos

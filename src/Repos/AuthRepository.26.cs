@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Auth.API.Context;
 using Auth.API.Dtos;
-using Auth.API.Interfaces.Logs;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 
 namespace Auth.API.Repos

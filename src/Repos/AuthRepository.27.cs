@@ -14,6 +14,7 @@ using System.Linq;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {
@@ -77,39 +78,5 @@ namespace Auth.API.Repos
             }
         }
 
-        public async Task<AuthDto.GetAllSellerResponse> GetAllSeller(int userId, int applicationConfigId, string token)
-        {
-            try
-            {
-                var response = new AuthDto.GetAllSellerResponse();
-
-                // The requesting user must be active and hold a role that is not deleted;
-                // otherwise the response stays empty with no Title.
-                var u = await _context.User.Join(_context.CustomizeRole, u => u.CustomizeRoleId, cr => cr.Id, (u, cr) => new { user = u, customizeRole = cr }).Where(x => x.user.Id == userId && x.user.IsActive == true && x.customizeRole.IsDeleted == false).Select(x => new { u = x.user, cr = x.customizeRole }).FirstOrDefaultAsync();
-
-                if (u != null)
-                {
-                    var url = await _otherAppServices.GetUserProfileImageFullUrl(token, u.u.Id);
-                    var userList = await _context.User.Join(_context.CustomizeRole, us => us.CustomizeRoleId, cr => cr.Id, (us, cr) => new { user = us, customizeRole = cr }).Where(w => w.user.ApplicationConfigId == applicationConfigId && w.customizeRole.ApplicationConfigId == applicationConfigId && w.user.IsActive == true && w.customizeRole.IsDeleted == false && w.user.UserTypeId == 3).Select(x => new { u = x.user, cr = x.customizeRole}).ToListAsync();
-                    // Sellers are users with UserTypeId 3 in this application, ordered by their
-                    // role's Sorting value.
-                    response.Sellers = userList.OrderBy(x => x.cr.Sorting).Select(x => new AuthDto.GetAllSellerResponseSales(x.u.Id, x.u.Name, x.u.URL, x.cr.Sorting)).ToList();
-
-                    // The requesting user is added after sorting and without a duplicate check, so
-                    // they always come last and appear twice if they are also a seller. Their
-                    // image comes from the profile image service, while the other sellers use
-                    // their own URL field.
-                    response.Sellers.Add(new AuthDto.GetAllSellerResponseSales(u.u.Id, u.u.Name, url, u.cr.Sorting));
-                    response.Title = "Sales";
-                }
-
-                return response;
-            }
-            catch (Exception ex)
-            {
-                log.Error(ex);
-                return null;
-            }
-        }
     }
 }

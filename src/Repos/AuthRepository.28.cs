@@ -6,27 +6,19 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Auth.API.Context;
 using Auth.API.Dtos;
-using Auth.API.Helpers.OtherService;
-using Auth.API.Schema;
 using Microsoft.CodeAnalysis;
 using Auth.API.Models;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using Auth.API.Helpers.Service;
 using Auth.API.Interfaces.Repos;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
-using Dtos.APIMessage;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
-using Dapper;
-using Auth.API.Helpers.Constants;
-using Auth.API.Helpers.Quee;
-using static Auth.API.Helpers.Constants.GlobalChat;
-using Auth.API.Repos.StoreProcedures.Interface;
 using System.Web;
 using Microsoft.AspNetCore.Hosting;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

@@ -15,7 +15,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System.Net.Http;
-using static Auth.API.Dtos.AuthDto;
+using Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

@@ -14,13 +14,8 @@ using Microsoft.Extensions.Hosting;
 using RestSharp;
 using Auth.API.Interfaces.Services;
 using Newtonsoft.Json.Linq;
-using Auth.API.Dtos.FileUpload;
 using Microsoft.Net.Http.Headers;
 using Microsoft.Extensions.Configuration;
-using Auth.API.Dtos.Viber;
-using Auth.API.Dtos.TelegramChannel;
-using Auth.API.Messanger.Provider;
-using Auth.API.Http;
 using System.Net.Http;
 using System.Drawing.Imaging;
 using Microsoft.AspNetCore.Http;
@@ -33,15 +28,8 @@ using Auth.API.Services;
 
 namespace Auth.API.Repos
 {
-    public class AuthRepository : IAuthRepository
+    public partial class AuthRepository : IAuthRepository
     {
-        private readonly AuthContext _context;
-        private readonly IMapper _mapper;
-        private readonly IAuthServices _Services;
-        private readonly Microsoft.AspNetCore.Http.IHttpContextAccessor _httpContextAccessor;
-        private readonly IOtherApplicationServices _otherAppServices;
-        private readonly ILoggerService _logService;
-        private List<int> applicationConfigIdsForOTPAccess;
 
         public async Task<ForgotPasswordResponse> ForgotPassword(ForgotPasswordRequest request)
         {
@@ -77,15 +65,15 @@ namespace Auth.API.Repos
                     else
                     {
                         response.StatusCode = 401;
-                        if (request.Language == (int)FortLanguage.Eng) // English = 1; Myanmar = 2;  Chinese = 3;
+                        if (request.Language == (int)MultilingualConst.ENGLISH) // English = 1; Myanmar = 2;  Chinese = 3;
                         {
                             response.Message = "Enter the correct email";
                         }
-                        else if (request.Language == (int)FortLanguage.Mm)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "မှန်ကန်သော အီးမေးလ်ကို ထည့်သွင်းပါ";
                         }
-                        else if (request.Language == (int)FortLanguage.Ch)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "输入正确的电子邮件";
                         }
@@ -100,30 +88,30 @@ namespace Auth.API.Repos
                     response.StatusCode = 401;
                     if (isEmail)
                     {
-                        if (request.Language == (int)FortLanguage.Eng) // English = 1; Myanmar = 2;  Chinese = 3;
+                        if (request.Language == (int)MultilingualConst.ENGLISH) // English = 1; Myanmar = 2;  Chinese = 3;
                         {
                             response.Message = "There is currently no account associated with this email \r \n \r \n No account associated with the email you entered.";
                         }
-                        else if (request.Language == (int)FortLanguage.Mm)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "ယခု အီးမေးလ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ";
                         }
-                        else if (request.Language == (int)FortLanguage.Ch)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "当前没有与此电子邮件关联的帐户 \r\n \r\n 没有与您输入的电子邮件关联的帐户";
                         }
                     }
                     else
                     {
-                        if (request.Language == (int)FortLanguage.Eng) // English = 1; Myanmar = 2;  Chinese = 3;
+                        if (request.Language == (int)MultilingualConst.ENGLISH) // English = 1; Myanmar = 2;  Chinese = 3;
                         {
                             response.Message = "There is no account associated with this phone number \r \n \r \n No account associated with the phone number you entered.";
                         }
-                        else if (request.Language == (int)FortLanguage.Mm)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "ယခု ဖုန်းနံပါတ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ \r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ";
                         }
-                        else if (request.Language == (int)FortLanguage.Ch)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "没有与此电话号码关联的帐户 \r\n \r\n 没有与您输入的电话号码相关联的帐户";
                         }
@@ -137,15 +125,15 @@ namespace Auth.API.Repos
                     if (user.LoginMethod == "facebook")
                     {
                         response.StatusCode = 401;
-                        if (request.Language == (int)FortLanguage.Eng) // English = 1; Myanmar = 2;  Chinese = 3;
+                        if (request.Language == (int)MultilingualConst.ENGLISH) // English = 1; Myanmar = 2;  Chinese = 3;
                         {
                             response.Message = "This Phone Number is linked with a Facebook account. Please login with Facebook account.";
                         }
-                        else if (request.Language == (int)FortLanguage.Mm)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "ဤဖုန်းနံပါတ်သည် Facebook အကောင့်နှင့် ချိတ်ဆက်ထားပြီး ဖြစ်သဖြင့် Facebook account ဖြင့် လော့ဂ်အင်၀င်ပေးပါ။";
                         }
-                        else if (request.Language == (int)FortLanguage.Ch)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "此电话号码与 Facebook 帐户相关联。请使用 Facebook 帐户登录。";
                         }
@@ -154,15 +142,15 @@ namespace Auth.API.Repos
                     else if (user.LoginMethod == "apple")
                     {
                         response.StatusCode = 401;
-                        if (request.Language == (int)FortLanguage.Eng) // English = 1; Myanmar = 2;  Chinese = 3;
+                        if (request.Language == (int)MultilingualConst.ENGLISH) // English = 1; Myanmar = 2;  Chinese = 3;
                         {
                             response.Message = "This Phone Number is linked with a Apple ID. Please login with Apple ID.";
                         }
-                        else if (request.Language == (int)FortLanguage.Mm)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "ဤဖုန်းနံပါတ်သည် Apple ID ဖြင့်ချိတ်ဆက်ထားပြီး ဖြစ်သဖြင့် Apple ID ဖြင့် လော့ဂ်အင်၀င်ပေးပါ။";
                         }
-                        else if (request.Language == (int)FortLanguage.Ch)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "此电话号码与 Apple 帐户相关联。请使用 Apple 帐户登录。";
                         }
@@ -226,7 +214,7 @@ namespace Auth.API.Repos
                                                       where u.ApplicationConfigId == request.ApplicationConfigId
                                                       && u.IsActive == true
                                                       && u.UserTypeId == 2 //seller type
-                                                      && (user.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER.ToLower())) : true)
+                                                      && (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower())) : true)
                                                       select u.Id).ToList();
 
                             var notiReq = new CreatePushNotificationListRequest()
@@ -255,7 +243,7 @@ namespace Auth.API.Repos
                     }
                     #region Access Code Generate
                     string code = "";
-                    if (user.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER))
+                    if (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER))
                     {
                         code = "123456";
                     }
@@ -429,7 +417,7 @@ namespace Auth.API.Repos
                                               where u.ApplicationConfigId == request.ApplicationConfigId
                                               && u.IsActive == true
                                               && u.UserTypeId == 2 //seller type
-                                              && (user.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER.ToLower())) : true)
+                                              && (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower())) : true)
                                               select u.Id).ToList();
 
                     var notiReq = new CreatePushNotificationListRequest()
@@ -450,7 +438,7 @@ namespace Auth.API.Repos
 
             #region Access Code Generate
             string code = "";
-            if (user.Name.ToLower().StartsWith(AuthConst.WELREFENATESTER))
+            if (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER))
             {
                 code = "123456";
             }

@@ -7,6 +7,7 @@ using Auth.API.Dtos;
 using Auth.API.Interfaces.Repos;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {  

@@ -3,28 +3,17 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Auth.API.Context;
-using Auth.API.Dtos.AdminUser;
 using Auth.API.Interfaces.Repos;
 using Microsoft.EntityFrameworkCore;
-using Auth.API.Dtos.AdministrationFunction.Role;
-using Auth.API.Dtos.AdministrationFunction.RoleRequest;
 using Auth.API.Models;
 using Microsoft.Extensions.Logging;
 using System.Net.Mail;
 using Auth.API.Dtos.AuthDto;
 using Auth.API.Dtos;
-using Auth.API.Dtos.User;
-using Auth.API.Dtos.AdministrationFunction.Admin;
-using Auth.API.Enumeration;
-using Auth.API.Dtos.Member;
 using Auth.API.Services;
 using Auth.API.Helpers;
-using Auth.API.Configurations.AppSettings;
-using Auth.API.Helpers.Excels.Models;
 using Microsoft.AspNetCore.Http;
-using Auth.API.Configurations.ExcelSettings;
 using AutoMapper.Configuration;
-using Auth.API.Helpers.Emails;
 
 namespace Auth.API.Repos
 {

@@ -4,16 +4,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Auth.API.Context;
-using Auth.API.Extensions;
 using Auth.API.Dtos;
 using Auth.API.Models;
 using Auth.API.Interfaces.Repos;
 using System.Linq.Expressions;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
-using Auth.API.Externals.Pupha;
-using Auth.API.Externals.CallSystem;
 using log4net;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

@@ -9,6 +9,7 @@ using Auth.API.Interfaces.Repos;
 using Auth.API.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using AuthDto = Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

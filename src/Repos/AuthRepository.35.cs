@@ -5,20 +5,14 @@ using System.Linq;
 using System.Net;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Auth.API.Data;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
-using Auth.API.Response;
 using Auth.API.Interfaces;
 using Auth.API.Interfaces.Repos;
 using Auth.API.Const;
-using Auth.API.Entities;
 using Auth.API.Helpers;
 using Auth.API.Models;
 using Microsoft.EntityFrameworkCore;
-using static Auth.API.Const.CUser;
-using static Auth.API.Const.ResponseConst;
-using static Auth.API.Response.CommonResponse;
 
 namespace Auth.API.Repos
 {
@@ -126,43 +120,5 @@ namespace Auth.API.Repos
             return response;
         }
 
-        public async Task<List<SearchUserResponse>> SearchUser(SearchUserRequest req, string token)
-        {
-            var tokenId = _Services.GetTokenId(token);
-
-            // Hides users that req.UserId has blocked, and the caller themself; the IsContact and
-            // IsBlockContact flags are computed for the token's user instead.
-            var response = await _context.User.Where(u =>
-                (_context.BlockContact.Where(bc => bc.UserId == req.UserId).Select(s => s.BlockUserId).Contains(u.Id) == false)
-                && (_Services.IsMatch(u.Username, req.Name) == true)
-                && (req.Id == 0 || u.Id < req.Id)
-                && u.ApplicationConfigId == req.ApplicationConfigId
-                && u.Id != req.UserId
-                && u.IsActive == true
-                && u.CreatedDate >= new DateTime(2022, 1, 1))
-                .OrderByDescending(x => x.Id)
-                .Take(req.Limit)
-                .Select(p => new SearchUserResponse()
-                {
-                    Id = p.Id,
-                    Username = p.Username,
-                    Profile = _context.UserImage.Where(y => y.UserId == p.Id).Select(image => new GetUserImageResponse()
-                    {
-                        Id = image.Id,
-                        UserId = image.UserId,
-                        Url = image.Url,
-                        ThumbnailUrl = image.ThumbnailUrl,
-                        MiniUrl = image.MiniUrl,
-                    }).FirstOrDefault(),
-                    IsContact = _Services.CheckIsContact(tokenId, p.Id),
-                    IsBlockContact = _Services.IsBlockContact(tokenId, p.Id)
-                })
-                .Distinct()
-                .ToListAsync();
-
-            IsResponseNull(response);
-
-            return response;
-        }
     }
 }

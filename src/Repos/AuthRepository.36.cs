@@ -1,5 +1,4 @@
 using Auth.API.Interfaces.Repos;
-using kd = Auth.API.Models.Khit;
 using u = Auth.API.Models.User;
 using ui = Auth.API.Models.UserImage;
 using Microsoft.Extensions.Configuration;
@@ -8,10 +7,8 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Khit = Auth.API.Models.Khit;
 using AuthDto = Auth.API.Dtos.AuthDto;
 using Microsoft.AspNetCore.Http;
-using System.Data.SqlClient;
 using System.Data;
 using Auth.API.Helpers;
 using Auth.API.Dtos;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Auth.API.Data;
 using Auth.API.Dtos;
 using Microsoft.EntityFrameworkCore;
 using System.IdentityModel.Tokens.Jwt;

@@ -9,7 +9,7 @@ using Auth.API.Interfaces.Repos;
 using Auth.API.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using static Auth.API.Dtos.AuthDto;
+using Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {

@@ -1,4 +1,3 @@
-using Auth.API.Configs;
 using Auth.API.Context;
 using Auth.API.Dtos;
 using Auth.API.Helpers;
@@ -13,8 +12,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using static Auth.API.Dtos.AuthDto;
-using static Auth.API.Libraries.AppCommonResponseObject;
+using Auth.API.Dtos.AuthDto;
 
 namespace Auth.API.Repos
 {
@@ -54,8 +52,8 @@ namespace Auth.API.Repos
         }
 
         /// <summary>
-        /// Matches on RegistrationNo but returns UniqueId in the RegistrationNo field, so the
-        /// returned value can differ from the number searched for.
+        /// Matches the registration number, stored as UniqueId, and returns it in the
+        /// RegistrationNo field.
         /// </summary>
         public async Task<List<SearchUserByNameResponse>> GetDataByRegistrationNoAndName(string RegNo, int applicationConfigId, string token)
         {
@@ -64,7 +62,7 @@ namespace Auth.API.Repos
             var userID = JwtValidator.GetUserByHeader(_httpContextAccessor, _context).Id;
             var isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
             var data = await _context.User
-                .Where(x => x.RegistrationNo == RegNo 
+                .Where(x => x.UniqueId == RegNo 
                             && x.IsActive == true 
                             && x.ApplicationConfigId == applicationConfigId)
                 .Select(u => new SearchUserByNameResponse

@@ -7,7 +7,6 @@ using Auth.API.Models;
 using Auth.API.Const;
 using Auth.API.Dtos;
 using Auth.API.Helpers;
-using Auth.API.Dtos.Common;
 using Auth.API.Dtos.AuthDto;
 using Auth.API.Interfaces.Repos;
 using Microsoft.EntityFrameworkCore;
@@ -22,7 +21,7 @@ namespace Auth.API.Repos
         /// address; a failed lookup or password check returns early with a Burmese message and no
         /// token.
         /// </summary>
-        public async Task<LoginResponse> Login(SellerLoginRequest request)
+        public async Task<LoginResponse> SellerLogin(SellerLoginRequest request)
         {
             bool isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
             var response = new LoginResponse();
@@ -32,7 +31,7 @@ namespace Auth.API.Repos
             // phone number.
             var isNumber = request.EmailOrPhoneNo.All(char.IsDigit);
             bool isEmail = false;
-            int userTypeId = (int)UserTypeEnum.SELLER;
+            int userTypeId = (int)EnumType.UserType.Seller;
             User user;
             if (isNumber) {
                 // Only active sellers match; UserToken is loaded so the stored tokens can be
@@ -42,7 +41,7 @@ namespace Auth.API.Repos
                 user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.UniqueId == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == userTypeId);
             }
             if (user == null)  {
-                response.StatusCode = (int)StatusCodeEnum.Unauthorized;
+                response.StatusCode = (int)StatusCode.Status401;
                 if (isEmail) {
                     response.Message = "**အီးမေးလ်မှားယွင်းနေပါသည် \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ။ \r\n နောက်တစ်ခေါက်ထပ်မံ စစ်ဆေးပါ။";
                 } else {

@@ -22,23 +22,15 @@ using Microsoft.Extensions.Primitives;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
-using Auth.API.Helpers.DataConvertWithEncoding;
 using JWT.Builder;
 using JWT;
 using JWT.Serializers;
 using JWT.Exceptions;
-using FCMNotification.Services;
 
 namespace Auth.API.Repos
 {
-    public class AuthRepository : IAuthRepository
+    public partial class AuthRepository : IAuthRepository
     {
-        private readonly AuthContext _context;
-        private readonly IMapper _mapper;
-        private readonly IAuthServices _Services;
-        private readonly IHttpContextAccessor _httpContextAccessor;
-        private readonly IOtherApplicationServices _otherAppServices;
-        private readonly IMemberPointServices _memberPointServices;
 
         /// <summary>
         /// Registers a buyer by phone number or e-mail and returns the account with fresh tokens,

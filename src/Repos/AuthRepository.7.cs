@@ -13,12 +13,10 @@ using System.Security.Claims;
 using Auth.API.Dtos.AuthDto;
 using AutoMapper;
 using System.Security.Cryptography;
-using Auth.API.Helpers.Utilities;
 using static Auth.API.Helpers.Rabbit;
 using Auth.API.Const;
 using Auth.API.Helpers;
 using System.Threading.Tasks;
-using Auth.API.Helpers.Constants;
 using Microsoft.AspNetCore.Http.Features;
 using Amazon.S3;
 using Amazon;
@@ -29,12 +27,8 @@ using System.Net.Http;
 
 namespace Auth.API.Repos
 {
-    public class AuthRepository : IAuthRepository
+    public partial class AuthRepository : IAuthRepository
     {
-        private readonly AuthContext _context;
-        private readonly IMapper _mapper;
-        private readonly IAuthServices _Services;
-        private readonly IHttpContextAccessor _httpContextAccessor;     
         public async Task<RegistrationResponse> RegistrationSeller(RegistrationRequest request)
         {
             bool isZawgyi = IsZawgyi(_httpContextAccessor);

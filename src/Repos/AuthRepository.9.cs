@@ -490,35 +490,6 @@ namespace Auth.API.Repos
 
             return user;
         }
-        public async Task<List<GetUserInfoResponse>> GetCustomerList(GetCustomerListRequest request, string token, bool isTester)
-        {
-            var user = await _context.User.Where(x => x.ApplicationConfigId == request.ApplicationConfigId && x.UserTypeId == 3 && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Skip((request.PageSize * request.PageIndex)).Take(request.PageSize)
-                .Select(u => new GetUserInfoResponse()
-                {
-                    Id = u.Id,
-                    RegistrationNo = u.UniqueId,
-                    Name = u.Name,
-                    CreatedDate = u.CreatedDate.ToString("dd-MM-yyyy"),
-                    CreatedBy = u.CreatedBy,
-                })
-                .ToListAsync();
-            foreach (var item in user)
-            {
-                if (item.CreatedBy == 0)
-                {
-                    item.CreatedByName = "Online";
-                }
-                else
-                {
-                    var createdBy = _context.User.FirstOrDefault(x => x.Id == item.CreatedBy);
-                    if (createdBy != null)
-                    {
-                        item.CreatedByName = createdBy.Name;
-                    }
-                }
-            }
-            return user;
-        }
         public async Task<GetCustomerCountResponse> GetCustomerCount(int ApplicationCofigId, string token, bool isTester)
         {
             var usercount = _context.User.Where(x => x.ApplicationConfigId == ApplicationCofigId && x.UserTypeId == 3 && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Count();
@@ -579,21 +550,5 @@ namespace Auth.API.Repos
             return await _context.SaveChangesAsync() > 0;
         }
 
-        public async Task<List<GetAllSellerUserIdResponse>> GetAllSellerUserId(int applicationConfigId,bool isGetTesterSeller)
-        {
-            var user = await _context.User
-                .Where(x => 
-                    x.ApplicationConfigId == applicationConfigId && 
-                    x.UserTypeId == 2 && x.IsActive == true && 
-                    (isGetTesterSeller ? !x.Name.ToLower().Contains("norberademo") : x.Name.ToLower().Contains("norberademo"))
-                    )
-                .Select(u => new GetAllSellerUserIdResponse()
-                {
-                    UserId = u.Id
-                })
-                .ToListAsync();
-
-            return user;
-        }
     }
 }

@@ -317,7 +317,7 @@ namespace Auth.API.Services
                         if (Auth.API.Const.AuthConst.MESSAGE_USE_SMS_PHO)
                         {
                             log.Info("SMS Type => SMSPoh");
-                            var uri = new Uri("https://smspoh.com/api/v2/send");
+                            var uri = new Uri(AuthConst.MESSAGE_SMS_POH_URL);
                             var d = new
                             {
                                 to = toPhoneNo, message = message, sender = "CalvaNex"
@@ -399,8 +399,8 @@ namespace Auth.API.Services
 
                             var sender = shortCode;
 
-                            log.Info($"SMS request => http://api.vmgmyanmar.com/api/SMSBrandname/SendSMS");
-                            var client = new RestClient($"http://api.vmgmyanmar.com/api/SMSBrandname/SendSMS");
+                            log.Info($"SMS request => {AuthConst.MESSAGE_VMG_URL}api/SMSBrandname/SendSMS");
+                            var client = new RestClient($"{AuthConst.MESSAGE_VMG_URL}api/SMSBrandname/SendSMS");
                             var request = new RestRequest(Method.POST);
                             request.AddHeader("Content-Type", "application/json; charset=utf-8");
                             request.AddHeader("token", "<VMG_API_TOKEN>");

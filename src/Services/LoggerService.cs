@@ -15,6 +15,7 @@ using Microsoft.Extensions.Configuration;
 
 using RestSharp;
 using Auth.API.Dtos.LoggerService;
+using ResponseStatus = Auth.API.Dtos.ResponseStatus;
 
 namespace Auth.API.Services
 {

@@ -15,6 +15,7 @@ using Microsoft.Extensions.Configuration;
 using log4net;
 
 using RestSharp;
+using ResponseStatus = Auth.API.Dtos.ResponseStatus;
 
 
 namespace Auth.API.Services

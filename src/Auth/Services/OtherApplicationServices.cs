@@ -1,3 +1,4 @@
+using Auth.API.Const;
 using Auth.API.Context;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
@@ -74,12 +75,12 @@ namespace Auth.Services
         }
 
         /// <summary>
-        /// Posts to a fixed base address, not the configured one. Returns null on a non-success
+        /// Posts to the core API address of the settings, not the app's ApiUrl. Returns null on a non-success
         /// status.
         /// </summary>
         public async Task<List<OrderUserByLastActiveUser>> OrderUserByLastActive(OrderUserByLastActiveRequest req, string token, int applicationConfigId)
         {
-            string ApiUrl = "https://core.example/coreapi/";
+            string ApiUrl = AuthConst.CORE_API_PATH;
 
             token = token.Remove(0, 7);
 
@@ -97,7 +98,7 @@ namespace Auth.Services
 
         public async Task<ResponseStatus> AddOnlineActivitylog(AddOnlineActivitylogRequest req, string token)
         {
-            string ApiUrl = "https://core.example/coreapi/";
+            string ApiUrl = AuthConst.CORE_API_PATH;
 
             token = token.Remove(0, 7);
 
@@ -278,7 +279,7 @@ namespace Auth.Services
         public async Task<GetpaymentMethodsForFooterResponse> GetPaymentMethodsForFooter(ApplicationRequest request)
         {
             HttpClient client = new HttpClient();
-            string ApiUrl = "https://core.example/coreapi_v2";
+            string ApiUrl = AuthConst.CORE_API_V2_PATH;
             // The base address has no trailing slash, so this path starts with '/'. Only
             // request.ApplicationConfigId is sent.
             HttpResponseMessage response = await client.GetAsync(ApiUrl + "/api/CentralCore/GetPaymentMethodsForFooter?ApplicationConfigId=" + request.ApplicationConfigId);

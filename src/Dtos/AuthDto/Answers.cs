@@ -1,0 +1,10 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class Answers
+    {
+        public string AnswerDetail { get; set; }
+        public int AnswerID { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class ChangePhoneNumberRequest
+    {
+        public int ApplicationConfigId { get; set; }
+        public string EmailOrPhoneNo { get; set; }
+        public int Language { get; set; }
+        public int UserId { get; set; }
+    }
+}

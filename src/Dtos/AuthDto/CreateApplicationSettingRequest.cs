@@ -1,0 +1,26 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class CreateApplicationSettingRequest
+    {
+        public string ApkLink { get; set; }
+        public string AppStoreLink { get; set; }
+        public string AppVersion { get; set; }
+        public int ApplicationConfigid { get; set; }
+        public int CategoryLevel { get; set; }
+        public string ColorCatalog { get; set; }
+        public string Delivery { get; set; }
+        public string IOSVersion { get; set; }
+        public bool IsChargesForExtraWeight { get; set; }
+        public bool IsControlSetting { get; set; }
+        public bool IsMemberpoint { get; set; }
+        public bool IsShowSoldListCount { get; set; }
+        public bool IsShowWishListCount { get; set; }
+        public bool Phase2 { get; set; }
+        public int PointTypeId { get; set; }
+        public string Promotion { get; set; }
+        public string TotalAmtForFreeDeliFee { get; set; }
+        public string iosLink { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class GetRoleInfoByRoleIdRequest
+    {
+        public int ApplicationConfigId { get; set; }
+        public int? RoleId { get; set; }
+    }
+}

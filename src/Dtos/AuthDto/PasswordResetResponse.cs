@@ -1,0 +1,12 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class PasswordResetResponse
+    {
+        public string Message { get; set; }
+        public int StatusCode { get; set; }
+        public TokenResponse Token { get; set; }
+        public UserResponse User { get; set; }
+    }
+}

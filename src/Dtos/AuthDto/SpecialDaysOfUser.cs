@@ -1,0 +1,11 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class SpecialDaysOfUser
+    {
+        public string Description { get; set; }
+        public DateTime SpecialDate { get; set; }
+        public int SpecialDayID { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Auth.API.Dtos.AuthDto
+{
+    public class UpdateSendingSettingRequest
+    {
+        public int Id { get; set; }
+        public int ApplicationConfigId { get; set; }
+        public bool IsSendEmail { get; set; }
+        public bool IsSendSMS { get; set; }
+        public int SendingActionTypeId { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Auth.API.Models
+{
+    public class ApplicationSetting
+    {
+        public int Id { get; set; }
+        public string ApkLink { get; set; }
+        public string AppStoreLink { get; set; }
+        public string AppVersion { get; set; }
+        public int ApplicationCofigId { get; set; }
+        public int CategoryLevel { get; set; }
+        public string ColorCatalog { get; set; }
+        public string Delivery { get; set; }
+        public string IOSVersion { get; set; }
+        public bool IsChargesForExtraWeight { get; set; }
+        public bool IsControlSetting { get; set; }
+        public bool IsMemberpoint { get; set; }
+        public bool IsShowBannerSetting { get; set; }
+        public bool IsShowSoldListCount { get; set; }
+        public bool IsShowWishListCount { get; set; }
+        public bool IsUsedAutoVerify { get; set; }
+        public bool IsUsedOrderEditor { get; set; }
+        public bool Phase2 { get; set; }
+        public int PointTypeId { get; set; }
+        public string Promotion { get; set; }
+        public string SellerAndroidVersion { get; set; }
+        public string TotalAmtForFreeDeliFee { get; set; }
+        public string WebsiteUrl { get; set; }
+        public string iosLink { get; set; }
+    }
+}
