@@ -4,15 +4,12 @@ using System.Reflection;
 using System.Text;
 using Auth.API.Const;
 using Auth.API.Context;
-using Auth.API.Dtos.AuthDto;
 using Auth.API.Helpers;
 using Auth.API.Interfaces.Repos;
 using Auth.API.Interfaces.Services;
-using Auth.API.Models;
 using Auth.API.Repos;
 using Auth.API.Services;
 using Auth.Services;
-using AutoMapper;
 using log4net;
 using log4net.Config;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -20,6 +17,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
 using SwaggerLoginRequest = Auth.API.Dtos.SwaggerAuthService.LoginRequest;
 
@@ -28,11 +26,12 @@ XmlConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly() ?
     new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
 
 var builder = WebApplication.CreateBuilder(args);
+builder.Logging.AddFilter("Microsoft.EntityFrameworkCore.Database.Command", LogLevel.Warning);
 var services = builder.Services;
 
 services.AddDbContext<AuthContext>(options => options.UseSqlite(AuthConst.DB_CONNECTION));
 services.AddControllers();
-services.AddAutoMapper(config => config.CreateMap<TokenResponse, UserToken>());
+services.AddAutoMapper(config => { }, typeof(AutoMapperProfiles));
 services.AddHttpContextAccessor();
 services.AddMemoryCache();
 services.AddScoped<IAuthRepository, AuthRepository>();

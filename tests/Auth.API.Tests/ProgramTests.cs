@@ -1,4 +1,8 @@
-using System.Text.Json;
+using System.Reflection;
+using Auth.API.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.Mvc.Routing;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Auth.API.Tests;
 
@@ -22,5 +26,20 @@ public class ProgramTests(ApiFixture api)
         var reasons = result.GetProperty("body").EnumerateArray().ToList();
         Assert.Equal(6, reasons.Count);
         Assert.Equal("My account was hacked.", reasons[2].GetProperty("text").GetString());
+    }
+
+    [Fact]
+    public void Every_route_of_AuthController_is_bound_with_its_verb()
+    {
+        var declared = typeof(AuthController).GetMethods()
+            .SelectMany(m => m.GetCustomAttributes<HttpMethodAttribute>())
+            .SelectMany(a => a.HttpMethods.Select(verb => verb + " api/Auth/" + a.Template))
+            .ToHashSet();
+        var bound = api.Factory.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
+            .SelectMany(e => (e.Metadata.GetMetadata<HttpMethodMetadata>()?.HttpMethods ?? []).Select(verb => verb + " " + e.RoutePattern.RawText))
+            .ToHashSet();
+
+        Assert.True(declared.Count > 100);
+        Assert.Empty(declared.Except(bound));
     }
 }
