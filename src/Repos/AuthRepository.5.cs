@@ -193,7 +193,7 @@ namespace Auth.API.Repos
                             // checks above until they are verified.
                             user.IsActive = false;
                             user.LoginMethod = "email";
-                            user.UniqueId = request.Name;
+                            user.UniqueId = lastUniqueId;
                             user.ApplicationConfigId = request.ApplicationConfigId;
                             user.Language = request.Language;
 
@@ -340,7 +340,7 @@ namespace Auth.API.Repos
                             user.PhoneNo = request.EmailOrPhoneNo;
                             user.UserTypeId = 3;
                             user.Name = request.Name;
-                            user.UniqueId = request.Name;
+                            user.UniqueId = lastUniqueId;
                             user.DateOfBirth = request.DateOfBirth;
                             user.OccupationId = request.OccupationId;
                             user.PasswordHash = passwordHash;
