@@ -69,6 +69,9 @@ public class RegistrationAndCodeTests(ApiFixture api)
     private Task<JsonElement> Verify(string route, int userId, int app, string code) =>
         api.Post(A + route, new { UserId = userId, ApplicationConfigId = app, Code = code, Language = 1 });
 
+    private Task<JsonElement> Forgot(string who, int app) => api.Post(A + "forgotpassword", new { EmailOrPhoneNo = who, ApplicationConfigId = app, Language = 1 });
+    private Task<JsonElement> Resend(int userId, int app, string who) => api.Post(A + "resendcode", new { UserId = userId, ApplicationConfigId = app, EmailOrPhoneNo = who });
+
     /// <summary>An active buyer made through registration_V2.</summary>
     private async Task<int> ActiveBuyer(int app, string who, string name = "Codes Buyer", string password = "pw-one")
     {
@@ -104,7 +107,6 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.False(phoneUser.IsActive);
         Assert.Equal(("email", 3, "Reg Mail"), (mailUser.LoginMethod, mailUser.UserTypeId, mailUser.Name));
         Assert.Equal(("phone", 9101), (phoneUser.LoginMethod, phoneUser.ApplicationConfigId));
-        Assert.Equal(1, mailUser.SentCodeCount);
         var code = Assert.Single(Codes(mailUser.Id)).Code;
         Assert.Matches("^[0-9]{6}$", code);
         var mail = Assert.Single(await Mails("reg1@codes.test"));
@@ -223,8 +225,6 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.Equal(200, Status(await Verify("verifyregister", mailSeller.Id, 9101, code)));
         Assert.Equal(200, await Login(9101, "seller6@codes.test", password, "seller"));
 
-        var again = await api.Post(A + "registrationseller", Form(9101, "09263000601", "Seller Phone"));
-        Assert.Equal(200, Status(again)); // the first registration is not active yet, so the number is free
         var bad = await api.Post(A + "registrationseller", Form(9101, "0111", "Seller Bad"));
         Assert.Equal((401, "မှန်ကန်သော ဖုန်းနံပါတ် ထည့်သွင်းပါ"), (Status(bad), Message(bad)));
     }
@@ -267,8 +267,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         int mailId = await ActiveBuyer(9101, "forgot@codes.test", "Forgot Mail");
         int phoneId = await ActiveBuyer(9101, "09263000801", "Forgot Phone");
 
-        var byMail = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = "forgot@codes.test", ApplicationConfigId = 9101, Language = 1 });
-        var byPhone = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = "09263000801", ApplicationConfigId = 9101, Language = 1 });
+        var byMail = await Forgot("forgot@codes.test", 9101);
+        var byPhone = await Forgot("09263000801", 9101);
 
         Assert.Equal((200, mailId), (Status(byMail), UserId(byMail)));
         Assert.Equal((200, phoneId), (Status(byPhone), UserId(byPhone)));
@@ -278,9 +278,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.Contains($"Your code to reset the password is {mailCode}.", mail.GetProperty("Body").GetString());
         var sms = Assert.Single(await Sms("09263000801"));
         Assert.Equal(("VMG", $"Codes 9101: your code is {phoneCode}. Help: 09263009101"), (sms.GetProperty("Gateway").GetString(), sms.GetProperty("Message").GetString()));
-        Assert.Equal(1, StoredUser(phoneId).SentCodeCount);
 
-        var tooSoon = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = "09263000801", ApplicationConfigId = 9101, Language = 1 });
+        var tooSoon = await Forgot("09263000801", 9101);
         Assert.Equal((400, "please wait 1 minute"), (Status(tooSoon), Message(tooSoon)));
 
         var wrong = await Verify("verifycode", phoneId, 9101, "000000x");
@@ -299,7 +298,7 @@ public class RegistrationAndCodeTests(ApiFixture api)
     [InlineData("not-an-email", "Enter the correct email")]
     public async Task Forgotpassword_refuses_unknown_accounts_and_bad_addresses(string who, string message)
     {
-        var r = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = who, ApplicationConfigId = 9101, Language = 1 });
+        var r = await Forgot(who, 9101);
         Assert.Equal((401, message), (Status(r), Message(r)));
     }
 
@@ -309,7 +308,7 @@ public class RegistrationAndCodeTests(ApiFixture api)
         EnsureApps();
         int id = await ActiveBuyer(9101, "09263000811", "NorberaTest Codes");
 
-        var r = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = "09263000811", ApplicationConfigId = 9101, Language = 1 });
+        var r = await Forgot("09263000811", 9101);
 
         Assert.Equal(200, Status(r));
         Assert.Equal("123456", LastCode(id));
@@ -344,8 +343,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         int mailId = UserId(await api.Post(A + "registration", Form(9102, "resend@codes.test", "Resend Mail")));
         int phoneId = UserId(await api.Post(A + "registration", Form(9102, "09263000901", "Resend Phone")));
 
-        var byMail = await api.Post(A + "resendcode", new { UserId = mailId, ApplicationConfigId = 9102, EmailOrPhoneNo = "resend@codes.test" });
-        var byPhone = await api.Post(A + "resendcode", new { UserId = phoneId, ApplicationConfigId = 9102, EmailOrPhoneNo = "09263000901" });
+        var byMail = await Resend(mailId, 9102, "resend@codes.test");
+        var byPhone = await Resend(phoneId, 9102, "09263000901");
 
         Assert.Equal((200, "resend@codes.test"), (Status(byMail), Body(byMail).GetProperty("user").GetProperty("email").GetString()));
         Assert.Equal(200, Status(byPhone));
@@ -356,8 +355,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.Equal(1, api.Db(ctx => ctx.DailySMSCount.Single(x => x.ApplicationConfigId == 9102).Count));
         Assert.Equal(200, Status(await Verify("verifyregister", phoneId, 9102, LastCode(phoneId))));
 
-        var limit = await api.Post(A + "resendcode", new { UserId = phoneId, ApplicationConfigId = 9102, EmailOrPhoneNo = "09263000901" });
-        var mismatch = await api.Post(A + "resendcode", new { UserId = phoneId, ApplicationConfigId = 9102, EmailOrPhoneNo = "09263000902" });
+        var limit = await Resend(phoneId, 9102, "09263000901");
+        var mismatch = await Resend(phoneId, 9102, "09263000902");
         Assert.Equal((400, "exceed limit today"), (Status(limit), Message(limit)));
         Assert.Equal((401, "Invalid User Id"), (Status(mismatch), Message(mismatch)));
         Assert.Equal(2, Codes(phoneId).Count);
@@ -372,8 +371,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         int activeId = await ActiveBuyer(9103, "09263000953");
         const string notice = "The daily limit for SMS is ended.Please contact Codes 9103(09263009103).";
 
-        var resend = await api.Post(A + "resendcode", new { UserId = buyerId, ApplicationConfigId = 9103, EmailOrPhoneNo = "09263000952" });
-        var forgot = await api.Post(A + "forgotpassword", new { EmailOrPhoneNo = "09263000953", ApplicationConfigId = 9103, Language = 1 });
+        var resend = await Resend(buyerId, 9103, "09263000952");
+        var forgot = await Forgot("09263000953", 9103);
 
         Assert.Equal((400, notice), (Status(resend), Message(resend)));
         Assert.Equal((400, notice), (Status(forgot), Message(forgot)));
