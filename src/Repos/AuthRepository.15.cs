@@ -284,7 +284,7 @@ namespace Auth.API.Repos
             TokenResponse tokenResponse = new TokenResponse();
 
             // The user row is read without a null check, so an unknown id fails on the next line.
-            var db_user = _context.User.Where(x => x.Id == userId).FirstOrDefault();
+            var db_user = _context.User.Include(t => t.UserToken).Where(x => x.Id == userId).FirstOrDefault();
 
             userResponse.Id = db_user.Id;
             userResponse.FacebookId = db_user.FacebookId;
@@ -303,6 +303,16 @@ namespace Auth.API.Repos
 
             // The token is issued for the app id passed in, not the one stored on the user row.
             tokenResponse = _Services.GenerateToken(db_user, Const.AuthConst.TOKEN_SECRET, applicationConfigId);
+            if (db_user.UserToken != null)
+            {
+                db_user.UserToken.AccessToken = tokenResponse.AccessToken;
+                db_user.UserToken.RefreshToken = tokenResponse.RefreshToken;
+            }
+            else
+            {
+                db_user.UserToken = _mapper.Map<UserToken>(tokenResponse);
+            }
+            await _context.SaveChangesAsync();
 
             response.StatusCode = 200;
             response.Token = tokenResponse;
@@ -479,13 +489,13 @@ namespace Auth.API.Repos
                 if(user == null)
                 {
                     response.Message = "account not exist";
-                    response.StatusCode = EXTERNAL_LOGIN_RC_ACC_NOT_EXIST;                    
+                    response.StatusCode = StatusCodes.Status401Unauthorized;                    
                     return response;
                 }
                 else if(!(_Services.VerifyPasswordHash(request.Password, user.PasswordHash, user.PasswordSalt)))
                 {
                     response.Message = "wrong password";
-                    response.StatusCode = EXTERNAL_LOGIN_RC_PAS_WRONG;
+                    response.StatusCode = StatusCodes.Status401Unauthorized;
                     return response;
                 }
 

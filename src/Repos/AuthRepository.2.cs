@@ -59,6 +59,9 @@ namespace Auth.API.Repos
                             LoginMethod="google",
                             ApplicationConfigId=request.ApplicationConfigId
                         };
+                        _context.User.Add(user);
+                        //save changes
+                        await _context.SaveChangesAsync();
                         log.Info("GenerateToken user info => "+JsonConvert.SerializeObject(user));
                         TokenResponse tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET,request.ApplicationConfigId);
 
@@ -73,9 +76,6 @@ namespace Auth.API.Repos
                             user.UserToken = _mapper.Map<UserToken>(tokenResponse);
                             log.Info("User == null => token created");
                         }
-                        _context.User.Add(user);
-                        //save changes
-                        await _context.SaveChangesAsync();
                         response.Token = tokenResponse;
                         ImgUrlResponse img = new ImgUrlResponse();
                         img = await _Services.UploadToS3(request.UserImage.UserImageStr, request.UserImage.UserImageStrExtension, AuthConst.AWS_USER_PROFILE, user.Id);
@@ -125,6 +125,9 @@ namespace Auth.API.Repos
                             ApplicationConfigId=request.ApplicationConfigId
 
                         };
+                        _context.User.Add(user);
+                        //save changes
+                        await _context.SaveChangesAsync();
                         TokenResponse tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET,request.ApplicationConfigId);
 
                         if (user.UserToken != null)
@@ -136,9 +139,6 @@ namespace Auth.API.Repos
                         {
                             user.UserToken = _mapper.Map<UserToken>(tokenResponse);
                         }
-                        _context.User.Add(user);
-                        //save changes
-                        await _context.SaveChangesAsync();
                         response.Token = tokenResponse;
                         ImgUrlResponse img = new ImgUrlResponse();
                         img = await _Services.UploadToS3(request.UserImage.UserImageStr, request.UserImage.UserImageStrExtension, AuthConst.AWS_USER_PROFILE, user.Id);
@@ -313,6 +313,7 @@ namespace Auth.API.Repos
                             user.UserToken = _mapper.Map<UserToken>(tokenResponse);
                         }
                         
+                        await _context.SaveChangesAsync();
                         ResponseStatus newMember = await _memberPointServices.SetConfigLevelToNewMember(user.Id,user.UserToken.AccessToken,request.ApplicationConfigId);
                         response.Token = tokenResponse;
                         userResponse.Id = user.Id;

@@ -52,9 +52,8 @@ namespace Auth.API.Repos
                 response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
                 return response;
             }
-            // A wrong password returns without setting StatusCode, so the response carries its
-            // default value.
             if (!_Services.VerifyPasswordHash(request.Password, user.PasswordHash, user.PasswordSalt)) {
+                response.StatusCode = (int)StatusCode.Status401;
                 response.Message = "**စကားဝှက် မှားယွင်းနေပါသည်။ \r\n \r\n သင်ထည့်သွင်းထားသော စကားဝှက် မှားယွင်းနေပါသည်။ \r\n နောက်တစ်ခေါက်ထပ်မံ ကြိုးစားပါ။";
                 response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
                 return response;

@@ -538,9 +538,11 @@ namespace Auth.API.Repos
             response.Message = "success";
             if (userResponse != null)
             {
-                // A second token is generated for the response. It is not written back to
-                // user.UserToken, which keeps the one saved earlier.
+                // A second token is generated for the response and written back to user.UserToken.
                 TokenResponse tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
+                user.UserToken.AccessToken = tokenResponse.AccessToken;
+                user.UserToken.RefreshToken = tokenResponse.RefreshToken;
+                await _context.SaveChangesAsync();
                 response.UserToken = tokenResponse;
             }
 

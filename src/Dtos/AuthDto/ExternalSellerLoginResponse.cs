@@ -11,7 +11,7 @@ namespace Auth.API.Dtos.AuthDto
         public string Message { get; set; }
         public string Name { get; set; }
         public string PhoneNo { get; set; }
-        public int StatusCode { get; set; }
+        public int StatusCode { get; set; } = 200;
         public string Url { get; set; }
     }
 }
