@@ -189,6 +189,7 @@ namespace Auth.API.Repos
                         UserFav addFav = new UserFav
                         {
                             UserId = userID,
+                            ApplicationConfigId = appConfigId,
                             IsFavorited = isFav,
                             CreatedBy = sellerID,
                             CreatedDate = DateTime.Now,

@@ -53,6 +53,8 @@ namespace Auth.API.Repos
                 Occupation = u.Occupation.Name,
                 Url = _context.UserImage.Where(x => x.UserId == u.Id).Select(x=>x.MiniUrl).SingleOrDefault(),
                 FacebookId = u.FacebookId,
+                CityId = u.CityId,
+                TownshipId = u.TownshipId,
                 Address = isZawgyi == true ? Rabbit.Uni2Zg(u.Address) : u.Address,
                 CreatedDate = u.CreatedDate,
                 UpdatedDate = u.UpdatedDate,

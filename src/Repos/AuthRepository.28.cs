@@ -75,10 +75,7 @@ namespace Auth.API.Repos
                     else
                     {
                         sellerResponse.IsActive = false;
-                        // Ago is built from LastActiveDate before it is assigned below, so it uses
-                        // the value the projection left in the DTO rather than the time just
-                        // returned by the service.
-                        sellerResponse.Ago = _Services.GetPrettyDate(Convert.ToDateTime(sellerResponse.LastActiveDate));
+                        sellerResponse.Ago = _Services.GetPrettyDate(dateNow);
                     }
 
                     // This branch only runs when stillActive is non-empty, so the CreatedDate

@@ -460,6 +460,8 @@ namespace Auth.API.Repos
             var user = await _context.User.Where(x => x.Id == userId && x.ApplicationConfigId == applicationConfigId)
                 .Select(u => new GetUserInfoResponse()
                 {
+                    Id = u.Id,
+                    CreatedDate = u.CreatedDate,
                     Name = u.Name,
                     Email = u.Email,
                     FacebookId = u.FacebookId,
