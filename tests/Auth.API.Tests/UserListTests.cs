@@ -5,8 +5,10 @@ using Auth.API.Models;
 namespace Auth.API.Tests;
 
 /// <summary>
-/// Issue 8: user lists, search and seller views. The users live in a dedicated application (App)
-/// so lists and counts are exact; the app-3 role checks use two dedicated customize roles.
+/// Issue 8: user lists, search and seller views. The users live in a dedicated application (App,
+/// its row gives the core stand-in's address) so lists and counts are exact; the app-3 role checks
+/// use role ids no seeded row has (the core stand-in reads them from the token); app 23 orders its
+/// customers by the core service and needs no row.
 /// </summary>
 [Collection("api")]
 public class UserListTests(ApiFixture api)
@@ -52,9 +54,6 @@ public class UserListTests(ApiFixture api)
             api.Db(ctx =>
             {
                 ctx.ApplicationConfig.Add(new ApplicationConfig { Id = App, Name = "Users Test Shop", ApiUrl = "http://127.0.0.1:5100/core/", DailySMSLimitCount = 10 });
-                ctx.ApplicationConfig.Add(new ApplicationConfig { Id = Ordered, Name = "Users Test Ordered Shop", ApiUrl = "http://127.0.0.1:5100/core/", DailySMSLimitCount = 10 });
-                ctx.CustomizeRole.Add(new CustomizeRole { Id = Granted, ApplicationConfigId = 3, Name = "Users Test Viewer", CreatedDate = Noon });
-                ctx.CustomizeRole.Add(new CustomizeRole { Id = Refused, ApplicationConfigId = 3, Name = "Users Test Stranger", CreatedDate = Noon });
                 ctx.User.AddRange(users.Values);
                 ctx.SaveChanges();
                 foreach (var key in new[] { "aye", "bo", "s1" })
