@@ -194,7 +194,6 @@ namespace Auth.API.Repos
                     user.SentCodeCount = user.SentCodeCount.HasValue ? (user.SentCodeCount.Value + 1) : 1;
                     _context.UserVerificationCode.Add(userVerificationCode);
 
-                    user.SentCodeCount = user.SentCodeCount.HasValue ? user.SentCodeCount + 1 : 1;
                     await _context.SaveChangesAsync();
 
                     var smsTemplate = _context.MessageTemplate.Where(a => a.ActionName == "ChangeNumber").SingleOrDefault();
@@ -361,7 +360,7 @@ namespace Auth.API.Repos
 
             response.BackgroundUrl = bgimage.BgImageUrl;
 
-            response.QRCode = Helpers.QRCodeHelper.GenerateQRCode(userId.ToString());
+            response.QRCode = Helpers.QRCodeHelper.GenerateQRCode(useridencodestring);
             
             return response;
         }

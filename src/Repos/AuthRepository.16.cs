@@ -244,7 +244,7 @@ namespace Auth.API.Repos
                             UserId = req.UserID,
                             SpecialDate = i.SpecialDay,
                             Description = i.Description,
-                            ApplicationConfigId = 1,
+                            ApplicationConfigId = AppConfigId,
                             CreatedDate = DateTime.Now,
                             CreatedBy = userId,
                             IsActive = true
