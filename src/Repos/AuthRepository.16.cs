@@ -332,7 +332,7 @@ namespace Auth.API.Repos
 
                     foreach (var item in userBirthday)
                     {
-                        DateTime i = DateTime.Parse(item);
+                        DateTime i = DateTime.ParseExact(item, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         DateTime birthday = new DateTime(today.Year, i.Month, i.Day);
 
                         while (birthday <= to)

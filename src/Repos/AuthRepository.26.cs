@@ -36,7 +36,7 @@ namespace Auth.API.Repos
                                                                 .Select((a) => new AuthDto.Answers()
                                                                 {
                                                                     AnswerID = a.AnswerId,
-                                                                    AnswerDetail = a.AnswerId == 0 ? a.AnswerDetail : _context.UserSurveyAnswer.Where(ans=> ans.QuestionId == x.Id && ans.AnswerId == a.AnswerId)
+                                                                    AnswerDetail = a.AnswerId == 0 ? a.AnswerDetail : _context.UserSurveyAnswer.Where(ans=> ans.QuestionId == a.QuestionId && ans.AnswerId == a.AnswerId)
                                                                                                                                                 .Select(x => x.AnswerDetail)
                                                                                                                                                 .FirstOrDefault()
                                                                 }).ToList()

@@ -466,7 +466,8 @@ namespace Auth.API.Repos
                     GoogleId = u.GoogleId,
                     AppleId = u.AppleId,
                     RegistrationNo = u.UniqueId,
-                    Type = u.UserType.Name
+                    Type = u.UserType.Name,
+                    CreatedDate = u.CreatedDate
                 }).FirstOrDefaultAsync();
             if (user != null)
             {

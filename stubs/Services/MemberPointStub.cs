@@ -1,6 +1,7 @@
 // Stands in for the membership points service (setting Auth.memberPointService): GetMyOwnPoint/,
 // SetConfigLevelToNewMember and GetUnitTypeById, answering from the members it holds. Members are made by
-// SetConfigLevelToNewMember; tests set points with POST /memberpoint/_points {UserId, ApplicationConfigId, TotalPoint}.
+// SetConfigLevelToNewMember; tests set points with POST /memberpoint/_points {UserId, ApplicationConfigId, TotalPoint,
+// ExpiredDate?} (without an ExpiredDate the member's expiry is DateTime's default).
 // Levels and unit types come from seed/memberpoint.json.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
@@ -14,6 +15,7 @@ public static class MemberPointStub
         var seed = J.Seed("memberpoint.json");
         var levels = seed["Levels"].AsArray().OrderBy(l => J.Int(l["MinPoint"])).ToList();
         var points = new ConcurrentDictionary<(int App, int User), int>();
+        var expiries = new ConcurrentDictionary<(int App, int User), DateTime>();
 
         object Member(int appId, int userId, int total)
         {
@@ -26,7 +28,8 @@ public static class MemberPointStub
                 LevelId = J.Int(level["LevelId"]), LevelName = J.Str(level["LevelName"]),
                 MaxPoint = next == null ? total : J.Int(next["MinPoint"]) - 1,
                 NeededPointsforNextLevel = next == null ? 0 : J.Int(next["MinPoint"]) - total,
-                Unit = unit, UnitQty = total
+                Unit = unit, UnitQty = total,
+                ExpiredDate = expiries.TryGetValue((appId, userId), out var expiry) ? expiry : default
             };
         }
 
@@ -58,6 +61,7 @@ public static class MemberPointStub
             var b = await J.Body(req);
             int appId = J.Int(b?["ApplicationConfigId"]), userId = J.Int(b?["UserId"]), total = J.Int(b?["TotalPoint"]);
             points[(appId, userId)] = total;
+            if (DateTime.TryParse(J.Str(b?["ExpiredDate"]), out var expiredDate)) expiries[(appId, userId)] = expiredDate;
             return Results.Json(Member(appId, userId, total));
         });
     }
