@@ -4,7 +4,7 @@ using Auth.API.Models;
 namespace Auth.API.Tests;
 
 /// <summary>Set-up shared by the profile and member card tests: users made through the routes.</summary>
-public static class ProfileUsers
+public static partial class ProfileUsers
 {
     /// <summary>Registers a buyer (or seller) and verifies it with the code the API stored; returns its id and token.</summary>
     public static async Task<(int Id, string Token)> Register(ApiFixture api, string login, int app, bool seller = false)
@@ -20,21 +20,6 @@ public static class ProfileUsers
         var verified = await api.Post("api/Auth/verifyregister", new { UserId = id, ApplicationConfigId = app, Code = code, Language = 1 });
         return (id, verified.GetProperty("body").GetProperty("token").GetProperty("accessToken").GetString());
     }
-
-    /// <summary>App 264, only for these tests (no route creates applications or survey questions): two active questions, one inactive.</summary>
-    public const int App = 264;
-
-    public static void EnsureApp(ApiFixture api) => api.Db(ctx =>
-    {
-        if (ctx.ApplicationConfig.Any(a => a.Id == App)) return 0;
-        ctx.ApplicationConfig.Add(new ApplicationConfig { Id = App, Name = "Profile Test Shop", PhoneNumber = "09264000000", DailySMSLimitCount = 100, ApiUrl = "http://127.0.0.1:5100/core/" });
-        ctx.UserSurveyQuestion.AddRange(new UserSurveyQuestion { Id = 2641, ApplicationConfigId = App, IsActive = true, QuestionDetail = "Which colours do you like?" },
-            new UserSurveyQuestion { Id = 2642, ApplicationConfigId = App, IsActive = true, QuestionDetail = "Anything else?" },
-            new UserSurveyQuestion { Id = 2643, ApplicationConfigId = App, IsActive = false, QuestionDetail = "Old question" });
-        foreach (var (id, text) in new[] { (2641, "Red"), (2642, "Blue"), (2643, "Green") })
-            ctx.UserSurveyAnswer.Add(new UserSurveyAnswer { Id = id, AnswerId = id, QuestionId = 2641, AnswerDetail = text });
-        return ctx.SaveChanges();
-    });
 
     public static User UserRow(ApiFixture api, int id) => api.Db(ctx => ctx.User.Single(u => u.Id == id));
 
