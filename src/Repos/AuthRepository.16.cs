@@ -245,7 +245,7 @@ namespace Auth.API.Repos
                             UserId = req.UserID,
                             SpecialDate = i.SpecialDay,
                             Description = i.Description,
-                            ApplicationConfigId = 1,
+                            ApplicationConfigId = AppConfigId,
                             CreatedDate = DateTime.Now,
                             CreatedBy = userId,
                             IsActive = true
@@ -333,7 +333,7 @@ namespace Auth.API.Repos
 
                     foreach (var item in userBirthday)
                     {
-                        DateTime i = DateTime.Parse(item);
+                        DateTime i = DateTime.ParseExact(item, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         DateTime birthday = new DateTime(today.Year, i.Month, i.Day);
 
                         while (birthday <= to)
