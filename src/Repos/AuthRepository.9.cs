@@ -468,8 +468,7 @@ namespace Auth.API.Repos
                     GoogleId = u.GoogleId,
                     AppleId = u.AppleId,
                     RegistrationNo = u.UniqueId,
-                    Type = u.UserType.Name,
-                    CreatedDate = u.CreatedDate
+                    Type = u.UserType.Name
                 }).FirstOrDefaultAsync();
             if (user != null)
             {
