@@ -658,6 +658,9 @@ namespace Auth.API.Services
             // colour.
             Bitmap newPhoto = new Bitmap(width, height,
                 PixelFormat.Format24bppRgb);
+            // libgdiplus reads back the JPEGs it writes (JFIF density without units) with a
+            // resolution of 0, which SetResolution refuses; such images keep the default.
+            if (imgPhoto.HorizontalResolution > 0 && imgPhoto.VerticalResolution > 0)
             newPhoto.SetResolution(imgPhoto.HorizontalResolution,
                 imgPhoto.VerticalResolution);
 
