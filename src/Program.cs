@@ -71,9 +71,10 @@ using (var scope = app.Services.CreateScope())
 app.UseWhen(http => http.Request.Path.StartsWithSegments("/swagger"), docs => docs.Use(async (http, next) =>
 {
     string header = http.Request.Headers.Authorization;
-    if (header != null && header.StartsWith("Basic "))
+    var bytes = new byte[header?.Length ?? 0];
+    if (header != null && header.StartsWith("Basic ") && Convert.TryFromBase64String(header.Substring(6), bytes, out int length))
     {
-        var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))).Split(':', 2);
+        var credentials = Encoding.UTF8.GetString(bytes, 0, length).Split(':', 2);
         var login = new SwaggerLoginRequest { UserName = credentials[0], Password = credentials.Length > 1 ? credentials[1] : "" };
         if (await http.RequestServices.GetRequiredService<ISwaggerAuthService>().Login(login))
         {

@@ -368,6 +368,7 @@ namespace Auth.API.Repos
         public async Task<EncodeStringToUserIdResponse> EncodeStringToUserId(EncodeStringToUserIdRequest request)
         {
             var useridstring = Helpers.MemberCardToken.DecodeHS256(request.EncodeString);
+            if (useridstring == null) return null;
            
             EncodeStringToUserIdResponse res = JsonConvert.DeserializeObject<EncodeStringToUserIdResponse>(useridstring);
             

@@ -118,12 +118,14 @@ public class MemberCardSurveyTests(ApiFixture api)
         var tampered = good[0] + "." + B64Url(Encoding.UTF8.GetBytes("{\"UserId\":26402}")) + "." + good[2];
         var foreign = Hs256("{\"UserId\":26401}", "some-other-secret");
 
-        foreach (var s in new[] { tampered, foreign, "26401" })
+        foreach (var s in new[] { tampered, foreign })
         {
             var result = await api.Post(A + "EncodeStringToUserId", new { EncodeString = s });
-            Assert.Equal(500, result.Status());
-            Assert.Equal(JsonValueKind.String, result.Body().ValueKind);
+            Assert.Equal(400, result.Status());
+            Assert.Equal("No Result Found!", result.Body().Str("message"));
         }
+        var plain = await api.Post(A + "EncodeStringToUserId", new { EncodeString = "26401" });
+        Assert.Equal(500, plain.Status());
     }
 
     [Fact]

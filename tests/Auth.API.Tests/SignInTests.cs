@@ -326,10 +326,13 @@ public class SignInTests(ApiFixture api)
         var stranger = await Get("swagger/v1/swagger.json", "stranger:docs-password");
         var page = await Get("swagger/index.html", "docs:docs-password");
         var document = await Get("swagger/v1/swagger.json", "docs:docs-password");
+        var garbled = new HttpRequestMessage(HttpMethod.Get, "swagger/index.html");
+        garbled.Headers.TryAddWithoutValidation("Authorization", "Basic !!!notbase64");
+        var notBase64 = await api.Client.SendAsync(garbled);
 
         Assert.Equal(HttpStatusCode.Unauthorized, none.StatusCode);
         Assert.Equal("Basic", none.Headers.WwwAuthenticate.Single().Scheme);
-        Assert.Equal((HttpStatusCode.Unauthorized, HttpStatusCode.Unauthorized), (wrong.StatusCode, stranger.StatusCode));
+        Assert.Equal((HttpStatusCode.Unauthorized, HttpStatusCode.Unauthorized, HttpStatusCode.Unauthorized), (wrong.StatusCode, stranger.StatusCode, notBase64.StatusCode));
         Assert.Equal((HttpStatusCode.OK, HttpStatusCode.OK), (page.StatusCode, document.StatusCode));
         Assert.Contains("swagger-ui", await page.Content.ReadAsStringAsync());
         Assert.Contains("/api/Auth/sellerLogin", await document.Content.ReadAsStringAsync());
