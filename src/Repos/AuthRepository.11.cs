@@ -299,12 +299,16 @@ namespace Auth.API.Repos
             Seed.CreatePasswordHash(request.Password, out passwordHash, out passwordSalt);
 
             string lastUniqueId;
+            int? roleId = null;
+            int? customizeRoleId = null;
+            if (request.RoldId != 0) roleId = request.RoldId;
+            if (request.CustomizeRoleId != 0) customizeRoleId = request.CustomizeRoleId;
             if (isEmail)
             {
                 lastUniqueId = null;
 
                 user = new User { Email = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "email", UniqueId = lastUniqueId
-                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = request.RoldId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
+                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
 
                 var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
 
@@ -341,10 +345,6 @@ namespace Auth.API.Repos
             else
             {
                 lastUniqueId = null;
-                int? roleId = null;
-                int? customizeRoleId = null;
-                if (request.RoldId != 0) roleId = request.RoldId;
-                if (request.CustomizeRoleId != 0) customizeRoleId = request.CustomizeRoleId;
 
                 user = new User { PhoneNo = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "phone", UniqueId = lastUniqueId
                     , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (roleId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };

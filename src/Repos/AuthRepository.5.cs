@@ -170,7 +170,7 @@ namespace Auth.API.Repos
                             string lastUniqueId = null;
                             if (request.ApplicationConfigId == 2)
                             {
-                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2)
+                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
                                 .OrderByDescending(x => x.Id)
                                 .Select(s => s.UniqueId)
                                 .FirstOrDefaultAsync();

@@ -193,12 +193,12 @@ namespace Auth.API.Repos
                     string lastUniqueId = null;
                     if (request.ApplicationConfigId == 2)
                     {
-                        // UniqueId is only assigned for config 2. It is the latest config-2 user's
+                        // UniqueId is only assigned for config 2. It is the latest config-2 buyer's
                         // id, taken by highest Id, plus one and zero-padded to nine digits. For
                         // example, "000000041" becomes "000000042", and no previous value gives
                         // "000000001". int.Parse requires the stored value to be numeric. Two
                         // registrations running at the same time can read the same last value.
-                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
+                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                         lastUniqueId = (!string.IsNullOrEmpty(lastUniqueId)) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                     }
                     user = new User
@@ -350,9 +350,6 @@ namespace Auth.API.Repos
                     string lastUniqueId = null;
                     if (request.ApplicationConfigId == 2)
                     {
-                        // Unlike the e-mail branch, the phone branch only looks at type-3 users
-                        // when finding the last UniqueId. The two branches can therefore pick
-                        // different predecessors.
                         lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                         lastUniqueId = (!string.IsNullOrEmpty(lastUniqueId)) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                     }

@@ -98,7 +98,7 @@ namespace Auth.API.Repos
                 string lastUniqueId = null;
                 if (request.ApplicationConfigId == 2)
                 {
-                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2)
+                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
                         .OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                     lastUniqueId = !string.IsNullOrEmpty(lastUniqueId) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : 1.ToString().PadLeft(9, '0');
                 }

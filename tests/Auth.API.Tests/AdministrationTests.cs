@@ -92,10 +92,10 @@ public class AdministrationTests(ApiFixture api)
         int admin = UserId("admin@shop1.local");
         var user = Body(await CreateUser("09266000001", 9203, customizeRoleId: 3)).GetProperty("user");
         Assert.Equal(("09266000001", "secret1"), (Str(user, "phoneNo"), Str(user, "password")));
-        Assert.Equal("clerk@admin.test", Str(Body(await CreateUser("clerk@admin.test", 9203)).GetProperty("user"), "email"));
+        Assert.Equal("clerk@admin.test", Str(Body(await CreateUser("clerk@admin.test", 9203, customizeRoleId: 3)).GetProperty("user"), "email"));
 
         var users = api.Db(c => c.User.Where(u => u.ApplicationConfigId == 9203).OrderBy(u => u.Id).ToList());
-        Assert.Equal(new[] { ("09266000001", "phone", (int?)3), (null, "email", null) }, users.Select(u => (u.PhoneNo, u.LoginMethod, u.CustomizeRoleId)));
+        Assert.Equal(new[] { ("09266000001", "phone", (int?)3), (null, "email", 3) }, users.Select(u => (u.PhoneNo, u.LoginMethod, u.CustomizeRoleId)));
         Assert.All(users, u => Assert.Equal((2, 1, admin, true), (u.UserTypeId, u.RoleId.Value, u.CreatedBy, u.IsActive)));
         Assert.Equal(2, api.Db(c => c.UserVerificationCode.Count(v => v.UserId == users[0].Id || v.UserId == users[1].Id)));
 

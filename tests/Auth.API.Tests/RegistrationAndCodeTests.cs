@@ -121,13 +121,19 @@ public class RegistrationAndCodeTests(ApiFixture api)
     public async Task Registration_gives_app_2_buyers_consecutive_registration_numbers()
     {
         var first = await api.Post(A + "registration", Form(2, "09263000201", "Numbered One"));
+        // A seller's registration number is its login name: the buyers' numbers skip it.
+        Assert.Equal(200, Status(await api.Post(A + "registrationseller", Form(2, "09263000202", "Numbered Seller", loginName: "codes-numbered"))));
         var second = await api.Post(A + "registration", Form(2, "reg2@codes.test", "Numbered Two"));
+        var mailSeller = await api.Post(A + "registrationseller", Form(2, "seller2@codes.test", "Numbered Mail Seller"));
+        var third = await api.Post(A + "registration_V2", Form(2, "reg3@codes.test", "Numbered Three"));
 
-        Assert.Equal(200, Status(second));
+        Assert.Equal((200, 200, 200), (Status(second), Status(mailSeller), Status(third)));
         var one = StoredUser(UserId(first)).UniqueId;
         var two = StoredUser(UserId(second)).UniqueId;
         Assert.Matches("^[0-9]{9}$", one);
         Assert.Equal((int.Parse(one) + 1).ToString().PadLeft(9, '0'), two);
+        var next = (int.Parse(two) + 1).ToString().PadLeft(9, '0');
+        Assert.Equal((next, next), (StoredUser(UserId(mailSeller)).UniqueId, StoredUser(UserId(third)).UniqueId));
     }
 
     [Fact]
