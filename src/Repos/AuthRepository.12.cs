@@ -328,9 +328,7 @@ namespace Auth.API.Repos
                         // Days since Monday: on a Wednesday (2 - 0 + 7) % 7 = 2; on a Sunday (7 +
                         // (0 - 1)) % 7 = 6.
                         int days = (7 + (day - DayOfWeek.Monday)) % 7;
-                        // Uses the current time, so startOfWeek keeps today's time of day rather
-                        // than midnight.
-                        DateTime startOfWeek = DateTime.Now.AddDays(-days);
+                        DateTime startOfWeek = DateTime.Today.AddDays(-days);
                         DateTime endOfWeek = startOfWeek.AddDays(6);
 
                         int currentWeekCount = users.Where(u => u.CreatedDate >= startOfWeek && u.CreatedDate < endOfWeek).Count();

@@ -63,7 +63,7 @@ namespace Auth.API.Repos
             // UserCount; the order of the list is set further down. UserCount here is the total
             // before any name, id or phone filter.
             if (!OrderUserByLastActiveUsedProductId.Contains(request.ApplicationConfigId)) {
-                AuthDto.OrderUserByLastActiveRequest orRequest = new AuthDto.OrderUserByLastActiveRequest { PageSize = request.PageSize, PageNumber = request.PageNumber, Users = users.Select(x => new AuthDto.OrderUserByLastActiveUser { UserId = x.Id }).ToList() };
+                AuthDto.OrderUserByLastActiveRequest orRequest = new AuthDto.OrderUserByLastActiveRequest { Users = users.Select(x => new AuthDto.OrderUserByLastActiveUser { UserId = x.Id }).ToList() };
                 var order = await _otherAppServices.OrderUserByLastActive(orRequest, token, request.ApplicationConfigId);
 
                 foreach (var item in order) {
@@ -98,7 +98,7 @@ namespace Auth.API.Repos
                     users = users.Where(x => x.Id == request.UserId).ToList();
                 }
                 else if (!String.IsNullOrEmpty(request.PhoneNo)) {
-                    users = users.Where(x => x.PhoneNo.Replace("-","") == request.PhoneNo.Replace("-","")).ToList();
+                    users = users.Where(x => x.PhoneNo != null && x.PhoneNo.Replace("-","") == request.PhoneNo.Replace("-","")).ToList();
                 }
                 else if (users.Count() > 0 && OrderUserByLastActiveUsedProductId.Contains(request.ApplicationConfigId)) {
                     IsOrderUserByLastActiveList = true;

@@ -34,12 +34,12 @@ namespace Auth.API.Repos
 
                 var FavoriteduserIds = await _context.UserFav.Where(x => x.IsActive == true && x.IsFavorited == true && x.ApplicationConfigId == appConfigId).Select(x => x.UserId).ToListAsync();
 
-                total = await _context.User.Where(x => x.IsActive == true
+                total = await _context.User.Where(x => x.IsActive == true && x.ApplicationConfigId == appConfigId
                   && (req.UsersFilter.Name == null ? true : x.Name.Contains(req.UsersFilter.Name))
                   && (req.UsersFilter.IsFavorite == false ? true : FavoriteduserIds.Contains(x.Id))
                   && (req.UsersFilter.SurveyDate == null ? true : x.CreatedDate == req.UsersFilter.SurveyDate)).CountAsync();
 
-                var ids = _context.User.Where(x => x.IsActive == true
+                var ids = _context.User.Where(x => x.IsActive == true && x.ApplicationConfigId == appConfigId
                   && (req.UsersFilter.Name == null ? true : x.Name.Contains(req.UsersFilter.Name))
                   && (req.UsersFilter.IsFavorite == false ? true : FavoriteduserIds.Contains(x.Id))
                   && (req.UsersFilter.SurveyDate == null ? true : x.CreatedDate == req.UsersFilter.SurveyDate));

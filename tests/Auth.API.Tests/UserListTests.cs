@@ -51,6 +51,7 @@ public class UserListTests(ApiFixture api)
                 ["o1"] = U("Users Test Order One", 3, "09265000041", app: Ordered),
                 ["o2"] = U("Users Test Order Two", 3, "09265000042", app: Ordered),
             };
+            users["cho"].PhoneNo = null;   // signed up by e-mail
             api.Db(ctx =>
             {
                 ctx.ApplicationConfig.Add(new ApplicationConfig { Id = App, Name = "Users Test Shop", ApiUrl = "http://127.0.0.1:5100/core/", DailySMSLimitCount = 10 });
@@ -124,8 +125,12 @@ public class UserListTests(ApiFixture api)
         // Every buyer, active or not, but no tester account unless the caller is one.
         Assert.Equal(new[] { "Users Test Aye", "Users Test Bo", "Users Test Cho", "Users Test Daw" }, Sorted(Body(await List(""))));
         Assert.Contains("norberatest Users", Col(Body(await List("", "tester"))));
-        var page = Body(await Get($"GetCustomerList?ApplicationConfigId={App}&PageNumber=2&PageSize=3", "s1"));
-        Assert.Single(page.EnumerateArray());
+        // Unfiltered pages follow the last-active order of all the buyers: each buyer once.
+        await LastActive(u["daw"], DateTime.Now.AddHours(-3));
+        await LastActive(u["bo"], DateTime.Now.AddHours(-1));
+        var pages = new List<string>();
+        foreach (var n in new[] { 1, 2 }) pages.AddRange(Col(Body(await Get($"GetCustomerList?ApplicationConfigId={App}&PageNumber={n}&PageSize=2", "s1"))));
+        Assert.Equal(new[] { "Users Test Bo", "Users Test Daw", "Users Test Aye", "Users Test Cho" }, pages);
 
         var byName = Body(await List("Name=users%20test%20b"));
         Assert.Equal(("Users Test Bo", 1), (Str(byName[0], "name"), byName[0].GetProperty("userCount").GetInt32()));
@@ -167,6 +172,17 @@ public class UserListTests(ApiFixture api)
         Assert.Equal(Today, stable.GetProperty("fromDate").GetDateTime());
         var up = await ByDate(1, "tester");  // the tester account joined today too
         Assert.Equal((2, "Up", 100), (up.GetProperty("customerCount").GetInt32(), Str(up, "percentStatus"), up.GetProperty("percent").GetInt32()));
+
+        // This week starts on Monday at midnight: a buyer (of an app of its own) who joined a second later counts.
+        var monday = Today.AddDays(-((7 + (Today.DayOfWeek - DayOfWeek.Monday)) % 7));
+        api.Db(c =>
+        {
+            c.ApplicationConfig.Add(new ApplicationConfig { Id = 8267, Name = "Users Test Week", DailySMSLimitCount = 10 });
+            c.User.Add(new User { Name = "Users Test Monday", UserTypeId = 3, ApplicationConfigId = 8267, IsActive = true, CreatedDate = monday.AddSeconds(1) });
+            return c.SaveChanges();
+        });
+        var week = Body(await api.Post("api/Auth/GetBuyerDependOnDate", new { AppConfigId = 8267, Choose = 2 }, api.TokenFor((await Users())["s1"])));
+        Assert.Equal((1, monday), (week.GetProperty("customerCount").GetInt32(), week.GetProperty("fromDate").GetDateTime()));
     }
 
     [Fact]
@@ -315,10 +331,10 @@ public class UserListTests(ApiFixture api)
 
         async Task<JsonElement> List(string query, string who = "s1") => await Get("GetUsers?PageNumber=1&PageSize=3&UsersFilter.Name=Users%20Test" + query, who);
         var byName = Body(await List("&OrderBy=4"));
-        Assert.Equal(new[] { "Users Test Viewer", "Users Test Stranger", "Users Test Seller Two" }, Col(byName.GetProperty("users"), "userName"));
-        Assert.Equal((10, 3, 1), (byName.GetProperty("totalItems").GetInt32(), byName.GetProperty("pageItems").GetInt32(), byName.GetProperty("pageNumber").GetInt32()));
+        Assert.Equal(new[] { "Users Test Seller Two", "Users Test Seller One", "Users Test Daw" }, Col(byName.GetProperty("users"), "userName"));
+        Assert.Equal((5, 3, 1), (byName.GetProperty("totalItems").GetInt32(), byName.GetProperty("pageItems").GetInt32(), byName.GetProperty("pageNumber").GetInt32()));
         Assert.Equal("Users Test Daw", Col(Body(await List("&OrderBy=1")).GetProperty("users"), "userName")[0]);
-        Assert.Equal(10, Body(await List("&OrderBy=0")).GetProperty("pageItems").GetInt32());   // no known order: no paging
+        Assert.Equal(5, Body(await List("&OrderBy=0")).GetProperty("pageItems").GetInt32());   // no known order: no paging
         var favourites = Body(await List("&OrderBy=2&UsersFilter.IsFavorite=true")).GetProperty("users");
         Assert.Equal(("Users Test Bo", true), (Str(favourites.EnumerateArray().Single(), "userName"), favourites[0].GetProperty("isFavorite").GetBoolean()));
         Assert.Equal(new[] { "Users Test Daw" }, Col(Body(await List("&OrderBy=1&UsersFilter.SurveyDate=2024-03-05T10:00:00")).GetProperty("users"), "userName"));
