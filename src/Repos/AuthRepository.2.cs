@@ -39,7 +39,7 @@ namespace Auth.API.Repos
                 {
                     
                     if (isEmail){
-                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.GoogleId == request.GoogleId && x.Email==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
+                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.Email==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
                         if(user!=null)
                         {
                             response.Message = "ယခု အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။ \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
@@ -100,10 +100,11 @@ namespace Auth.API.Repos
                         userResponse.TownshipId = user.TownshipId;
                         userResponse.Address = user.Address;
                         userResponse.PhoneNo = "";
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                     else{
-                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.GoogleId == request.GoogleId && x.PhoneNo==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
+                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.PhoneNo==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
 
                         if(user!=null)
                         {
@@ -164,6 +165,7 @@ namespace Auth.API.Repos
                         userResponse.Address = user.Address;
                         userResponse.Email = user.Email;
 
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                 }
@@ -277,7 +279,7 @@ namespace Auth.API.Repos
                         }
                     }                    
                     if (isEmail){
-                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.AppleId == request.AppleId && x.Email==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
+                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.Email==request.EmailOrPhoneNo && x.IsActive == true  && x.ApplicationConfigId==request.ApplicationConfigId);
                         if(user!=null)
                         {
                             response.Message = "ယခု အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။ \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
@@ -327,6 +329,7 @@ namespace Auth.API.Repos
                         userResponse.TownshipId = user.TownshipId;
                         userResponse.Address = user.Address;
                         userResponse.PhoneNo = "";
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                     else{
@@ -393,6 +396,7 @@ namespace Auth.API.Repos
                         userResponse.Address = user.Address;
                         userResponse.Email = user.Email;
 
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                 }

@@ -226,7 +226,7 @@ namespace Auth.API.Repos
                 {
                     if (isEmail)
                     {
-                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.FacebookId == request.FacebookId && x.Email == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId);
+                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.Email == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId);
                         if (user != null) {
                             response.Message = "ယခု အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။ \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
                             response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -315,11 +315,12 @@ namespace Auth.API.Repos
                         userResponse.Address = user.Address;
                         userResponse.PhoneNo = "";
 
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                     else
                     {
-                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.FacebookId == request.FacebookId && x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId);
+                        user = await _context.User.Include(t=>t.UserToken).FirstOrDefaultAsync(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId);
                         if (user != null) {
                             response.Message = "ယခု ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။\r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
                             response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -403,6 +404,7 @@ namespace Auth.API.Repos
                         userResponse.TownshipId = user.TownshipId;
                         userResponse.Address = user.Address;
                         userResponse.Email = user.Email;
+                        response.StatusCode = 200;
                         response.User = userResponse;
                     }
                 }

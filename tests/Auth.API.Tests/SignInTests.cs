@@ -182,6 +182,7 @@ public class SignInTests(ApiFixture api)
         Assert.Equal((200, 200), (Status(byMail), Status(byPhone)));
         foreach (var (result, id, loginId) in new[] { (byMail, mail, mailId), (byPhone, phone, phoneId) })
         {
+            Assert.Equal(200, Body(result).GetProperty("statusCode").GetInt32());
             int userId = Body(result).GetProperty("user").GetProperty("id").GetInt32();
             var user = api.Db(c => c.User.Single(x => x.Id == userId));
             Assert.Equal((kind, 3, 3, true), (user.LoginMethod, user.UserTypeId, user.ApplicationConfigId, user.IsActive));
@@ -201,6 +202,13 @@ public class SignInTests(ApiFixture api)
         int mailUserId = Body(byMail).GetProperty("user").GetProperty("id").GetInt32();
         int phoneUserId = Body(byPhone).GetProperty("user").GetProperty("id").GetInt32();
         Assert.Equal(kind == "google" ? 0 : 1, api.Db(c => c.UserPhoneVerify.Count(x => x.UserId == phoneUserId)));
+
+        // Another account of this kind with a registered e-mail (and, but for Apple, phone) makes no second user.
+        var sameMail = await api.Post("api/Auth/" + route, Request(mail, mailId + "-2", "Same " + kind));
+        Assert.StartsWith("ယခု အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။", Body(sameMail).GetProperty("message").GetString());
+        if (kind != "apple")
+            await api.Post("api/Auth/" + route, Request(phone, phoneId + "-2", "Same " + kind));
+        Assert.Equal((1, 1), (api.Db(c => c.User.Count(x => x.Email == mail)), api.Db(c => c.User.Count(x => x.PhoneNo == phone))));
 
         var returning = await api.Post("api/Auth/" + route, Request(mail, mailId, null));
 
