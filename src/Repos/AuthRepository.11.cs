@@ -142,6 +142,12 @@ namespace Auth.API.Repos
             }
             else
             {
+                // The code goes to the seller's phone; verifycode hands out the tokens for it.
+                var smsTemplate = _context.MessageTemplate.Where(a => a.ActionName == "ResetPassword").SingleOrDefault();
+                ApplicationConfig appConfig = _context.ApplicationConfig.Where(x => x.Id == user.ApplicationConfigId).FirstOrDefault();
+                string msg = smsTemplate.Message.Replace("{ProjectName}", appConfig.Name).Replace("{accessCode}", code).Replace("{clientphone}", appConfig.PhoneNumber);
+                await _Services.SendSMSMessage(user.PhoneNo, msg, user.Id, user.ApplicationConfigId);
+
                 userResponse.Id = user.Id;
                 userResponse.FacebookId = user.FacebookId;
                 userResponse.PhoneNo = user.PhoneNo;
@@ -154,7 +160,6 @@ namespace Auth.API.Repos
                 userResponse.Email = "";
             }
 
-            response.Token = tokenResponse;
             response.User = userResponse;
 
             response.StatusCode = 200;

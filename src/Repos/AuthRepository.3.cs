@@ -255,7 +255,7 @@ namespace Auth.API.Repos
                         }
                         else
                         {
-                            code = "123456";
+                            code = _Services.GetRandonNumberFor6Digit();
                         }
                     }
                     #endregion
@@ -323,7 +323,6 @@ namespace Auth.API.Repos
 
 
 
-                    response.Token = _tokenResponse;
                     response.User = userResponse;
                     response.StatusCode = 200;
                     return response;
@@ -450,7 +449,7 @@ namespace Auth.API.Repos
                 }
                 else
                 {
-                    code = "123456";
+                    code = _Services.GetRandonNumberFor6Digit();
                 }
             }
 

@@ -63,6 +63,18 @@ namespace Auth.API.Repos
                 return response;
             }
 
+            // The tokens are handed out only here, once the code is right.
+            var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
+            if (user.UserToken != null)
+            {
+                user.UserToken.AccessToken = tokenResponse.AccessToken;
+                user.UserToken.RefreshToken = tokenResponse.RefreshToken;
+            }
+            else
+            {
+                user.UserToken = _mapper.Map<UserToken>(tokenResponse);
+            }
+
             if (applicationConfigIdsForOTPAccess.Contains(request.ApplicationConfigId))
             {
                 var diff = DateTime.Now.Subtract(userVerificationCode.CreatedDate);
@@ -122,6 +134,7 @@ namespace Auth.API.Repos
 
 
                 response.StatusCode = 200;
+                response.Token = tokenResponse;
                 response.User = userResponse;
                 response.Message = "Success";
                 return response;
@@ -161,6 +174,7 @@ namespace Auth.API.Repos
 
 
                 response.StatusCode = 200;
+                response.Token = tokenResponse;
                 response.User = userResponse;
                 response.Message = "Success";
                 return response;

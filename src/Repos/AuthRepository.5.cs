@@ -235,6 +235,7 @@ namespace Auth.API.Repos
                                             // image, and that exception reaches the outer catch
                                             // after the user row is already saved.
                                             await file.CopyToAsync(memoryStream);
+                                            memoryStream.Position = 0;
                                             System.IO.MemoryStream memoryStream2 = new System.IO.MemoryStream();
                                             System.IO.MemoryStream memoryStreamForMini = new System.IO.MemoryStream();
                                             System.IO.MemoryStream memoryStreamForThumbnail = new System.IO.MemoryStream();
@@ -388,6 +389,7 @@ namespace Auth.API.Repos
                                         // reaches the outer catch after the user row is already
                                         // saved.
                                         await file.CopyToAsync(memoryStream);
+                                        memoryStream.Position = 0;
                                         System.IO.MemoryStream memoryStream2 = new System.IO.MemoryStream();
                                         System.IO.MemoryStream memoryStreamForMini = new System.IO.MemoryStream();
                                         System.IO.MemoryStream memoryStreamForThumbnail = new System.IO.MemoryStream();

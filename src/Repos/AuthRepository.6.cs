@@ -89,14 +89,14 @@ namespace Auth.API.Repos
             }
             else
             {
-                // A separate Email field takes precedence over EmailOrPhoneNo for validation. The
-                // duplicate lookup below still matches on EmailOrPhoneNo.
+                // A separate Email field takes precedence over EmailOrPhoneNo, for validation, for
+                // the duplicate lookup below and for the stored e-mail.
                 isEmail = request.Email != null ? _Services.ValidateEmail(request.Email) : _Services.ValidateEmail(request.EmailOrPhoneNo);
                 if (isEmail)
                 {
                     // For e-mail, only active accounts created with the "email" login method in
                     // the same config count as duplicates.
-                    user = await _context.User.FirstOrDefaultAsync(x => x.Email == request.EmailOrPhoneNo
+                    user = await _context.User.FirstOrDefaultAsync(x => x.Email == (request.Email != null ? request.Email : request.EmailOrPhoneNo)
                                                                 && x.IsActive == true
                                                                 && x.LoginMethod == "email"
                                                                 && x.ApplicationConfigId == request.ApplicationConfigId);
@@ -182,6 +182,8 @@ namespace Auth.API.Repos
             // happen only for configs other than 1.
             if (request.ApplicationConfigId != 1)
             {
+                // A failed image upload rolls the new account back, so the user can register again.
+                using var transaction = await _context.Database.BeginTransactionAsync();
                 var file = request.File;
                 byte[] passwordHash;
                 byte[] passwordSalt;
@@ -265,8 +267,9 @@ namespace Auth.API.Repos
                                 {
                                     // The upload is buffered in memory so that System.Drawing can
                                     // decode it. A file that is not an image makes FromStream
-                                    // throw, after the user has already been saved.
+                                    // throw, and the new user is rolled back.
                                     await file.CopyToAsync(memoryStream);
+                                    memoryStream.Position = 0;
                                     MemoryStream memoryStream2 = new MemoryStream();
                                     MemoryStream memoryStreamForMini = new MemoryStream();
                                     MemoryStream memoryStreamForThumbnail = new MemoryStream();
@@ -415,6 +418,7 @@ namespace Auth.API.Repos
                                 using (var memoryStream = new MemoryStream())
                                 {
                                     await file.CopyToAsync(memoryStream);
+                                    memoryStream.Position = 0;
                                     MemoryStream memoryStream2 = new MemoryStream();
                                     MemoryStream memoryStreamForMini = new MemoryStream();
                                     MemoryStream memoryStreamForThumbnail = new MemoryStream();
@@ -483,6 +487,7 @@ namespace Auth.API.Repos
                         await _context.SaveChangesAsync();
                     }
                 } //end new user with image upload
+                await transaction.CommitAsync();
 
                 // set default level to member when new member register
                 ResponseStatus newMember = await _memberPointServices.SetConfigLevelToNewMember(user.Id, user.UserToken.AccessToken, request.ApplicationConfigId);
@@ -521,7 +526,7 @@ namespace Auth.API.Repos
             }
 
             // The activity log entry is written with the caller's token, not the new user's token.
-            if (quickcreateBuyer == true)
+            if (quickcreateBuyer == true && user != null)
             {
                 AddOnlineActivitylogRequest req = new AddOnlineActivitylogRequest()
                 {

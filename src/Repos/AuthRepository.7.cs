@@ -146,6 +146,7 @@ namespace Auth.API.Repos
                             {
 
                                 await file.CopyToAsync(memoryStream);
+                                memoryStream.Position = 0;
                                 MemoryStream memoryStreamForImg = new MemoryStream();
                                 MemoryStream memoryStreamForMini = new MemoryStream();
                                 MemoryStream memoryStreamForThumbnail = new MemoryStream();
@@ -282,6 +283,7 @@ namespace Auth.API.Repos
                             {
 
                                 await file.CopyToAsync(memoryStream);
+                                memoryStream.Position = 0;
                                 MemoryStream memoryStreamForImg = new MemoryStream();
                                 MemoryStream memoryStreamForMini = new MemoryStream();
                                 MemoryStream memoryStreamForThumbnail = new MemoryStream();

@@ -248,7 +248,7 @@ namespace Auth.API.Repos
                 return response;
             }
 
-            string code = "123456";
+            string code = _Services.GetRandonNumberFor6Digit();
             UserVerificationCode userVerificationCode = new UserVerificationCode
             {
                 UserId = user.Id,
@@ -260,7 +260,7 @@ namespace Auth.API.Repos
             user.SentCodeCount = user.SentCodeCount == null ? 1 : user.SentCodeCount + 1;
             _context.UserVerificationCode.Add(userVerificationCode);
             await _context.SaveChangesAsync();
-            if (user.LoginMethod == "email")
+            if (user.LoginMethod == "email" || string.IsNullOrEmpty(user.PhoneNo))
             {
                 var emailTemplate = await _context.EmailTemplate.Where(a => a.ActionName == "ChangeAddress").SingleOrDefaultAsync();
                 emailTemplate.Body = emailTemplate.Body.Replace("{accessCode}", code);
@@ -281,6 +281,8 @@ namespace Auth.API.Repos
             else
             {
                 var smsTemplate = _context.MessageTemplate.Where(a => a.ActionName == "ChangeAddress").SingleOrDefault();
+                ApplicationConfig appConfig = _context.ApplicationConfig.Where(x => x.Id == request.ApplicationConfigId).FirstOrDefault();
+                await _Services.SendSMSMessage(user.PhoneNo, smsTemplate.Message.Replace("{ProjectName}", appConfig.Name).Replace("{accessCode}", code).Replace("{clientphone}", appConfig.PhoneNumber), user.Id, request.ApplicationConfigId);
                 userResponse.Id = user.Id;
                 userResponse.FacebookId = user.FacebookId;
                 userResponse.PhoneNo = user.PhoneNo;
@@ -384,6 +386,12 @@ namespace Auth.API.Repos
             User user = await _context.User
                 .Include(t => t.UserToken)
                 .FirstOrDefaultAsync(x => x.Id == request.UserId && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId);
+            if (user == null)
+            {
+                response.StatusCode = 401;
+                response.Message = "Invalid UserId.";
+                return response;
+            }
 
             bool isEmail = false;
             var digitsOnly = request.EmailOrPhoneNo.All(char.IsDigit);
@@ -426,7 +434,7 @@ namespace Auth.API.Repos
 
                 }
 
-                string code = "123456";
+                string code = _Services.GetRandonNumberFor6Digit();
                 UserVerificationCode userVerificationCode = new UserVerificationCode
                 {
                     UserId = user.Id,
@@ -437,7 +445,12 @@ namespace Auth.API.Repos
 
                 user.SentCodeCount = user.SentCodeCount == null ? 1 : user.SentCodeCount + 1;
                 _context.UserVerificationCode.Add(userVerificationCode);
+                // The new number waits unverified; verifychangedphonenumber takes the code for it alone.
+                _context.UserPhoneVerify.Add(new UserPhoneVerify { UserId = user.Id, PhoneNo = request.EmailOrPhoneNo, IsVerified = false, CreatedBy = user.Id, CreatedDate = DateTime.Now });
                 await _context.SaveChangesAsync();
+                var smsTemplate = _context.MessageTemplate.Where(a => a.ActionName == "ChangeNumber").SingleOrDefault();
+                ApplicationConfig appConfig = _context.ApplicationConfig.Where(x => x.Id == request.ApplicationConfigId).FirstOrDefault();
+                await _Services.SendSMSMessage(request.EmailOrPhoneNo, smsTemplate.Message.Replace("{ProjectName}", appConfig.Name).Replace("{accessCode}", code).Replace("{clientphone}", appConfig.PhoneNumber), user.Id, request.ApplicationConfigId);
 
                 userResponse.Id = user.Id;
                 userResponse.FacebookId = user.FacebookId;

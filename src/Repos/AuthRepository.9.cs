@@ -39,8 +39,10 @@ namespace Auth.API.Repos
             var userVerificationCode = await _context.UserVerificationCode
                .Where(a => a.UserId == userId)
                .OrderByDescending(x => x.Id).FirstOrDefaultAsync();
+            // The code holds only for the number changephonenumber sent it to, while that number waits unverified.
+            var pendingPhone = await _context.UserPhoneVerify.Where(x => x.UserId == userId).OrderByDescending(x => x.Id).FirstOrDefaultAsync();
 
-            if (userVerificationCode == null || userVerificationCode.Code != request.Code)
+            if (userVerificationCode == null || userVerificationCode.Code != request.Code || pendingPhone == null || pendingPhone.IsVerified || pendingPhone.PhoneNo != request.EmailOrPhoneNo)
             {
                 response.StatusCode = 401;
                 response.Message = "ထည့်သွင်းသည့် OTP မှာ မှားယွင်းနေပါသည်။";

@@ -34,6 +34,8 @@ public class ProfileTests(ApiFixture api)
 {
     private const string A = "api/Auth/";
 
+    private string LastCode(int userId) => api.Db(ctx => ctx.UserVerificationCode.Where(c => c.UserId == userId).OrderByDescending(c => c.Id).First().Code);
+
     private static byte[] Png()
     {
         using var bmp = new System.Drawing.Bitmap(40, 30);
@@ -108,7 +110,7 @@ public class ProfileTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task ChangeUserAddress_mails_a_code_and_the_verify_stores_the_address_only_for_that_code()
+    public async Task ChangeUserAddress_sends_a_new_code_by_mail_or_sms_and_the_verify_stores_the_address_only_for_that_code()
     {
         const string mail = "address@profile.test";
         var (id, token) = await ProfileUsers.Register(api, mail, 3);
@@ -119,14 +121,19 @@ public class ProfileTests(ApiFixture api)
         Assert.Equal("12 New Road", change.Body().GetProperty("user").Str("address"));
         var sent = (await api.Kept("mail")).EnumerateArray().Last(m => m.GetProperty("To")[0].GetString() == mail);
         Assert.Contains("Hello Profile " + mail, sent.Str("Body"));
-        Assert.Contains("123456", sent.Str("Body"));
+        var code = LastCode(id);
+        Assert.NotEqual("123456", code);
+        Assert.Contains(code, sent.Str("Body"));
         Assert.Equal(sentBefore + 1, ProfileUsers.UserRow(api, id).SentCodeCount);
+        var (phoneId, phoneToken) = await ProfileUsers.Register(api, "09264000150", 3);
+        await api.Post(A + "changeuseraddress", new { UserId = phoneId, ApplicationConfigId = 3, Address = "14 New Road", CityId = 260, TownId = 29 }, phoneToken);
+        Assert.Contains(LastCode(phoneId), (await api.Kept("sms")).EnumerateArray().Last(m => m.Str("To") == "959264000150").Str("Message"));
 
         var wrong = await api.Post(A + "changeuseraddressverify", new { UserId = id, ApplicationConfigId = 3, Address = "12 New Road", CityId = 260, TownshipId = 29, Code = "000000" }, token);
         Assert.Equal(401, wrong.Status());
         Assert.Null(ProfileUsers.UserRow(api, id).Address);
 
-        var verified = await api.Post(A + "changeuseraddressverify", new { UserId = id, ApplicationConfigId = 3, Address = "12 New Road", CityId = 260, TownshipId = 29, Code = "123456" }, token);
+        var verified = await api.Post(A + "changeuseraddressverify", new { UserId = id, ApplicationConfigId = 3, Address = "12 New Road", CityId = 260, TownshipId = 29, Code = code }, token);
         Assert.Equal(200, verified.Body().Int("statusCode"));
         Assert.False(string.IsNullOrEmpty(verified.Body().GetProperty("token").Str("accessToken")));
         var user = ProfileUsers.UserRow(api, id);
@@ -134,19 +141,28 @@ public class ProfileTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task ChangePhoneNumber_then_verify_stores_the_new_number_and_marks_it_verified()
+    public async Task ChangePhoneNumber_texts_a_code_to_the_new_number_and_verify_stores_that_number_only_and_marks_it_verified()
     {
         var (id, token) = await ProfileUsers.Register(api, "09264000104", 3);
+        var unknownUser = await api.Post(A + "changephonenumber", new { UserId = 0, ApplicationConfigId = 3, EmailOrPhoneNo = "09264000151", Language = 1 }, token);
+        Assert.Equal(401, unknownUser.Status());
 
         var change = await api.Post(A + "changephonenumber", new { UserId = id, ApplicationConfigId = 3, EmailOrPhoneNo = "09264000114", Language = 1 }, token);
         Assert.Equal("09264000114", change.Body().GetProperty("user").Str("phoneNo"));
         Assert.Equal("09264000104", ProfileUsers.UserRow(api, id).PhoneNo);
+        var code = LastCode(id);
+        Assert.NotEqual("123456", code);
+        Assert.Equal($"Your code to change the phone number is {code}.", (await api.Kept("sms")).EnumerateArray().Last(m => m.Str("To") == "959264000114").Str("Message"));
 
         var wrong = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000114", Code = "654321" }, token);
         Assert.Equal(401, wrong.Status());
-        var verified = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000114", Code = "123456" }, token);
+        var otherNumber = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000124", Code = code }, token);
+        Assert.Equal(401, otherNumber.Status());
+        var verified = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000114", Code = code }, token);
+        var again = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000124", Code = code }, token);
 
         Assert.Equal(200, verified.Body().Int("statusCode"));
+        Assert.Equal(401, again.Status());
         var user = ProfileUsers.UserRow(api, id);
         Assert.Equal(("09264000114", "phone"), (user.PhoneNo, user.LoginMethod));
         Assert.True(api.Db(ctx => ctx.UserPhoneVerify.Any(v => v.UserId == id && v.PhoneNo == "09264000114" && v.IsVerified)));

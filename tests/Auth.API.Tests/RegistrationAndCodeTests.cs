@@ -5,8 +5,8 @@ namespace Auth.API.Tests;
 
 /// <summary>
 /// Registration, verification codes and passwords (issue 6). Own data: phones 09263xxxxxx, e-mails
-/// *@codes.test, apps 9101 (codes, 1 minute between codes), 9102 (2 codes a day, no wait) and
-/// 9103 (daily SMS limit 0).
+/// *@codes.test, apps 9101 (codes, 1 minute between codes), 9102 (2 codes a day, no wait),
+/// 9103 (daily SMS limit 0) and 9104 (no verification-code settings).
 /// </summary>
 [Collection("api")]
 public class RegistrationAndCodeTests(ApiFixture api)
@@ -26,6 +26,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
                     ctx.Config_VerificationCode.Add(new Config_VerificationCode { Id = id, ApplicationConfigId = id, LimitPerDay = perDay, DuationMinute = wait, IsActive = true });
                     ctx.SendingSetting.Add(new SendingSetting { Id = id, ApplicationConfigId = id, SendingActionTypeId = 1, IsSendEmail = true, IsSendSMS = true, IsActive = true, CreatedDate = DateTime.Now });
                 }
+                ctx.ApplicationConfig.Add(new ApplicationConfig { Id = 9104, Name = "Codes 9104", PhoneNumber = "09263009104", DailySMSLimitCount = 100, ApiUrl = "http://127.0.0.1:5100/core/" });
+                ctx.SendingSetting.Add(new SendingSetting { Id = 9104, ApplicationConfigId = 9104, SendingActionTypeId = 1, IsSendEmail = true, IsSendSMS = true, IsActive = true, CreatedDate = DateTime.Now });
                 return ctx.SaveChanges();
             });
     }
@@ -189,6 +191,13 @@ public class RegistrationAndCodeTests(ApiFixture api)
         var app1 = await api.Post(A + "registration_V2", Form(1, "v2app1@codes.test", "App One"));
         Assert.Equal((200, 0), (Status(app1), UserId(app1)));
         Assert.Equal(JsonValueKind.Null, Body(app1).GetProperty("userToken").ValueKind);
+
+        var sameMail = await api.Post(A + "registration_V2", Form(9101, "v2other@codes.test", "Same Mail", email: "v2@codes.test"));
+        Assert.Equal((401, "Email already registered. Please Login."), (Status(sameMail), Message(sameMail)));
+        var broken = Form(9101, "v2broken@codes.test", "Broken Picture");
+        broken.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "File", "me.png");
+        Assert.Equal(500, Status(await api.Post(A + "registration_V2", broken)));
+        Assert.Equal(200, Status(await api.Post(A + "registration_V2", Form(9101, "v2broken@codes.test", "Broken Picture"))));
     }
 
     [Fact]
@@ -208,6 +217,8 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.Equal((sellerId, 3, true), (buyer.CreatedBy, buyer.UserTypeId, buyer.IsActive));
         Assert.Contains((await api.Kept("core")).EnumerateArray(), k =>
             k.GetProperty("Kind").GetString() == "AddOnlineActivitylog" && k.GetProperty("UserId").GetInt32() == buyer.Id);
+        var app1 = await api.Post(A + "CreateBuyerBySeller", Form(1, "09263000503", "Quick App One"), api.TokenFor(sellerId));
+        Assert.Equal((200, 0), (Status(app1), UserId(app1)));
     }
 
     [Fact]
@@ -278,6 +289,7 @@ public class RegistrationAndCodeTests(ApiFixture api)
 
         Assert.Equal((200, mailId), (Status(byMail), UserId(byMail)));
         Assert.Equal((200, phoneId), (Status(byPhone), UserId(byPhone)));
+        Assert.Equal((JsonValueKind.Null, JsonValueKind.Null), (Body(byMail).GetProperty("token").ValueKind, Body(byPhone).GetProperty("token").ValueKind));
         string mailCode = LastCode(mailId), phoneCode = LastCode(phoneId);
         var mail = Assert.Single(await Mails("forgot@codes.test"));
         Assert.Equal("Your password reset code", mail.GetProperty("Subject").GetString());
@@ -292,6 +304,7 @@ public class RegistrationAndCodeTests(ApiFixture api)
         Assert.Equal((401, "The input OTP is invalid."), (Status(wrong), Message(wrong)));
         var right = await Verify("verifycode", phoneId, 9101, phoneCode);
         Assert.Equal((200, "Success", phoneId), (Status(right), Message(right), UserId(right)));
+        Assert.Equal(Body(right).GetProperty("token").GetProperty("refreshToken").GetString(), api.Db(ctx => ctx.UserToken.Single(x => x.UserId == phoneId).RefreshToken));
         Backdate(mailId, 10); // verifycode's 5-minute check applies only to apps listed before the check; the list starts empty
         Assert.Equal(200, Status(await Verify("verifycode", mailId, 9101, mailCode)));
         var unknown = await Verify("verifycode", mailId, 9102, mailCode);
@@ -309,16 +322,23 @@ public class RegistrationAndCodeTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Forgotpassword_gives_tester_accounts_the_fixed_code_and_sends_them_no_sms()
+    public async Task Forgotpassword_gives_only_tester_accounts_the_fixed_code_and_sends_them_no_sms()
     {
         EnsureApps();
         int id = await ActiveBuyer(9101, "09263000811", "NorberaTest Codes");
+        int plainId = await ActiveBuyer(9104, "nocodes@codes.test", "No Code Settings");
 
         var r = await Forgot("09263000811", 9101);
+        var plain = await Forgot("nocodes@codes.test", 9104);
+        var plainCode = LastCode(plainId);
+        var resent = await Resend(plainId, 9104, "nocodes@codes.test");
 
-        Assert.Equal(200, Status(r));
+        Assert.Equal((200, 200, 200), (Status(r), Status(plain), Status(resent)));
         Assert.Equal("123456", LastCode(id));
         Assert.Empty(await Sms("09263000811"));
+        Assert.Equal(2, Codes(plainId).Count);
+        Assert.DoesNotContain("123456", new[] { plainCode, LastCode(plainId) });
+        Assert.Contains(plainCode, (await Mails("nocodes@codes.test")).First().GetProperty("Body").GetString());
     }
 
     [Fact]
@@ -334,7 +354,12 @@ public class RegistrationAndCodeTests(ApiFixture api)
         var code = LastCode(sellerId);
         Assert.Equal(2, Codes(sellerId).Count);
         Assert.Contains(await Mails("fseller@codes.test"), m => m.GetProperty("Body").GetString().Contains($"reset the password is {code}."));
-        Assert.Equal(200, Status(await Verify("verifycode", sellerId, 9102, code)));
+        Assert.Equal(JsonValueKind.Null, Body(r).GetProperty("token").ValueKind);
+        var verified = await Verify("verifycode", sellerId, 9102, code);
+        Assert.Equal(Body(verified).GetProperty("token").GetProperty("refreshToken").GetString(), api.Db(ctx => ctx.UserToken.Single(x => x.UserId == sellerId).RefreshToken));
+        var (phoneSellerId, _) = await ActiveSeller(9102, "09263000861");
+        Assert.Equal(200, Status(await api.Post(A + "forgotpasswordseller?EmailorPhone=09263000861", null)));
+        Assert.Equal($"Codes 9102: your code is {LastCode(phoneSellerId)}. Help: 09263009102", Assert.Single(await Sms("09263000861")).GetProperty("Message").GetString());
 
         var unknown = await api.Post(A + "forgotpasswordseller?EmailorPhone=09263000899", null);
         var limit = await api.Post(A + "forgotpasswordseller?EmailorPhone=fseller@codes.test", null);
