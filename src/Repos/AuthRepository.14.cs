@@ -180,7 +180,7 @@ namespace Auth.API.Repos
                     }
                     else if (!applicationConfigIdsForOTPAccess.Contains(applicatinConfigId))
                     {
-                        code = "123456";
+                        code = _Services.GetRandonNumberFor6Digit();
                     }
 
                     UserVerificationCode userVerificationCode = new UserVerificationCode
@@ -193,6 +193,8 @@ namespace Auth.API.Repos
 
                     user.SentCodeCount = user.SentCodeCount.HasValue ? (user.SentCodeCount.Value + 1) : 1;
                     _context.UserVerificationCode.Add(userVerificationCode);
+                    // The new number waits unverified; verifychangedphonenumber takes the code for it alone.
+                    _context.UserPhoneVerify.Add(new UserPhoneVerify { UserId = user.Id, PhoneNo = request.PhoneNo, IsVerified = false, CreatedBy = user.Id, CreatedDate = DateTime.Now });
 
                     await _context.SaveChangesAsync();
 

@@ -217,7 +217,7 @@ public class ProfileTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task UpdatePhoneNumberInShoppingCart_texts_one_code_to_the_new_number_after_the_wait()
+    public async Task UpdatePhoneNumberInShoppingCart_texts_one_code_to_the_new_number_after_the_wait_and_verify_takes_it()
     {
         var (id, token) = await ProfileUsers.Register(api, "09264000107", 3);
 
@@ -234,6 +234,8 @@ public class ProfileTests(ApiFixture api)
         var sms = (await api.Kept("sms")).EnumerateArray().Last(m => m.Str("To") == "959264000117");
         Assert.Equal($"Your code to change the phone number is {code}.", sms.Str("Message"));
         Assert.Equal(sentBefore + 1, ProfileUsers.UserRow(api, id).SentCodeCount);
+        var verified = await api.Post(A + "verifychangedphonenumber", new { ApplicationConfigId = 3, EmailOrPhoneNo = "09264000117", Code = code }, token);
+        Assert.Equal(("09264000117", 200), (ProfileUsers.UserRow(api, id).PhoneNo, verified.Status()));
     }
 
     [Fact]
