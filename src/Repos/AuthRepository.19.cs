@@ -23,8 +23,8 @@ namespace Auth.API.Repos
             try
             {
                 // SingleOrDefaultAsync throws if more than one setting row joins to this
-                // configuration, and yields null when none does. The join also drops settings
-                // whose configuration row is absent.
+                // configuration, and yields null when none does, which is returned as it is. The
+                // join also drops settings whose configuration row is absent.
                 var response = await _context.ApplicationSetting
                     .Join(_context.ApplicationConfig,
                         appSetting => appSetting.ApplicationCofigId,
@@ -55,6 +55,7 @@ namespace Auth.API.Repos
                         SellerAndroidVersion=x.appSetting.SellerAndroidVersion
 
                     }).SingleOrDefaultAsync();
+                if (response == null) return null;
 
                 var unitResponse = await _memberPointServices.GetUnitTypeById(applicationConfigId);
                 // When the member point service finds no unit type for this configuration, the

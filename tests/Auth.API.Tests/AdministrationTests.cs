@@ -252,7 +252,7 @@ public class AdministrationTests(ApiFixture api)
         var payment = shop3.GetProperty("paymentMethod");
         Assert.Equal(("Stars", 1, "http://127.0.0.1:5100/_public/payment/cod.png"), (Str(shop3, "pointType"), Int(payment, "paymentCount"), payment.GetProperty("paymentImgUrl")[0].GetString()));
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, Convert.FromBase64String(Str(shop3, "downLoadQRCode").Split(',')[1]).Take(2));
-        Assert.Equal(500, Status(await Get("GetApplicationSetting?applicationConfigId=9299")));
+        Assert.Equal(204, Status(await Get("GetApplicationSetting?applicationConfigId=9299")));
     }
 
     [Fact]
