@@ -305,7 +305,7 @@ namespace Auth.API.Repos
                 foreach (int item in getItem)
                 {
                     DateTime d = await _context.UserSpecialDay.Where(x => x.Id == item).Select(x => x.SpecialDate).FirstOrDefaultAsync();
-                    DateTime specialDay = new DateTime(today.Year, d.Month, d.Day);
+                    DateTime specialDay = d.Date.AddYears(today.Year - d.Year);
                     while (specialDay <= to)
                     {
                         if (specialDay >= from && specialDay <= to)
@@ -324,7 +324,7 @@ namespace Auth.API.Repos
 
                 }
                 //UserBirthday
-                if (getUser.DateOfBirth.HasValue)
+                if (getUser != null && getUser.DateOfBirth.HasValue)
                 {
                     List<string> userBirthday = new List<string>()
                     {
@@ -334,7 +334,7 @@ namespace Auth.API.Repos
                     foreach (var item in userBirthday)
                     {
                         DateTime i = DateTime.ParseExact(item, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                        DateTime birthday = new DateTime(today.Year, i.Month, i.Day);
+                        DateTime birthday = i.AddYears(today.Year - i.Year);
 
                         while (birthday <= to)
                         {

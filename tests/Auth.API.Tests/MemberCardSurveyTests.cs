@@ -204,16 +204,18 @@ public class MemberCardSurveyTests(ApiFixture api)
     {
         var (id, token) = await Member("09264000205");
         await api.Post(A + "changeDateOfBirth", new { ApplicationConfigId = App, DateOfBirth = new DateTime(1990, 7, 25) }, token);
-        await api.Post(A + "AddSpecialDays", new { UserID = id, Items = new[] { new { SpecialDay = new DateTime(2001, 2, 14), Description = "Anniversary" }, new { SpecialDay = new DateTime(2010, 11, 3), Description = "Kid birthday" } } }, token);
+        await api.Post(A + "AddSpecialDays", new { UserID = id, Items = new[] { new { SpecialDay = new DateTime(2001, 2, 14), Description = "Anniversary" }, new { SpecialDay = new DateTime(2010, 11, 3), Description = "Kid birthday" }, new { SpecialDay = new DateTime(2004, 2, 29), Description = "Leap day" } } }, token);
 
         var list = (await api.Get($"{A}GetSpecialDays?UserID={id}&FromDate=2030-02-01&ToDate=2031-02-20", token)).Body().GetProperty("specialDates").EnumerateArray()
             .Select(d => (d.GetProperty("specialDay").GetDateTime(), d.Str("description"))).ToList();
 
         Assert.Equal(new[]
         {
-            (new DateTime(2030, 2, 14), "Anniversary"), (new DateTime(2030, 7, 25), "UserHappyWithDay"),
+            (new DateTime(2030, 2, 14), "Anniversary"), (new DateTime(2030, 2, 28), "Leap day"), (new DateTime(2030, 7, 25), "UserHappyWithDay"),
             (new DateTime(2030, 11, 3), "Kid birthday"), (new DateTime(2031, 2, 14), "Anniversary")
         }, list);
+        var unknown = await api.Get($"{A}GetSpecialDays?UserID=0", token);
+        Assert.Equal((200, 0), (unknown.Status(), unknown.Body().GetProperty("specialDates").GetArrayLength()));
     }
 
     [Fact]
