@@ -478,12 +478,10 @@ namespace Auth.API.Repos
                 }
                 else
                 {
-                    // Anything with a non-digit is matched as a substring of UniqueId, so a
-                    // partial login name can match, and with several matches the first row the
-                    // database returns is used.
+                    // Anything with a non-digit must match UniqueId, the login name, exactly.
                     user =await _context.User
                       .Include(t => t.UserToken)
-                    .FirstOrDefaultAsync(x => x.UniqueId.Contains(request.EmailOrPhoneNo) && x.IsActive == true && x.UserTypeId == userTypeId);
+                    .FirstOrDefaultAsync(x => x.UniqueId == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == userTypeId);
                 }
 
                 if(user == null)

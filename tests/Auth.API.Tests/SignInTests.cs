@@ -233,6 +233,13 @@ public class SignInTests(ApiFixture api)
         Assert.Equal((200, 401, 401), (Status(ok), Status(wrong), Status(unknown)));
         Assert.Equal((userId, "External One", "09262000030", 3), (Body(ok).GetProperty("id").GetInt32(), Body(ok).GetProperty("name").GetString(), Body(ok).GetProperty("phoneNo").GetString(), Body(ok).GetProperty("applicationConfigId").GetInt32()));
         Assert.Equal(("wrong password", "account not exist"), (Body(wrong).GetProperty("message").GetString(), Body(unknown).GetProperty("message").GetString()));
+
+        // A login name is matched whole: "signin-ext-31" is not the earlier "signin-ext-310".
+        int longer = (await Register("09262000031", "External Longer")).GetProperty("user").GetProperty("id").GetInt32();
+        int exact = (await Register("09262000032", "External Exact")).GetProperty("user").GetProperty("id").GetInt32();
+        api.Db(c => { c.User.Single(x => x.Id == longer).UniqueId = "signin-ext-310"; c.User.Single(x => x.Id == exact).UniqueId = "signin-ext-31"; return c.SaveChanges(); });
+        var byName = await api.Post("api/Auth/ExternalSellerLogin", new { EmailOrPhoneNo = "signin-ext-31", Password = "secret-1" });
+        Assert.Equal((200, exact, "signin-ext-31"), (Status(byName), Body(byName).GetProperty("id").GetInt32(), Body(byName).GetProperty("loginName").GetString()));
     }
 
     [Fact]
