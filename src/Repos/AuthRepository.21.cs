@@ -119,10 +119,10 @@ namespace Auth.API.Repos
                     users = users.OrderByDescending(x => x.LastActiveDate).Skip((request.PageNumber - 1) * request.PageSize).Take(request.PageSize).ToList();
                 }
                 
-                // After a name, id or phone filter, the filtered users are still sent for ordering
-                // on these products.
+                // After a name, id or phone filter, the filtered users (a name search already
+                // paged) are still sent for ordering, without a page, on these products.
                 if (!IsOrderUserByLastActiveList && OrderUserByLastActiveUsedProductId.Contains(request.ApplicationConfigId)) {
-                    AuthDto.OrderUserByLastActiveRequest orRequest = new AuthDto.OrderUserByLastActiveRequest { PageSize = request.PageSize, PageNumber = request.PageNumber, Users = users.Select(x => new AuthDto.OrderUserByLastActiveUser { UserId = x.Id }).ToList() };
+                    AuthDto.OrderUserByLastActiveRequest orRequest = new AuthDto.OrderUserByLastActiveRequest { Users = users.Select(x => new AuthDto.OrderUserByLastActiveUser { UserId = x.Id }).ToList() };
                     var order = await _otherAppServices.OrderUserByLastActive(orRequest, token, request.ApplicationConfigId);
                     List<AuthDto.GetUserInfoResponse> orderUsers = new List<AuthDto.GetUserInfoResponse>();
                     foreach (var odUser in order) {
@@ -135,10 +135,10 @@ namespace Auth.API.Repos
             }
             catch (Exception e) {
                 string message = e.Message;
+                throw;
             }
 
-            // Any exception leaves the users as they stood when it was thrown, sorted by last
-            // active date.
+            // Users not sent for ordering come back sorted by last active date.
             return users.OrderByDescending(x => x.LastActiveDate).ToList();
         }
     }

@@ -157,6 +157,7 @@ public class UserListTests(ApiFixture api)
         Assert.Equal(new[] { "Users Test Order Two" }, Col(first));
         Assert.Equal(new[] { "Users Test Order One" }, Col(second));
         Assert.NotNull(Str(second[0], "lastActiveDate"));
+        Assert.Equal(new[] { "Users Test Order Two" }, Col(Body(await Get($"GetCustomerList?ApplicationConfigId={Ordered}&PageNumber=2&PageSize=1&Name=Users%20Test%20Order", "s1"))));
     }
 
     [Fact]
