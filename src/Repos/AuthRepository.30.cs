@@ -269,11 +269,11 @@ namespace Auth.API.Repos
 
                             foreach (var d in dateList)
                             {
-                                // A user with no date of birth makes userBirthday.Value throw
-                                // here. The test compares "d-MMM" strings, so any year matches;
+                                // A user with no date of birth matches on special days only.
+                                // The test compares "d-MMM" strings, so any year matches;
                                 // the culture's month names decide the strings on both sides, and
                                 // they agree because both come from the same formatting call.
-                                if (myDates.Contains((d.ToString("d-MMM"))) || (userBirthday.Value.ToString("d-MMM") == d.ToString("d-MMM")))
+                                if (myDates.Contains((d.ToString("d-MMM"))) || (userBirthday?.ToString("d-MMM") == d.ToString("d-MMM")))
                                 {
                                     // The birthday clause doesn't depend on the row, so on the
                                     // birthday every active or inactive UserSpecialDay row in the
@@ -285,14 +285,14 @@ namespace Auth.API.Repos
                                     && x.SpecialDate.Day == d.Day
                                     && x.SpecialDate.Month == d.Month
                                     && x.UserId == item) ||
-                                    (d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month)) // Add user birthay to the list
+                                    (userBirthday.HasValue && d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month)) // Add user birthay to the list
                                     .Select(x => new AuthDto.SpecialDayRespond
                                     {
                                         UserID = item,
                                         UserName = _context.User.Where(u => u.IsActive == true && u.Id == item).Select(x => x.Name).FirstOrDefault(),
-                                        SpecialDayID = d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? 0 : x.Id, //id 0 for identifyng after
-                                        SpecialDate = d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? _context.User.Where(u => u.IsActive == true && u.Id == item).Select(u => u.DateOfBirth).FirstOrDefault() : x.SpecialDate,
-                                        Description = d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? "User Birthday" : x.Description
+                                        SpecialDayID = userBirthday.HasValue && d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? 0 : x.Id, //id 0 for identifyng after
+                                        SpecialDate = userBirthday.HasValue && d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? _context.User.Where(u => u.IsActive == true && u.Id == item).Select(u => u.DateOfBirth).FirstOrDefault() : x.SpecialDate,
+                                        Description = userBirthday.HasValue && d.Day == userBirthday.Value.Day && d.Month == userBirthday.Value.Month ? "User Birthday" : x.Description
                                     }).Distinct().ToListAsync();
 
                                     //Check date and return Today Booleen
