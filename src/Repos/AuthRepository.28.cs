@@ -166,9 +166,7 @@ namespace Auth.API.Repos
                     else
                     {
                         seller.IsActive = false;
-                        // As in GetSellerById, this reads LastActiveDate before the assignment
-                        // below updates it.
-                        seller.Ago = _Services.GetPrettyDate(Convert.ToDateTime(seller.LastActiveDate));
+                        seller.Ago = _Services.GetPrettyDate(dateNow);
                     }
 
                     seller.LastActiveDate = stillActive == null ? seller.CreatedDate : Convert.ToDateTime(stillActive);

@@ -37,7 +37,7 @@ namespace Auth.API.Repos {
                     (string.IsNullOrEmpty (req.Name) || u.Name.Contains (req.Name)) &&
                     (string.IsNullOrEmpty (req.RegistrationNo) || u.UniqueId.Contains (req.RegistrationNo)) &&
                     (createdDate == "01-Jan-01" || u.CreatedDate.Date == req.JoinDate.Date) &&
-                    (req.occupationId == 0 || u.OccupationId == req.occupationId) select new AuthDto.SearchUserResponse { Id = u.Id, RegistrationNo = u.UniqueId, Name = isZawgyi ? Rabbit.Uni2Zg (u.Name) : u.Name, PhoneNo = u.PhoneNo, DateofBirth = u.DateOfBirth, Email = u.Email, OccupationId = u.OccupationId, Occupation = u.Occupation.Name, Url = i.MiniUrl, FacebookId = u.FacebookId, CityId = u.CityId, TownshipId = u.TownshipId, Address = isZawgyi ? Rabbit.Uni2Zg (u.Address) : u.Address, CreatedDate = u.CreatedDate, UpdatedDate = u.UpdatedDate, UserTypeId = u.UserTypeId, IsActive = u.IsActive
+                    (req.occupationId == 0 || u.OccupationId == req.occupationId) orderby u.Id, i.Id select new AuthDto.SearchUserResponse { Id = u.Id, RegistrationNo = u.UniqueId, Name = isZawgyi ? Rabbit.Uni2Zg (u.Name) : u.Name, PhoneNo = u.PhoneNo, DateofBirth = u.DateOfBirth, Email = u.Email, OccupationId = u.OccupationId, Occupation = u.Occupation.Name, Url = i.MiniUrl, FacebookId = u.FacebookId, CityId = u.CityId, TownshipId = u.TownshipId, Address = isZawgyi ? Rabbit.Uni2Zg (u.Address) : u.Address, CreatedDate = u.CreatedDate, UpdatedDate = u.UpdatedDate, UserTypeId = u.UserTypeId, IsActive = u.IsActive
             }).Skip ((req.page - 1) * req.count).Take (req.count).ToListAsync ();
             if (users.Count > 0) {
                 foreach (var user in users) {
