@@ -1384,6 +1384,7 @@ namespace Auth.API.Controllers
             }
         }
 
+        [Authorize]
         [HttpGet("TestSMS")]
         public async Task<IActionResult> TestSMS(string message, string toPhoneNo)
         {
@@ -1397,6 +1398,7 @@ namespace Auth.API.Controllers
                 string response = string.Empty;
                 WebClient w = new WebClient();
                 message = WebUtility.UrlEncode(message);
+                toPhoneNo = WebUtility.UrlEncode(toPhoneNo);
                 var brandname = WebUtility.UrlEncode(Const.AuthConst.MESSAGE_VMG_BRAND_NAME);
                 string request = $"{Const.AuthConst.MESSAGE_VMG_URL}api/VMGAPI.asmx/BulkSendSms?msisdn={toPhoneNo}&alias={brandname}&message={message}&sendTime=&authenticateUser={Const.AuthConst.MESSAGE_VMG_USER_NAME}&authenticatePass={Const.AuthConst.MESSAGE_VMG_PASSWORD}";
                 log.Info("SMS request => " + request.Substring(0, request.IndexOf("&authenticatePass=")));
@@ -1751,6 +1753,7 @@ namespace Auth.API.Controllers
             }
         }
 
+        [Authorize]
         [HttpPost("CreateAndUpdateDigitalMemberCard")]
         public async Task<IActionResult> CreateAndUpdateDigitalMemberCard(CreateAndUpdateDigitalMemberCardRequest request)
         {

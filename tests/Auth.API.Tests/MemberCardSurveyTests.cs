@@ -53,19 +53,25 @@ public class MemberCardSurveyTests(ApiFixture api)
         return await ProfileUsers.Register(api, phone, App);
     }
 
+    private string AdminToken() => api.TokenFor(api.Db(ctx => ctx.User.Single(u => u.Email == "admin@shop1.local").Id));
+
     private string BgUrl() => api.Db(ctx => ctx.ApplicationConfig.Single(a => a.Id == App).BgUrlForDigitalMemberCard);
 
     [Fact]
     public async Task CreateAndUpdateDigitalMemberCard_puts_each_background_in_s3_and_GetBGImage_gives_the_latest()
     {
         ProfileUsers.EnsureApp(api);
+        string token = AdminToken();
 
-        var first = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Navy), bgImageExtension = "jpg" });
+        var first = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Navy), bgImageExtension = "jpg" }, token);
         var firstUrl = BgUrl();
-        var second = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Gold), bgImageExtension = "png" });
+        var second = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Gold), bgImageExtension = "png" }, token);
+        var secondUrl = BgUrl();
+        var anonymous = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Red), bgImageExtension = "png" });
         var shown = (await api.Get($"{A}GetBGImageForMemberCard?AppConfigId={App}")).Body();
 
         Assert.Equal((200, 200), (first.Body().Int("statusCode"), second.Body().Int("statusCode")));
+        Assert.Equal((401, secondUrl), (anonymous.Status(), BgUrl()));
         Assert.NotEqual(firstUrl, BgUrl());
         Assert.Equal(BgUrl(), shown.Str("bgImageUrl"));
         Assert.Matches(@"/img/DigitalMemberCard/[0-9a-f-]{36}\.png$", shown.Str("bgImageUrl"));
@@ -81,8 +87,8 @@ public class MemberCardSurveyTests(ApiFixture api)
         ProfileUsers.EnsureApp(api);
         var before = BgUrl();
 
-        var notImage = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = Convert.ToBase64String(Encoding.UTF8.GetBytes("not an image")), bgImageExtension = "png" });
-        var unknownApp = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = 999999, bgImageContent = PngBase64(System.Drawing.Color.Red), bgImageExtension = "png" });
+        var notImage = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = Convert.ToBase64String(Encoding.UTF8.GetBytes("not an image")), bgImageExtension = "png" }, AdminToken());
+        var unknownApp = await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = 999999, bgImageContent = PngBase64(System.Drawing.Color.Red), bgImageExtension = "png" }, AdminToken());
         var noCard = await api.Get($"{A}GetBGImageForMemberCard?AppConfigId=999999");
 
         Assert.Equal((500, 500), (notImage.Status(), unknownApp.Status()));
@@ -94,7 +100,7 @@ public class MemberCardSurveyTests(ApiFixture api)
     public async Task GetUserInfoForDigitalMemberCard_shows_member_dates_background_and_a_QR_that_EncodeStringToUserId_reads()
     {
         var (id, token) = await Member("09264000201");
-        await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Teal), bgImageExtension = "png" });
+        await api.Post(A + "CreateAndUpdateDigitalMemberCard", new { AppConfigId = App, bgImageContent = PngBase64(System.Drawing.Color.Teal), bgImageExtension = "png" }, AdminToken());
         (await api.Stubs.PostAsync("/memberpoint/_points", System.Net.Http.Json.JsonContent.Create(new { UserId = id, ApplicationConfigId = App, TotalPoint = 1500, ExpiredDate = "2031-06-30T00:00:00" }))).EnsureSuccessStatusCode();
 
         var card = (await api.Get(A + "GetUserInfoForDigitalMemberCard", token)).Body();

@@ -443,11 +443,16 @@ public class RegistrationAndCodeTests(ApiFixture api)
     [Fact]
     public async Task TestSMS_sends_the_message_through_the_vmg_gateway()
     {
-        var r = await api.Get(A + "TestSMS?message=" + Uri.EscapeDataString("Hello from codes & co") + "&toPhoneNo=09263001101");
+        string token = api.TokenFor(api.Db(ctx => ctx.User.Single(x => x.Email == "admin@shop1.local").Id));
+        var r = await api.Get(A + "TestSMS?message=" + Uri.EscapeDataString("Hello from codes & co") + "&toPhoneNo=09263001101", token);
+        var international = await api.Get(A + "TestSMS?message=Hi&toPhoneNo=" + Uri.EscapeDataString("+959263001102"), token);
+        var anonymous = await api.Get(A + "TestSMS?message=Hi&toPhoneNo=09263001103");
 
-        Assert.Equal(200, Status(r));
+        Assert.Equal((200, 200, 401), (Status(r), Status(international), Status(anonymous)));
         Assert.Contains("<error_code>0</error_code>", Body(r).GetString());
         var sms = Assert.Single(await Sms("09263001101"));
         Assert.Equal(("VMG-Bulk", "AuthAPI", "Hello from codes & co"), (sms.GetProperty("Gateway").GetString(), sms.GetProperty("From").GetString(), sms.GetProperty("Message").GetString()));
+        Assert.Contains((await api.Kept("sms")).EnumerateArray(), m => m.GetProperty("To").GetString() == "+959263001102");
+        Assert.Empty(await Sms("09263001103"));
     }
 }
