@@ -8,6 +8,7 @@ using Microsoft.Net.Http.Headers;
 using Auth.API.Interfaces.Services;
 using Auth.API.Interfaces.Repos;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
 using Auth.API.Dtos.LoggerService;
@@ -58,7 +59,7 @@ namespace Auth.API.Controllers
                 if (response.StatusCode == 401)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -78,7 +79,7 @@ namespace Auth.API.Controllers
                 else if (response.StatusCode == 500)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -101,7 +102,7 @@ namespace Auth.API.Controllers
             catch (System.Exception e)
             {
                 LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), e);
-                string jsonReq = JsonConvert.SerializeObject(request);
+                string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -538,7 +539,9 @@ namespace Auth.API.Controllers
                 else if (response.StatusCode == 500)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    var logObject = JObject.FromObject(request);
+                    logObject.Remove("Password");
+                    string jsonReq = logObject.ToString(Formatting.None);
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing in registration at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -560,7 +563,9 @@ namespace Auth.API.Controllers
             catch (System.Exception e)
             {
                 LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), e);
-                string jsonReq = JsonConvert.SerializeObject(request);
+                var logObject = JObject.FromObject(request);
+                logObject.Remove("Password");
+                string jsonReq = logObject.ToString(Formatting.None);
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing in registration at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -2236,7 +2241,7 @@ namespace Auth.API.Controllers
             }
             catch (Exception ex)
             {
-                string jsonReq = JsonConvert.SerializeObject(request);
+                string jsonReq = JsonConvert.SerializeObject(new { request.EmailOrPhoneNo });
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing ExternalSellerLogin at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),

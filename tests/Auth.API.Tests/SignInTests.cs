@@ -117,6 +117,8 @@ public class SignInTests(ApiFixture api)
             logged = (await api.Kept("logger")).EnumerateArray().Select(x => x.GetProperty("Entry"))
                 .Any(e => e.GetProperty("ActionName").GetString() == "Login" && e.GetProperty("RequestJson").GetString().Contains("09262000099"));
         Assert.True(logged);
+        Assert.DoesNotContain((await api.Kept("logger")).EnumerateArray().Select(x => x.GetProperty("Entry")),
+            e => e.GetProperty("ActionName").GetString() == "Login" && e.GetProperty("RequestJson").GetString().Contains("secret-1"));
     }
 
     [Theory]
