@@ -48,12 +48,13 @@ namespace Auth.API.Services
             // Drops the first seven characters, which matches the length of a "Bearer " prefix; a
             // token shorter than seven characters throws here.
             token = token.Remove(0, 7);
-            // Sets the header on the shared client, so it also applies to later calls such as
-            // GetUnitTypeById.
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-
-            var response = await client.GetAsync(AuthConst.MEMBERPOINT_SERVICE_PATH + "GetMyOwnPoint/?userId=" + request.UserId.ToString() +
+            // Sets the header on this message only, so concurrent callers of the shared client
+            // never see each other's token.
+            using var message = new HttpRequestMessage(HttpMethod.Get, AuthConst.MEMBERPOINT_SERVICE_PATH + "GetMyOwnPoint/?userId=" + request.UserId.ToString() +
                                                                                                         "&applicationConfigId=" + applicationConfigId.ToString());
+            message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+
+            var response = await client.SendAsync(message);
             if (response.IsSuccessStatusCode)
             {
                 var res = JsonConvert.DeserializeObject<GetMyOwnPointResponse>(await response.Content.ReadAsStringAsync());
@@ -86,10 +87,11 @@ namespace Auth.API.Services
              // "Bearer " prefix.
              try 
              {
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-
-                var response = await client.GetAsync(AuthConst.MEMBERPOINT_SERVICE_PATH + "SetConfigLevelToNewMember?UserId=" + UserId.ToString() +
+                using var message = new HttpRequestMessage(HttpMethod.Get, AuthConst.MEMBERPOINT_SERVICE_PATH + "SetConfigLevelToNewMember?UserId=" + UserId.ToString() +
                                                                                                             "&appConfigId=" + applicationConfigId.ToString());
+                message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+
+                var response = await client.SendAsync(message);
                 if (response.IsSuccessStatusCode)
                 {
                     var data = JsonConvert.DeserializeObject<ResponseStatus>(await response.Content.ReadAsStringAsync());
@@ -114,8 +116,7 @@ namespace Auth.API.Services
         /// <returns>GetUnitTypeByIdResponse</returns>
         public async Task<GetUnitTypeByIdResponse> GetUnitTypeById(int ApplicationConfigId)
         {
-            // No Authorization is set here; whatever header the last call on the shared client
-            // left is sent.
+            // No Authorization is sent; the service answers unit types without one.
             var response = await client.GetAsync(AuthConst.MEMBERPOINT_SERVICE_PATH + "GetUnitTypeById?ApplicationConfigId=" + ApplicationConfigId.ToString());
             if (response.IsSuccessStatusCode)
             {
