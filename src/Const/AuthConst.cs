@@ -117,6 +117,7 @@ namespace Auth.API.Const
         public static string LOGGER_SERVICE_PATH { get; set; }
         public static string AWS_IMG_HOSTED { get; set; }
         public static string NORBERATESTER = string.Empty;
+        public static string SEED_USER_PASSWORD { get; set; }
 
         public const int CH_BIT_SIZE = 16;
         public const int ENG_BIT_SIZE = 7;
@@ -224,6 +225,7 @@ namespace Auth.API.Const
             LOGGER_SERVICE_PATH = xmlRetriever.GetParameter(PARAM_LOGGER + ".loggerservice");
 
             NORBERATESTER = xmlRetriever.GetParameter(PARAM_APPLICATION + ".norberatester");
+            SEED_USER_PASSWORD = xmlRetriever.GetParameter(PARAM_APPLICATION + ".seedUserPassword");
 
             MEMBER_CARD_SECRETKEY = xmlRetriever.GetParameter(PARAM_MEMBER_CARD + ".secretkey");
 

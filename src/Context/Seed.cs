@@ -29,9 +29,9 @@ namespace Auth.API.Context
                 foreach (var user in users)
                 {
                     byte[] passwordHash, passwordSalt;
-                    // Every seeded user gets the same plain password, but a fresh salt per user,
-                    // so the stored hashes all differ.
-                    CreatePasswordHash("password", out passwordHash, out passwordSalt);
+                    // Every seeded user gets the password of the setting Auth.seedUserPassword, but a
+                    // fresh salt per user, so the stored hashes all differ.
+                    CreatePasswordHash(Auth.API.Const.AuthConst.SEED_USER_PASSWORD, out passwordHash, out passwordSalt);
 
                     user.CreatedDate = today;
 

@@ -256,6 +256,7 @@ public class ServiceRuleTests(ApiFixture api)
         Assert.Equal(int.Parse(Value("Role.staff")), AuthConst.ROLE_STAFF);
         Assert.Equal(int.Parse(Value("userTypeBuyer")), AuthConst.USER_TYPE_BUYER);
         Assert.Equal(Value("norberatester"), AuthConst.NORBERATESTER);
+        Assert.Equal(("password", "password"), (Value("seedUserPassword"), AuthConst.SEED_USER_PASSWORD));
         Assert.Equal(new List<int> { 15, 3 }, AuthConst.AUTH_APP_CONFIG_ID_LIST);
     }
 
