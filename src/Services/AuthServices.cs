@@ -248,8 +248,7 @@ namespace Auth.API.Services
                             int smsTodayCount = _dailySMS.Count;
                             // Sending is allowed while the application's count equals the limit.
                             // With a limit of 100, the message at count 100 still goes out and the
-                            // counter becomes 101. Once a counter row exists for today, the
-                            // per-user LimitPerDay check below is skipped.
+                            // counter becomes 101.
                             if (smsTodayCount <= _appConfig.DailySMSLimitCount)
                             {
                                 isOkayToSent = true;
@@ -261,20 +260,18 @@ namespace Auth.API.Services
                                 return $"{_appConfig.Name} exceed limit today";
                             }
                         }
-                        else
-                        {
-                            // Only reached when the application has no counter row for today, that
-                            // is, before its first SMS of the day. The check uses more-than, so
-                            // with LimitPerDay 5 a user who already has 5 codes today still gets a
-                            // message.
-                            if (codeTodayCount > _configVerification.LimitPerDay)
-                            {
-                                log.Error($"exceed limit today for {user.Name}. Id is => {user.Id}");
-                                return $"exceed limit today";
-                            }
 
-                            isOkayToSent = true;
+                        // The user's own LimitPerDay holds whether or not the application has a
+                        // counter row for today. The callers store the new code before sending, so
+                        // the count includes it: with LimitPerDay 5 the fifth code of the day goes
+                        // out and the sixth does not.
+                        if (codeTodayCount > _configVerification.LimitPerDay)
+                        {
+                            log.Error($"exceed limit today for {user.Name}. Id is => {user.Id}");
+                            return $"exceed limit today";
                         }
+
+                        isOkayToSent = true;
                     }
 
                     // The counter is raised before the gateway call, so a failed or rejected send

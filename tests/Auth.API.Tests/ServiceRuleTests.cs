@@ -213,7 +213,7 @@ public class ServiceRuleTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Sms_keeps_to_the_user_daily_limit_until_the_app_has_a_counter_for_today()
+    public async Task Sms_keeps_to_the_user_daily_limit_before_and_after_the_app_has_a_counter_for_today()
     {
         SvcData.App(api, 9004, userLimit: 2);
         SvcData.App(api, 9005, userLimit: 2);
@@ -227,10 +227,10 @@ public class ServiceRuleTests(ApiFixture api)
         Assert.Contains("\"errorCode\":0", await Sms(atLimit, "svc at", 9004));
         Assert.Equal(1, SvcData.SmsCountToday(api, 9004));
         SvcData.CodesToday(api, atLimit.Id, 1);
-        Assert.Contains("\"errorCode\":0", await Sms(atLimit, "svc counter row", 9004));
+        Assert.Equal("exceed limit today", await Sms(atLimit, "svc counter row", 9004));
 
-        Assert.Equal(2, SvcData.SmsCountToday(api, 9004));
-        Assert.Equal(2, (await SvcData.SmsTo(api, "09261000004")).Count);
+        Assert.Equal(1, SvcData.SmsCountToday(api, 9004));
+        Assert.Single(await SvcData.SmsTo(api, "09261000004"));
         Assert.Empty(await SvcData.SmsTo(api, "09261000005"));
     }
 
