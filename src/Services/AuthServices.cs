@@ -79,12 +79,12 @@ namespace Auth.API.Services
             var creds = new SigningCredentials(key, SecurityAlgorithms.HmacSha512Signature);
 
             //Create the Access token with Expired Time
-            DateTime tokenIssueAt = DateTime.Now;
+            DateTime tokenIssueAt = DateTime.UtcNow;
             DateTime tokenExpireAt = tokenIssueAt.AddMinutes(Auth.API.Const.AuthConst.TOKEN_EXPIRATION_MINUTES);
             Int64 epochDateTicks = 621355968000000000;
             // Unix seconds of the expiry: 621355968000000000 is 1970-01-01 in .NET ticks, and
             // dividing by 10,000,000 ticks per second gives seconds. The value starts from
-            // DateTime.Now, so it follows the server's local clock.
+            // DateTime.UtcNow, so it is the same whatever the server's time zone.
             long TokenExpiredAt = (tokenExpireAt.Ticks - epochDateTicks)/TimeSpan.TicksPerSecond;
 
             var tokenDescriptor = new SecurityTokenDescriptor

@@ -95,6 +95,7 @@ public class ServiceRuleTests(ApiFixture api)
         var id = new Claim(ClaimTypes.NameIdentifier, user.Id.ToString());
 
         Assert.Equal(AuthConst.TOKEN_EXPIRATION_MINUTES * 60, token.AccessTokenExpiration);
+        Assert.Equal(new JwtSecurityTokenHandler().ReadJwtToken(token.AccessToken).Payload.Expiration, token.TokenExpired);
         Assert.Equal(AuthConst.REFRESH_TOKEN_BYTE, Convert.FromBase64String(token.RefreshToken).Length);
         Assert.Equal(user.Id.ToString(), With(s => ((AuthServices)s).GetUserIdFromAccessToken(token.AccessToken, AuthConst.TOKEN_SECRET, AuthConst.TOKEN_ALG)));
         foreach (var bad in new[]
