@@ -207,7 +207,8 @@ namespace Auth.API.Controllers
             catch (Exception ex)
             {
                 var msg = ex.Message;
-                return null;
+                log.Error(msg);
+                return StatusCode(500);
             }
 
         }

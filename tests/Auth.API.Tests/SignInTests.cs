@@ -156,11 +156,12 @@ public class SignInTests(ApiFixture api)
         string access = token.GetProperty("accessToken").GetString(), refresh = token.GetProperty("refreshToken").GetString();
 
         var wrong = await api.Post("api/Auth/refreshtoken", new { AccessToken = access, RefreshToken = "not-the-token", ApplicationConfigId = 3 });
+        var malformed = await api.Post("api/Auth/refreshtoken", new { AccessToken = "not-a-token", RefreshToken = refresh, ApplicationConfigId = 3 });
         var otherApp = await api.Post("api/Auth/refreshtoken", new { AccessToken = access, RefreshToken = refresh, ApplicationConfigId = 1 });
         var first = await api.Post("api/Auth/refreshtoken", new { AccessToken = access, RefreshToken = refresh, ApplicationConfigId = 3 });
         var again = await api.Post("api/Auth/refreshtoken", new { AccessToken = access, RefreshToken = refresh, ApplicationConfigId = 3 });
 
-        Assert.Equal((401, 401, 200, 401), (Status(wrong), Status(otherApp), Status(first), Status(again)));
+        Assert.Equal((401, 500, 401, 200, 401), (Status(wrong), Status(malformed), Status(otherApp), Status(first), Status(again)));
         Assert.Equal(Body(first).GetProperty("refreshToken").GetString(), api.Db(c => c.UserToken.Single(x => x.User.PhoneNo == "09262000020").RefreshToken));
     }
 
