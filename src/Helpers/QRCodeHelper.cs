@@ -15,12 +15,12 @@ namespace Auth.API.Helpers
         /// </summary>
         public static string GenerateQRCode(string qrText)
         {
-            var qrGenerator = new QRCodeGenerator();
-            var qrCodeData = qrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q, false, false, QRCodeGenerator.EciMode.Default, -1);
-            var qrCode = new QRCode(qrCodeData);
-            var qrBitmap = qrCode.GetGraphic(20);
+            using var qrGenerator = new QRCodeGenerator();
+            using var qrCodeData = qrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q, false, false, QRCodeGenerator.EciMode.Default, -1);
+            using var qrCode = new QRCode(qrCodeData);
+            using var qrBitmap = qrCode.GetGraphic(20);
 
-            var ms = new MemoryStream();
+            using var ms = new MemoryStream();
             qrBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
 
             byte[] byteImage = ms.ToArray();
@@ -28,7 +28,7 @@ namespace Auth.API.Helpers
             // string of the image
             var imgString = Convert.ToBase64String(byteImage);
 
-            var imageData = $"data:image/png;base64,{imgString}";   
+            var imageData = $"data:image/jpeg;base64,{imgString}";   
 
             return imageData;
         }
