@@ -278,7 +278,6 @@ namespace Auth.Services
         /// </summary>
         public async Task<GetpaymentMethodsForFooterResponse> GetPaymentMethodsForFooter(ApplicationRequest request)
         {
-            HttpClient client = new HttpClient();
             string ApiUrl = AuthConst.CORE_API_V2_PATH;
             // The base address has no trailing slash, so this path starts with '/'. Only
             // request.ApplicationConfigId is sent.
