@@ -8,6 +8,7 @@ using Microsoft.Net.Http.Headers;
 using Auth.API.Interfaces.Services;
 using Auth.API.Interfaces.Repos;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Auth.API.Dtos;
 using Auth.API.Dtos.AuthDto;
 using Auth.API.Dtos.LoggerService;
@@ -58,7 +59,7 @@ namespace Auth.API.Controllers
                 if (response.StatusCode == 401)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -78,7 +79,7 @@ namespace Auth.API.Controllers
                 else if (response.StatusCode == 500)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -101,7 +102,7 @@ namespace Auth.API.Controllers
             catch (System.Exception e)
             {
                 LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), e);
-                string jsonReq = JsonConvert.SerializeObject(request);
+                string jsonReq = JsonConvert.SerializeObject(new { request.ApplicationConfigId, request.EmailOrPhoneNo, request.Language, request.UserType });
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing Login at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -206,7 +207,8 @@ namespace Auth.API.Controllers
             catch (Exception ex)
             {
                 var msg = ex.Message;
-                return null;
+                log.Error(msg);
+                return StatusCode(500);
             }
 
         }
@@ -538,7 +540,9 @@ namespace Auth.API.Controllers
                 else if (response.StatusCode == 500)
                 {
                     LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), new Exception(response.Message));
-                    string jsonReq = JsonConvert.SerializeObject(request);
+                    var logObject = JObject.FromObject(request);
+                    logObject.Remove("Password");
+                    string jsonReq = logObject.ToString(Formatting.None);
                     InfoRequest logReq = new InfoRequest()
                     {
                         Description = "Error occurred processing in registration at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -560,7 +564,9 @@ namespace Auth.API.Controllers
             catch (System.Exception e)
             {
                 LogMsg.Error(ControllerContext.RouteData.Values["action"].ToString(), e);
-                string jsonReq = JsonConvert.SerializeObject(request);
+                var logObject = JObject.FromObject(request);
+                logObject.Remove("Password");
+                string jsonReq = logObject.ToString(Formatting.None);
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing in registration at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),
@@ -1384,6 +1390,7 @@ namespace Auth.API.Controllers
             }
         }
 
+        [Authorize]
         [HttpGet("TestSMS")]
         public async Task<IActionResult> TestSMS(string message, string toPhoneNo)
         {
@@ -1397,6 +1404,7 @@ namespace Auth.API.Controllers
                 string response = string.Empty;
                 WebClient w = new WebClient();
                 message = WebUtility.UrlEncode(message);
+                toPhoneNo = WebUtility.UrlEncode(toPhoneNo);
                 var brandname = WebUtility.UrlEncode(Const.AuthConst.MESSAGE_VMG_BRAND_NAME);
                 string request = $"{Const.AuthConst.MESSAGE_VMG_URL}api/VMGAPI.asmx/BulkSendSms?msisdn={toPhoneNo}&alias={brandname}&message={message}&sendTime=&authenticateUser={Const.AuthConst.MESSAGE_VMG_USER_NAME}&authenticatePass={Const.AuthConst.MESSAGE_VMG_PASSWORD}";
                 log.Info("SMS request => " + request.Substring(0, request.IndexOf("&authenticatePass=")));
@@ -1751,6 +1759,7 @@ namespace Auth.API.Controllers
             }
         }
 
+        [Authorize]
         [HttpPost("CreateAndUpdateDigitalMemberCard")]
         public async Task<IActionResult> CreateAndUpdateDigitalMemberCard(CreateAndUpdateDigitalMemberCardRequest request)
         {
@@ -2233,7 +2242,7 @@ namespace Auth.API.Controllers
             }
             catch (Exception ex)
             {
-                string jsonReq = JsonConvert.SerializeObject(request);
+                string jsonReq = JsonConvert.SerializeObject(new { request.EmailOrPhoneNo });
                 InfoRequest logReq = new InfoRequest()
                 {
                     Description = "Error occurred processing ExternalSellerLogin at " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"),

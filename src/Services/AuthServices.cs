@@ -79,12 +79,12 @@ namespace Auth.API.Services
             var creds = new SigningCredentials(key, SecurityAlgorithms.HmacSha512Signature);
 
             //Create the Access token with Expired Time
-            DateTime tokenIssueAt = DateTime.Now;
+            DateTime tokenIssueAt = DateTime.UtcNow;
             DateTime tokenExpireAt = tokenIssueAt.AddMinutes(Auth.API.Const.AuthConst.TOKEN_EXPIRATION_MINUTES);
             Int64 epochDateTicks = 621355968000000000;
             // Unix seconds of the expiry: 621355968000000000 is 1970-01-01 in .NET ticks, and
             // dividing by 10,000,000 ticks per second gives seconds. The value starts from
-            // DateTime.Now, so it follows the server's local clock.
+            // DateTime.UtcNow, so it is the same whatever the server's time zone.
             long TokenExpiredAt = (tokenExpireAt.Ticks - epochDateTicks)/TimeSpan.TicksPerSecond;
 
             var tokenDescriptor = new SecurityTokenDescriptor
@@ -248,8 +248,7 @@ namespace Auth.API.Services
                             int smsTodayCount = _dailySMS.Count;
                             // Sending is allowed while the application's count equals the limit.
                             // With a limit of 100, the message at count 100 still goes out and the
-                            // counter becomes 101. Once a counter row exists for today, the
-                            // per-user LimitPerDay check below is skipped.
+                            // counter becomes 101.
                             if (smsTodayCount <= _appConfig.DailySMSLimitCount)
                             {
                                 isOkayToSent = true;
@@ -261,20 +260,18 @@ namespace Auth.API.Services
                                 return $"{_appConfig.Name} exceed limit today";
                             }
                         }
-                        else
-                        {
-                            // Only reached when the application has no counter row for today, that
-                            // is, before its first SMS of the day. The check uses more-than, so
-                            // with LimitPerDay 5 a user who already has 5 codes today still gets a
-                            // message.
-                            if (codeTodayCount > _configVerification.LimitPerDay)
-                            {
-                                log.Error($"exceed limit today for {user.Name}. Id is => {user.Id}");
-                                return $"exceed limit today";
-                            }
 
-                            isOkayToSent = true;
+                        // The user's own LimitPerDay holds whether or not the application has a
+                        // counter row for today. The callers store the new code before sending, so
+                        // the count includes it: with LimitPerDay 5 the fifth code of the day goes
+                        // out and the sixth does not.
+                        if (codeTodayCount > _configVerification.LimitPerDay)
+                        {
+                            log.Error($"exceed limit today for {user.Name}. Id is => {user.Id}");
+                            return $"exceed limit today";
                         }
+
+                        isOkayToSent = true;
                     }
 
                     // The counter is raised before the gateway call, so a failed or rejected send

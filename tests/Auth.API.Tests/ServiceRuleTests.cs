@@ -95,6 +95,7 @@ public class ServiceRuleTests(ApiFixture api)
         var id = new Claim(ClaimTypes.NameIdentifier, user.Id.ToString());
 
         Assert.Equal(AuthConst.TOKEN_EXPIRATION_MINUTES * 60, token.AccessTokenExpiration);
+        Assert.Equal(new JwtSecurityTokenHandler().ReadJwtToken(token.AccessToken).Payload.Expiration, token.TokenExpired);
         Assert.Equal(AuthConst.REFRESH_TOKEN_BYTE, Convert.FromBase64String(token.RefreshToken).Length);
         Assert.Equal(user.Id.ToString(), With(s => ((AuthServices)s).GetUserIdFromAccessToken(token.AccessToken, AuthConst.TOKEN_SECRET, AuthConst.TOKEN_ALG)));
         foreach (var bad in new[]
@@ -213,7 +214,7 @@ public class ServiceRuleTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Sms_keeps_to_the_user_daily_limit_until_the_app_has_a_counter_for_today()
+    public async Task Sms_keeps_to_the_user_daily_limit_before_and_after_the_app_has_a_counter_for_today()
     {
         SvcData.App(api, 9004, userLimit: 2);
         SvcData.App(api, 9005, userLimit: 2);
@@ -227,10 +228,10 @@ public class ServiceRuleTests(ApiFixture api)
         Assert.Contains("\"errorCode\":0", await Sms(atLimit, "svc at", 9004));
         Assert.Equal(1, SvcData.SmsCountToday(api, 9004));
         SvcData.CodesToday(api, atLimit.Id, 1);
-        Assert.Contains("\"errorCode\":0", await Sms(atLimit, "svc counter row", 9004));
+        Assert.Equal("exceed limit today", await Sms(atLimit, "svc counter row", 9004));
 
-        Assert.Equal(2, SvcData.SmsCountToday(api, 9004));
-        Assert.Equal(2, (await SvcData.SmsTo(api, "09261000004")).Count);
+        Assert.Equal(1, SvcData.SmsCountToday(api, 9004));
+        Assert.Single(await SvcData.SmsTo(api, "09261000004"));
         Assert.Empty(await SvcData.SmsTo(api, "09261000005"));
     }
 
@@ -256,6 +257,7 @@ public class ServiceRuleTests(ApiFixture api)
         Assert.Equal(int.Parse(Value("Role.staff")), AuthConst.ROLE_STAFF);
         Assert.Equal(int.Parse(Value("userTypeBuyer")), AuthConst.USER_TYPE_BUYER);
         Assert.Equal(Value("norberatester"), AuthConst.NORBERATESTER);
+        Assert.Equal(("password", "password"), (Value("seedUserPassword"), AuthConst.SEED_USER_PASSWORD));
         Assert.Equal(new List<int> { 15, 3 }, AuthConst.AUTH_APP_CONFIG_ID_LIST);
     }
 
