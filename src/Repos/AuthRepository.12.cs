@@ -285,12 +285,11 @@ namespace Auth.API.Repos
                 {
                     if (request.Choose == 1)
                     {
-                        // Yesterday runs from midnight yesterday up to one second before midnight
-                        // today.
+                        // Yesterday runs from midnight yesterday up to midnight today.
                         DateTime yesterday = DateTime.Today.AddDays(-1).Date;
                         DateTime yesterdayEnd = DateTime.Today.Date.AddSeconds(-1);
 
-                        int yestCusCount = users.Where(u => u.CreatedDate >= yesterday && u.CreatedDate < yesterdayEnd).Count();
+                        int yestCusCount = users.Where(u => u.CreatedDate >= yesterday && u.CreatedDate.Date <= yesterdayEnd).Count();
 
                         DateTime startDateTime = DateTime.Today;
                         // Today ends one tick before tomorrow's midnight, so the whole day is
@@ -331,7 +330,7 @@ namespace Auth.API.Repos
                         DateTime startOfWeek = DateTime.Today.AddDays(-days);
                         DateTime endOfWeek = startOfWeek.AddDays(6);
 
-                        int currentWeekCount = users.Where(u => u.CreatedDate >= startOfWeek && u.CreatedDate < endOfWeek).Count();
+                        int currentWeekCount = users.Where(u => u.CreatedDate >= startOfWeek && u.CreatedDate.Date <= endOfWeek).Count();
 
                         DayOfWeek weekStart = DayOfWeek.Monday; // or Sunday, or whenever
                         DateTime startingDate = DateTime.Today;
@@ -340,12 +339,12 @@ namespace Auth.API.Repos
                         while (startingDate.DayOfWeek != weekStart)
                             startingDate = startingDate.AddDays(-1);
 
-                        // The previous week runs from the Monday seven days earlier to the
-                        // following Sunday at midnight.
+                        // The previous week runs from the Monday seven days earlier to the end of
+                        // the following Sunday.
                         DateTime previousWeekStart = startingDate.AddDays(-7);
                         DateTime previousWeekEnd = startingDate.AddDays(-1);
 
-                        int preWeekCount = users.Where(u => u.CreatedDate >= previousWeekStart && u.CreatedDate <= previousWeekEnd).Count();
+                        int preWeekCount = users.Where(u => u.CreatedDate >= previousWeekStart && u.CreatedDate.Date <= previousWeekEnd).Count();
 
                         resp.CustomerCount = currentWeekCount;
                         resp.FromDate = startOfWeek;
@@ -377,7 +376,7 @@ namespace Auth.API.Repos
                         // whatever the month's length.
                         DateTime currEndDate = currStartDate.AddMonths(1).AddDays(-1);
 
-                        int currentMthCount = users.Where(u => u.CreatedDate >= currStartDate && u.CreatedDate < currEndDate).Count();
+                        int currentMthCount = users.Where(u => u.CreatedDate >= currStartDate && u.CreatedDate.Date <= currEndDate).Count();
 
                         DateTime currMonth = new DateTime(now.Year, now.Month, 1);
                         DateTime preStartDate = currMonth.AddMonths(-1);
@@ -385,7 +384,7 @@ namespace Auth.API.Repos
                         // month, including in January when it falls in the previous year.
                         DateTime preEndDate = currMonth.AddDays(-1);
 
-                        int preMthCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate <= preEndDate).Count();
+                        int preMthCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate.Date <= preEndDate).Count();
 
                         resp.CustomerCount = currentMthCount;
                         resp.FromDate = currStartDate;
@@ -413,14 +412,14 @@ namespace Auth.API.Repos
                         DateTime currStartDate = new DateTime(year, 1, 1);
                         DateTime currEndDate = new DateTime(year, 12, 31);
 
-                        int currentYrCount = users.Where(u => u.CreatedDate >= currStartDate && u.CreatedDate < currEndDate).Count();
+                        int currentYrCount = users.Where(u => u.CreatedDate >= currStartDate && u.CreatedDate.Date <= currEndDate).Count();
 
                         // AddYears(-1) is used only for its Year, so leap days do not matter here.
                         DateTime preYear = DateTime.Now.AddYears(-1);
                         DateTime preStartDate = new DateTime(preYear.Year, 1, 1);
                         DateTime preEndDate = new DateTime(preYear.Year, 12, 31);
 
-                        int preYrCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate <= preEndDate).Count();
+                        int preYrCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate.Date <= preEndDate).Count();
 
                         resp.CustomerCount = currentYrCount;
                         resp.FromDate = currStartDate;
@@ -455,7 +454,7 @@ namespace Auth.API.Repos
                         DateTime previousWeekStart = startingDate.AddDays(-7);
                         DateTime previousWeekEnd = startingDate.AddDays(-1);
 
-                        int preWeekCount = users.Where(u => u.CreatedDate >= previousWeekStart && u.CreatedDate <= previousWeekEnd).Count();
+                        int preWeekCount = users.Where(u => u.CreatedDate >= previousWeekStart && u.CreatedDate.Date <= previousWeekEnd).Count();
 
                         resp.CustomerCount = preWeekCount;
                         resp.FromDate = previousWeekStart;
@@ -470,7 +469,7 @@ namespace Auth.API.Repos
                         DateTime preStartDate = currMonth.AddMonths(-1);
                         DateTime preEndDate = currMonth.AddDays(-1);
 
-                        int preMthCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate <= preEndDate).Count();
+                        int preMthCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate.Date <= preEndDate).Count();
 
                         resp.CustomerCount = preMthCount;
                         resp.FromDate = preStartDate;
@@ -484,7 +483,7 @@ namespace Auth.API.Repos
                         DateTime preStartDate = new DateTime(preYear.Year, 1, 1);
                         DateTime preEndDate = new DateTime(preYear.Year, 12, 31);
 
-                        int preYrCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate <= preEndDate).Count();
+                        int preYrCount = users.Where(u => u.CreatedDate >= preStartDate && u.CreatedDate.Date <= preEndDate).Count();
 
                         resp.CustomerCount = preYrCount;
                         resp.FromDate = preStartDate;

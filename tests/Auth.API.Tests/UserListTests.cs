@@ -173,16 +173,31 @@ public class UserListTests(ApiFixture api)
         var up = await ByDate(1, "tester");  // the tester account joined today too
         Assert.Equal((2, "Up", 100), (up.GetProperty("customerCount").GetInt32(), Str(up, "percentStatus"), up.GetProperty("percent").GetInt32()));
 
-        // This week starts on Monday at midnight: a buyer (of an app of its own) who joined a second later counts.
+        // Periods are whole days from midnight: in an app of its own for weeks, months and years, a buyer joined a
+        // second after midnight on the first and on the last day of this and of the previous period (2 and 2, Stable);
+        // in another, one joined in the last instant of yesterday (Down against none today).
         var monday = Today.AddDays(-((7 + (Today.DayOfWeek - DayOfWeek.Monday)) % 7));
+        DateTime month = new(Today.Year, Today.Month, 1), year = new(Today.Year, 1, 1);
+        var starts = new Dictionary<int, DateTime[]> { [8267] = [monday.AddDays(-7), monday, monday.AddDays(7)],
+            [8268] = [month.AddMonths(-1), month, month.AddMonths(1)], [8269] = [year.AddYears(-1), year, year.AddYears(1)] };
+        User Buyer(int app, DateTime joined) => new User { Name = "Users Test Period", UserTypeId = 3, ApplicationConfigId = app, IsActive = true, CreatedDate = joined };
         api.Db(c =>
         {
-            c.ApplicationConfig.Add(new ApplicationConfig { Id = 8267, Name = "Users Test Week", DailySMSLimitCount = 10 });
-            c.User.Add(new User { Name = "Users Test Monday", UserTypeId = 3, ApplicationConfigId = 8267, IsActive = true, CreatedDate = monday.AddSeconds(1) });
+            foreach (var app in starts.Keys.Append(8270))
+                c.ApplicationConfig.Add(new ApplicationConfig { Id = app, Name = "Users Test Period " + app, DailySMSLimitCount = 10 });
+            foreach (var (app, p) in starts)
+                c.User.AddRange(new[] { p[0], p[1].AddDays(-1), p[1], p[2].AddDays(-1) }.Select(d => Buyer(app, d.AddSeconds(1))));
+            c.User.Add(Buyer(8270, Today.AddTicks(-1)));
             return c.SaveChanges();
         });
-        var week = Body(await api.Post("api/Auth/GetBuyerDependOnDate", new { AppConfigId = 8267, Choose = 2 }, api.TokenFor((await Users())["s1"])));
-        Assert.Equal((1, monday), (week.GetProperty("customerCount").GetInt32(), week.GetProperty("fromDate").GetDateTime()));
+        async Task<JsonElement> Period(int app, int choose) => Body(await api.Post("api/Auth/GetBuyerDependOnDate", new { AppConfigId = app, Choose = choose }, api.TokenFor((await Users())["s1"])));
+        foreach (var (app, now, before) in new[] { (8267, 2, 5), (8268, 3, 6), (8269, 4, 7) })
+        {
+            var (cur, pre) = (await Period(app, now), await Period(app, before));
+            Assert.Equal((2, "Stable", starts[app][1], 2, starts[app][0]), (cur.GetProperty("customerCount").GetInt32(), Str(cur, "percentStatus"),
+                cur.GetProperty("fromDate").GetDateTime(), pre.GetProperty("customerCount").GetInt32(), pre.GetProperty("fromDate").GetDateTime()));
+        }
+        Assert.Equal("Down", Str(await Period(8270, 1), "percentStatus"));
     }
 
     [Fact]
