@@ -168,6 +168,9 @@ namespace Auth.API.Repos
 
         public async Task<ResponseStatus> UploadSellerApp(AuthDto.UploadSellerAppRequest request)
         {
+            // Without a file the old APK and the record are left as they are.
+            if (request.File == null || request.File.Length == 0) return new ResponseStatus { StatusCode = 400, Message = "File not found!" };
+
             AppVersion currentVersion = await _context.AppVersion
                                     .Where(x => x.AppType == "Seller")
                                     .SingleOrDefaultAsync();
@@ -202,8 +205,6 @@ namespace Auth.API.Repos
                 _context.AppVersion.Add(newVersion);
             }
 
-            // The version record is saved before the file is checked, so a request without a file
-            // still updates the record and then returns 400.
             await _context.SaveChangesAsync();
 
             var file = request.File;

@@ -270,6 +270,8 @@ public class AdministrationTests(ApiFixture api)
 
         Assert.Equal(400, Code(await Post("UploadSellerApp", new MultipartFormDataContent { { new StringContent("2.2"), "CurrentVersion" } })));
         Assert.Equal(1, api.Db(c => c.AppVersion.Count(v => v.AppType == "Seller")));
+        var kept = Body(await Get("GetSellerAppVersion"));   // nothing uploaded: the record stays
+        Assert.Equal(("2.1 beta", Str(current, "appUrl")), (Str(kept, "currentVersion"), Str(kept, "appUrl")));
     }
 
     [Fact]
