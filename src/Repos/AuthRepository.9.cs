@@ -250,6 +250,7 @@ namespace Auth.API.Repos
                         using (var newMemoryStream = new MemoryStream())
                         {
                             await file.CopyToAsync(newMemoryStream);
+                            newMemoryStream.Position = 0;
 
                             MemoryStream memoryStream = new MemoryStream();
                             MemoryStream memoryStreamForMini = new MemoryStream();
