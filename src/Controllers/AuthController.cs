@@ -953,7 +953,7 @@ namespace Auth.API.Controllers
             if (userName != null)
                 isTester = userName.ToLower().StartsWith("norberatest");
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.Multi(ids, token, isShowAllUser, applicationConfigId);
+            var response = await _repo.GetMultiUser(ids, token, isShowAllUser, applicationConfigId);
             return Ok(response);
         }
 
@@ -999,7 +999,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByFieldName(SearchUserByFieldNameRequest req)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.searchUserByFieldName(req, token);
+            var response = await _repo.SearchUserByFieldName(req, token);
             return Ok(response);
         }
 
@@ -1038,7 +1038,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByRegNo(string RegNo, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.GetDataByRegistrationNoAndName(RegNo, applicationConfigId, token);
+            var response = await _repo.SearchUserByRegNo(RegNo, applicationConfigId, token);
             return Ok(response);
         }
         [Authorize]
@@ -1047,7 +1047,7 @@ namespace Auth.API.Controllers
         public async Task<IActionResult> SearchUserByOccupationId(int OccupationId, int applicationConfigId)
         {
             string token = Request.Headers[HeaderNames.Authorization];
-            var response = await _repo.SearchUserByNameWithOccupation(OccupationId, applicationConfigId, token);
+            var response = await _repo.SearchUserByOccupationId(OccupationId, applicationConfigId, token);
             return Ok(response);
         }
 

@@ -29,7 +29,7 @@ namespace Auth.API.Repos
         /// of ids; ids that match no user, belong to another application or are inactive are
         /// silently dropped.
         /// </summary>
-        public async Task<List<AuthDto.GetMultiUserResponse>> Multi(string ids, string token, bool isShowAllUser, int applicationConfigId)
+        public async Task<List<AuthDto.GetMultiUserResponse>> GetMultiUser(string ids, string token, bool isShowAllUser, int applicationConfigId)
         {
             // Int32.Parse throws on any non-numeric or empty segment, so "1,,2" or a trailing
             // comma fails the whole call; duplicate ids collapse to one user.

@@ -31,7 +31,7 @@ namespace Auth.API.Repos {
         /// Empty string fields, a zero occupationId and an unset JoinDate each mean "no filter" for
         /// that field.
         /// </summary>
-        public async Task<List<SearchUserResponse>> searchUserByFieldName(SearchUserByFieldNameRequest req, string token)
+        public async Task<List<SearchUserResponse>> SearchUserByFieldName(SearchUserByFieldNameRequest req, string token)
         {
             bool isZawgyi = Rabbit.IsZawgyi(_httpContextAccessor);
             // Incoming Zawgyi text is converted to Unicode so Contains compares against the stored

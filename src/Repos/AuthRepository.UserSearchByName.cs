@@ -50,7 +50,7 @@ namespace Auth.API.Repos
         /// <summary>
         /// Takes the occupation id as given; the token is not used.
         /// </summary>
-        public async Task<List<SearchUserByNameResponse>> SearchUserByNameWithOccupation(int OccupationId, int applicationConfigId, string token)
+        public async Task<List<SearchUserByNameResponse>> SearchUserByOccupationId(int OccupationId, int applicationConfigId, string token)
         {
             var result = await _context.User.Where(x => x.OccupationId == OccupationId && x.ApplicationConfigId == applicationConfigId && x.IsActive == true)
             .Select(u => new SearchUserByNameResponse

@@ -55,7 +55,7 @@ namespace Auth.API.Repos
         /// Matches the registration number, stored as UniqueId, and returns it in the
         /// RegistrationNo field.
         /// </summary>
-        public async Task<List<SearchUserByNameResponse>> GetDataByRegistrationNoAndName(string RegNo, int applicationConfigId, string token)
+        public async Task<List<SearchUserByNameResponse>> SearchUserByRegNo(string RegNo, int applicationConfigId, string token)
         {
             // Resolves the caller from the request header before querying; a header that resolves
             // to no user throws here.

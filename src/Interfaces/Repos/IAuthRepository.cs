@@ -60,7 +60,7 @@ namespace Auth.API.Interfaces.Repos
         Task<GetBuyerDependOnDateResponse> GetBuyerDependOnDate(GetBuyerDependOnDateRequest request, bool isTester);
         Task<GetCustomerCountResponse> GetCustomerCount(int ApplicationCofigId, string token, bool isTester);
         Task<List<GetUserInfoResponse>> GetCustomerList(GetCustomerListRequest request, string token, bool isTester);
-        Task<List<SearchUserByNameResponse>> GetDataByRegistrationNoAndName(string RegNo, int applicationConfigId, string token);
+        Task<List<SearchUserByNameResponse>> SearchUserByRegNo(string RegNo, int applicationConfigId, string token);
         Task<GetFCMKeyResponse> GetFCMKey(int applicationConfigId);
         Task<LoginResponse> GetLoginInfo(int userId, string token, int applicationConfigId);
         Task<int> GetMOEBuyerCount(int applicationConfigId);
@@ -99,7 +99,7 @@ namespace Auth.API.Interfaces.Repos
         Task<IsSellerAccountExistResponse> IsSellerAccountExist(IsSellerAccountExistRequest request);
         Task<bool> IsValidAPIKey(string apiKey);
         Task<LoginResponse> Login(LoginRequest request);
-        Task<List<GetMultiUserResponse>> Multi(string ids, string token, bool isShowAllUser, int applicationConfigId);
+        Task<List<GetMultiUserResponse>> GetMultiUser(string ids, string token, bool isShowAllUser, int applicationConfigId);
         Task<PasswordResetResponse> PasswordReset(PasswordResetRequest request, int UserId);
         Task<VerifyCodeResponse> RegisterVerify(VerifyCodeRequest request);
         Task<RegistrationResponse> Registration(RegistrationRequest request);
@@ -108,7 +108,7 @@ namespace Auth.API.Interfaces.Repos
         Task<ResendCodeResponse> ResendCode(ResendCodeRequest request);
         Task<bool> SaveAll();
         Task<List<SearchUserByNameResponse>> SearchUserByName(string name, int UserId, int applicationConfigId);
-        Task<List<SearchUserByNameResponse>> SearchUserByNameWithOccupation(int OccupationId, int applicationConfigId, string token);
+        Task<List<SearchUserByNameResponse>> SearchUserByOccupationId(int OccupationId, int applicationConfigId, string token);
         Task<List<SearchUserResponse>> SearchUsers(string token, SearchUserRequest req);
         Task<LoginResponse> SellerLogin(SellerLoginRequest request);
         Task<ResponseStatus> SendNotification(int UserId, int applicatinConfigId);
@@ -127,6 +127,6 @@ namespace Auth.API.Interfaces.Repos
         Task<ResponseStatus> UpdateUserByAdmin(UpdateUserByAdminRequest request, int currentLoginId);
         Task<ResponseStatus> UploadSellerApp(UploadSellerAppRequest request);
         Task<VerifyCodeResponse> VerifyCode(VerifyCodeRequest request);
-        Task<List<SearchUserResponse>> searchUserByFieldName(SearchUserByFieldNameRequest req, string token);
+        Task<List<SearchUserResponse>> SearchUserByFieldName(SearchUserByFieldNameRequest req, string token);
     }
 }
