@@ -33,7 +33,7 @@ namespace Auth.API.Repos
             // Accounts whose lowercased name starts with "norberatest" are left out unless the
             // caller is a tester.
             var users = await _context.User.Where(x => x.ApplicationConfigId == request.ApplicationConfigId
-            && x.UserTypeId == 3
+            && x.UserTypeId == (int)EnumType.UserType.Buyer
             && (request.SearchbyDateOfBirth == new DateTime() ? true : x.DateOfBirth.Value.Date == request.SearchbyDateOfBirth.Value.Date)
             && (request.SearchbyMonth == new DateTime() ? true : x.DateOfBirth.Value.Month == request.SearchbyMonth.Value.Month)
             && (isTester ? true : !(x.Name.ToLower().StartsWith("norberatest"))))

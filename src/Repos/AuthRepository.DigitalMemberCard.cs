@@ -152,7 +152,7 @@ namespace Auth.API.Repos
                             var sellerIdList = _context.User
                                 .Where(x => x.ApplicationConfigId == user.ApplicationConfigId
                                 && x.IsActive == true
-                                    && x.UserTypeId == 2 &&
+                                    && x.UserTypeId == (int)EnumType.UserType.Seller &&
                                     (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) ? x.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) : true)
                                     )
                                 .Select(x => x.Id).ToList();

@@ -213,7 +213,7 @@ namespace Auth.API.Repos
                             List<int> sellerIdList = (from u in _context.User
                                                       where u.ApplicationConfigId == request.ApplicationConfigId
                                                       && u.IsActive == true
-                                                      && u.UserTypeId == 2 //seller type
+                                                      && u.UserTypeId == (int)EnumType.UserType.Seller //seller type
                                                       && (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower())) : true)
                                                       select u.Id).ToList();
 
@@ -415,7 +415,7 @@ namespace Auth.API.Repos
                     List<int> sellerIdList = (from u in _context.User
                                               where u.ApplicationConfigId == request.ApplicationConfigId
                                               && u.IsActive == true
-                                              && u.UserTypeId == 2 //seller type
+                                              && u.UserTypeId == (int)EnumType.UserType.Seller //seller type
                                               && (user.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower()) ? (u.Name.ToLower().StartsWith(AuthConst.NORBERATESTER.ToLower())) : true)
                                               select u.Id).ToList();
 

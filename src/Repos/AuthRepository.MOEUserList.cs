@@ -40,7 +40,7 @@ namespace Auth.API.Repos
             // Distinct runs before ordering and paging, so duplicate projected rows are removed
             // first and cannot take up slots on a page.
             var userListtttt = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId
-            && x.UserTypeId == 3
+            && x.UserTypeId == (int)EnumType.UserType.Buyer
             && x.IsActive == true
             ).Select(u => new UserInfo
             {

@@ -189,7 +189,7 @@ namespace Auth.API.Repos
             var response = new PasswordResetResponse();
             UserResponse userResponse = new UserResponse();
 
-            var UserType = await _context.User.Where(x => x.Id == UserId).Select(x => x.UserTypeId).FirstOrDefaultAsync();
+            var callerUserTypeId = await _context.User.Where(x => x.Id == UserId).Select(x => x.UserTypeId).FirstOrDefaultAsync();
             // check whether incoming emailOrPhoneNo is digits or email string
             // then query user data from db and return old user response if user integrity
             bool digitsOnly = request.EmailOrPhoneNo.All(char.IsDigit);
@@ -207,7 +207,7 @@ namespace Auth.API.Repos
                 {
                 user = await _context.User
                         .Include(t => t.UserToken)
-                        .FirstOrDefaultAsync(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == 3 && x.ApplicationConfigId == request.ApplicationConfigId); }
+                        .FirstOrDefaultAsync(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == (int)EnumType.UserType.Buyer && x.ApplicationConfigId == request.ApplicationConfigId); }
                
             }
             else 
@@ -227,7 +227,7 @@ namespace Auth.API.Repos
                     {
                         user = await _context.User
                             .Include(t => t.UserToken)
-                            .FirstOrDefaultAsync(x => x.Email == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == 3 && x.ApplicationConfigId == request.ApplicationConfigId);
+                            .FirstOrDefaultAsync(x => x.Email == request.EmailOrPhoneNo && x.IsActive == true && x.UserTypeId == (int)EnumType.UserType.Buyer && x.ApplicationConfigId == request.ApplicationConfigId);
                     }
                 }
                 else
@@ -310,15 +310,15 @@ namespace Auth.API.Repos
                 {
                     user.UserToken = _mapper.Map<UserToken>(tokenResponse);
                 }
-                if (UserType == 2 && user.UserTypeId == 2)
+                if (callerUserTypeId == (int)EnumType.UserType.Seller && user.UserTypeId == (int)EnumType.UserType.Seller)
                 {
                     user.PasswordReset = false;
                 }
-                else if (UserType == 3)
+                else if (callerUserTypeId == (int)EnumType.UserType.Buyer)
                 {
                     user.PasswordReset = false;
                 }
-                else if (UserType == 2)
+                else if (callerUserTypeId == (int)EnumType.UserType.Seller)
                 {
                     user.PasswordReset = true;
                 }

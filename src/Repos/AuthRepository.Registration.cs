@@ -71,7 +71,7 @@ namespace Auth.API.Repos
                     // Phone duplicates are searched only among active users of the same
                     // application, and rows with UserTypeId 2 never count. An inactive
                     // registration with the same number therefore does not block a new one.
-                    user = await _context.User.Where(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId && x.UserTypeId != 2).FirstOrDefaultAsync();
+                    user = await _context.User.Where(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId && x.UserTypeId != (int)EnumType.UserType.Seller).FirstOrDefaultAsync();
                 }
                 else
                 {
@@ -170,7 +170,7 @@ namespace Auth.API.Repos
                             string lastUniqueId = null;
                             if (request.ApplicationConfigId == 2)
                             {
-                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
+                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer)
                                 .OrderByDescending(x => x.Id)
                                 .Select(s => s.UniqueId)
                                 .FirstOrDefaultAsync();
@@ -181,7 +181,7 @@ namespace Auth.API.Repos
                             lastUniqueId = !string.IsNullOrEmpty(lastUniqueId) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                             user = new User();
                             user.Email = request.EmailOrPhoneNo;
-                            user.UserTypeId = 3;
+                            user.UserTypeId = (int)EnumType.UserType.Buyer;
                             user.Name = request.Name;
                             user.DateOfBirth = request.DateOfBirth;
                             user.OccupationId = request.OccupationId;
@@ -328,7 +328,7 @@ namespace Auth.API.Repos
                             string lastUniqueId = null;
                             if (request.ApplicationConfigId == 2)
                             {
-                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
+                                lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer)
                             .OrderByDescending(x => x.Id)
                             .Select(s => s.UniqueId)
                             .FirstOrDefaultAsync();
@@ -339,7 +339,7 @@ namespace Auth.API.Repos
                             lastUniqueId = !string.IsNullOrEmpty(lastUniqueId) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                             user = new User();
                             user.PhoneNo = request.EmailOrPhoneNo;
-                            user.UserTypeId = 3;
+                            user.UserTypeId = (int)EnumType.UserType.Buyer;
                             user.Name = request.Name;
                             user.UniqueId = lastUniqueId;
                             user.DateOfBirth = request.DateOfBirth;

@@ -84,7 +84,7 @@ namespace Auth.API.Repos
                 user = await _context.User.Where(x => x.PhoneNo == request.EmailOrPhoneNo
                                                                     && x.IsActive == true
                                                                     && x.ApplicationConfigId == request.ApplicationConfigId
-                                                                    && x.UserTypeId != 2).FirstOrDefaultAsync();
+                                                                    && x.UserTypeId != (int)EnumType.UserType.Seller).FirstOrDefaultAsync();
 
             }
             else
@@ -200,13 +200,13 @@ namespace Auth.API.Repos
                         // example, "000000041" becomes "000000042", and no previous value gives
                         // "000000001". int.Parse requires the stored value to be numeric. Two
                         // registrations running at the same time can read the same last value.
-                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
+                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                         lastUniqueId = (!string.IsNullOrEmpty(lastUniqueId)) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                     }
                     user = new User
                     {
                         Email = (request.Email != null) ? request.Email : request.EmailOrPhoneNo,
-                        UserTypeId = 3,
+                        UserTypeId = (int)EnumType.UserType.Buyer,
                         Name = request.Name,
                         DateOfBirth = request.DateOfBirth,
                         OccupationId = request.OccupationId,
@@ -353,7 +353,7 @@ namespace Auth.API.Repos
                     string lastUniqueId = null;
                     if (request.ApplicationConfigId == 2)
                     {
-                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
+                        lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer).OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                         lastUniqueId = (!string.IsNullOrEmpty(lastUniqueId)) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : "1".PadLeft(9, '0');
                     }
                     // Phone sign-ups can also carry an optional e-mail. LoginMethod "phone" keeps
@@ -362,7 +362,7 @@ namespace Auth.API.Repos
                     {
                         PhoneNo = request.EmailOrPhoneNo,
                         Email = (request.Email != null) ? request.Email : null,
-                        UserTypeId = 3,
+                        UserTypeId = (int)EnumType.UserType.Buyer,
                         Name = request.Name,
                         DateOfBirth = request.DateOfBirth,
                         OccupationId = request.OccupationId,

@@ -20,6 +20,7 @@ using Amazon.S3.Transfer;
 using System.IO;
 using Auth.Models;
 using Auth.API.Const;
+using Auth.API.Helpers;
 using Microsoft.EntityFrameworkCore;
 using AutoMapper;
 using Auth.API.Context;
@@ -50,7 +51,7 @@ namespace Auth.API.Repos
             // Only users with UserTypeId 2 in the given application config can be edited here; any
             // other match, or no match, returns 401. UserToken is loaded too so an existing token
             // row can be updated in place rather than duplicated.
-            User user = await _context.User.Include(t => t.UserToken).Where(x => x.Id == request.UserId && x.UserTypeId == 2 && x.ApplicationConfigId == request.ApplicationConfigId).FirstOrDefaultAsync();
+            User user = await _context.User.Include(t => t.UserToken).Where(x => x.Id == request.UserId && x.UserTypeId == (int)EnumType.UserType.Seller && x.ApplicationConfigId == request.ApplicationConfigId).FirstOrDefaultAsync();
             if (user == null)
             {
                 response.StatusCode = 401;
@@ -251,7 +252,7 @@ namespace Auth.API.Repos
             try
             {          
                 // Counts only active buyers (UserTypeId 3) of the given application config.
-                int count = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId && x.IsActive == true && x.UserTypeId == 3 ).CountAsync();
+                int count = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId && x.IsActive == true && x.UserTypeId == (int)EnumType.UserType.Buyer ).CountAsync();
 
                 AuthDto.GetBuyerCountResponse resp = new AuthDto.GetBuyerCountResponse
                 {
@@ -276,7 +277,7 @@ namespace Auth.API.Repos
                 // All matching buyers are loaded once and every period below is counted in memory
                 // from this list. Names starting with the given prefix are left out unless
                 // isTester is true.
-                var users = await _context.User.Where(x => x.ApplicationConfigId == request.AppConfigId && x.IsActive == true && x.UserTypeId == 3 && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))) .ToListAsync();
+                var users = await _context.User.Where(x => x.ApplicationConfigId == request.AppConfigId && x.IsActive == true && x.UserTypeId == (int)EnumType.UserType.Buyer && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))) .ToListAsync();
                 // This total is what the caller gets when Choose is 0, unmatched, or there are no
                 // buyers.
                 resp.CustomerCount = users.Count();

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Auth.API.Context;
 using Auth.API.Dtos;
+using Auth.API.Helpers;
 using Microsoft.CodeAnalysis;
 using Auth.API.Models;
 using AutoMapper;
@@ -34,7 +35,7 @@ namespace Auth.API.Repos
             var result = new AuthDto.GetAllSellerResponse();
             AuthDto.GetAllSellerResponse sellerResponse = await(from x in _context.User
                                                               where x.Id == userId && x.ApplicationConfigId == applicationConfigId
-                                                              && x.UserTypeId == 2 && x.IsActive == true
+                                                              && x.UserTypeId == (int)EnumType.UserType.Seller && x.IsActive == true
                                                               select new AuthDto.GetAllSellerResponse()
                                                               {
                                                                   Id = x.Id,
@@ -106,7 +107,7 @@ namespace Auth.API.Repos
             {
                 sellerResponse = await (from x in _context.User
                                         where x.ApplicationConfigId == applicationConfigId
-                                        && x.UserTypeId == 2
+                                        && x.UserTypeId == (int)EnumType.UserType.Seller
                                         && x.IsActive == true
                                         select new AuthDto.GetAllSellerResponse()
                                         {
@@ -126,7 +127,7 @@ namespace Auth.API.Repos
             {
                 sellerResponse = await (from x in _context.User
                                         where x.ApplicationConfigId == applicationConfigId
-                                        && x.UserTypeId == 2
+                                        && x.UserTypeId == (int)EnumType.UserType.Seller
                                         && x.IsTester == false
                                         && x.IsActive == true
                                         select new AuthDto.GetAllSellerResponse()

@@ -28,7 +28,7 @@ namespace Auth.API.Repos
             // without regard to case; testers see every active seller of the application.
             var result = await _context.User
                         .Where(x => x.ApplicationConfigId == applicationConfigId &&
-                        x.UserTypeId == 2 &&
+                        x.UserTypeId == (int)EnumType.UserType.Seller &&
                         x.IsActive == true &&
                         (isTester == true ? true : x.Name.ToLower().StartsWith("norberatest") == false)).Select(x => new GetAllSellerResponse()
                         {

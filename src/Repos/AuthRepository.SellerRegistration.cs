@@ -54,7 +54,7 @@ namespace Auth.API.Repos
                     return response;
                 }
                 // Got phone number registration
-                user = await _context.User.Where(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId && x.UserTypeId != 3).FirstOrDefaultAsync();
+                user = await _context.User.Where(x => x.PhoneNo == request.EmailOrPhoneNo && x.IsActive == true && x.ApplicationConfigId == request.ApplicationConfigId && x.UserTypeId != (int)EnumType.UserType.Buyer).FirstOrDefaultAsync();
             }
             else
             {
@@ -98,14 +98,14 @@ namespace Auth.API.Repos
                 string lastUniqueId = null;
                 if (request.ApplicationConfigId == 2)
                 {
-                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
+                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer)
                         .OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                     lastUniqueId = !string.IsNullOrEmpty(lastUniqueId) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : 1.ToString().PadLeft(9, '0');
                 }
                 user = new User()
                 {
                     Email = request.EmailOrPhoneNo,
-                    UserTypeId = 2,
+                    UserTypeId = (int)EnumType.UserType.Seller,
                     Name = request.Name,
                     OccupationId = request.OccupationId,
                     CityId = 260,
@@ -232,14 +232,14 @@ namespace Auth.API.Repos
                 string lastUniqueId = null;
                 if (request.ApplicationConfigId == 2)
                 {
-                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == 3)
+                    lastUniqueId = await _context.User.Where(x => x.ApplicationConfigId == 2 && x.UserTypeId == (int)EnumType.UserType.Buyer)
                         .OrderByDescending(x => x.Id).Select(s => s.UniqueId).FirstOrDefaultAsync();
                     lastUniqueId = !string.IsNullOrEmpty(lastUniqueId) ? (int.Parse(lastUniqueId) + 1).ToString().PadLeft(9, '0') : 1.ToString().PadLeft(9, '0');
                 }
                 user = new User()
                 {
                     PhoneNo = request.EmailOrPhoneNo,
-                    UserTypeId = 2,
+                    UserTypeId = (int)EnumType.UserType.Seller,
                     Name = request.Name,
                     OccupationId = request.OccupationId,
                     CityId = 260,

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Auth.API.Dtos.AuthDto;
+using Auth.API.Helpers;
 using Auth.API.Interfaces.Repos;
 using Microsoft.EntityFrameworkCore;
 
@@ -19,7 +20,7 @@ namespace Auth.API.Repos
             // SingleOrDefault on the image subquery gives null when a seller has no image row, and
             // fails when a user has more than one.
             var list = await _context.User.Where(x => 
-                x.UserTypeId == 2 && 
+                x.UserTypeId == (int)EnumType.UserType.Seller && 
                 x.ApplicationConfigId == applicationConfigId && 
                 (isGetTesterSeller == false ? true : x.Name.ToLower().StartsWith("norberatest")) &&
                 x.IsActive == true

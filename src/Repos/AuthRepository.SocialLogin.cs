@@ -49,7 +49,7 @@ namespace Auth.API.Repos
                         user = new User()
                         {
                             Email = request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = request.Name,
                             CreatedDate = currentDate,
                             CreatedBy = 1,
@@ -115,7 +115,7 @@ namespace Auth.API.Repos
                         user = new User()
                         {
                             PhoneNo = request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = request.Name,
                             CreatedDate = DateTime.Now,
                             CreatedBy = 1,
@@ -290,7 +290,7 @@ namespace Auth.API.Repos
                         user = new User()
                         {
                             Email = (request.EmailOrPhoneNo == null) ? old_user.Email : request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = (request.Name == null)? old_user.Name :request.Name  ,
                             DateOfBirth = (request.DateOfBirth == null)? old_user.DateOfBirth : request.DateOfBirth ,
                             CreatedDate = currentDate,
@@ -345,7 +345,7 @@ namespace Auth.API.Repos
                         user = new User()
                         {
                             PhoneNo = (request.EmailOrPhoneNo == null) ? old_user.PhoneNo : request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = (request.Name == null)?old_user.Name:request.Name,
                             DateOfBirth = (request.DateOfBirth == null)? old_user.DateOfBirth : request.DateOfBirth,
                             CreatedDate = DateTime.Now,

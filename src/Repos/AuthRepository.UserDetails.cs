@@ -355,7 +355,7 @@ namespace Auth.API.Repos
                 {
                     await _context.SaveChangesAsync();
                     response.StatusCode = 200;
-                    if (user.UserTypeId == 2)
+                    if (user.UserTypeId == (int)EnumType.UserType.Seller)
                     {
                         response.Message = "ဆိုင်အမည်နှင့် Logo အောင်မြင်စွာ ပြောင်းပြီးပါပြီ။";
                     }
@@ -400,7 +400,7 @@ namespace Auth.API.Repos
                 {
                     await _context.SaveChangesAsync();
                     response.StatusCode = 200;
-                    if (user.UserTypeId == 2)
+                    if (user.UserTypeId == (int)EnumType.UserType.Seller)
                     {
                         response.Message = "ဆိုင် Logo အောင်မြင်စွာ ပြောင်းပြီးပါပြီ။";
                     }
@@ -426,7 +426,7 @@ namespace Auth.API.Repos
                 {
                     await _context.SaveChangesAsync();
                     response.StatusCode = 200;
-                    if (user.UserTypeId == 2)
+                    if (user.UserTypeId == (int)EnumType.UserType.Seller)
                     {
                         response.Message = "ဆိုင်အမည် အောင်မြင်စွာ ပြောင်းပြီးပါပြီ။";
                     }
@@ -446,7 +446,7 @@ namespace Auth.API.Repos
             else
             {
                 response.StatusCode = 500;
-                if (user.UserTypeId == 2)
+                if (user.UserTypeId == (int)EnumType.UserType.Seller)
                 {
                     response.Message = "ဆိုင်အမည် သို့မဟုတ် Logo ရိုက်ထည့်ပါ";
                 }
@@ -497,7 +497,7 @@ namespace Auth.API.Repos
         }
         public async Task<GetCustomerCountResponse> GetCustomerCount(int ApplicationCofigId, string token, bool isTester)
         {
-            var usercount = _context.User.Where(x => x.ApplicationConfigId == ApplicationCofigId && x.UserTypeId == 3 && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Count();
+            var usercount = _context.User.Where(x => x.ApplicationConfigId == ApplicationCofigId && x.UserTypeId == (int)EnumType.UserType.Buyer && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Count();
             var response = new GetCustomerCountResponse();
             response.UserCount = usercount;
             return response;
@@ -505,7 +505,7 @@ namespace Auth.API.Repos
 
         public async Task<List<GetUserInfoResponse>> GetUserListByAppConfigId(int applicationConfigId, string token)
         {
-            var user = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId && x.IsActive == true && x.UserTypeId == 3)
+            var user = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId && x.IsActive == true && x.UserTypeId == (int)EnumType.UserType.Buyer)
                 .Select(u => new GetUserInfoResponse()
                 {
                     Id = u.Id,

@@ -33,7 +33,7 @@ namespace Auth.API.Repos {
             if (!string.IsNullOrEmpty (req.ids)) userIds = req.ids.Split (',').Select (int.Parse).ToArray ();
             // The page is 1-based: page 2 with count 10 skips 10 rows and takes the next 10.
             var users = await (from u in _context.User join i in _context.UserImage on u.Id equals i.UserId
-                where u.UserTypeId == 3 && u.ApplicationConfigId == req.appConfigId && u.IsActive == true && (userIds.Count () == 0 || userIds.Contains (u.Id)) &&
+                where u.UserTypeId == (int)EnumType.UserType.Buyer && u.ApplicationConfigId == req.appConfigId && u.IsActive == true && (userIds.Count () == 0 || userIds.Contains (u.Id)) &&
                     (string.IsNullOrEmpty (req.Name) || u.Name.Contains (req.Name)) &&
                     (string.IsNullOrEmpty (req.RegistrationNo) || u.UniqueId.Contains (req.RegistrationNo)) &&
                     (createdDate == "01-Jan-01" || u.CreatedDate.Date == req.JoinDate.Date) &&

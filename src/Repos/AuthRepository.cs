@@ -61,12 +61,12 @@ namespace Auth.API.Repos
 
             if(request.UserType == "seller")
             {
-                userTypeId = 2;
+                userTypeId = (int)EnumType.UserType.Seller;
             }
 
             if(request.UserType == "buyer")
             {
-                userTypeId = 3;
+                userTypeId = (int)EnumType.UserType.Buyer;
             }
 
             User user;
@@ -236,7 +236,7 @@ namespace Auth.API.Repos
                         user = new User
                         {
                             Email = request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = request.Name,
                             CreatedDate = currentDate,
                             CreatedBy = 1,
@@ -330,7 +330,7 @@ namespace Auth.API.Repos
                         user = new User
                         {
                             PhoneNo = request.EmailOrPhoneNo,
-                            UserTypeId = 3,
+                            UserTypeId = (int)EnumType.UserType.Buyer,
                             Name = request.Name,
                             CreatedDate = DateTime.Now,
                             CreatedBy = 1,
