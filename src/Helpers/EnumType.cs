@@ -11,5 +11,13 @@ namespace Auth.API.Helpers
             Seller = 2,
             Buyer = 3
         }
+
+        /// <summary>
+        /// Role ids as stored in User.RoleId.
+        /// </summary>
+        public enum UserRole
+        {
+            Buyer = 3
+        }
     }
 }

@@ -313,7 +313,7 @@ namespace Auth.API.Repos
                 lastUniqueId = null;
 
                 user = new User { Email = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "email", UniqueId = lastUniqueId
-                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
+                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (request.RoldId == (int)EnumType.UserRole.Buyer && request.ApplicationConfigId == 45) ? true : false };
 
                 var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
 
@@ -352,7 +352,7 @@ namespace Auth.API.Repos
                 lastUniqueId = null;
 
                 user = new User { PhoneNo = request.EmailOrPhoneNo, UserTypeId = (int)EnumType.UserType.Seller, Name = request.Name, CityId = 260, TownshipId = 27, PasswordHash = passwordHash, PasswordSalt = passwordSalt, CreatedDate = DateTime.Now, CreatedBy = currentLoginId, IsActive = true, LoginMethod = "phone", UniqueId = lastUniqueId
-                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (roleId == (int)EnumType.UserType.Buyer && request.ApplicationConfigId == 45) ? true : false };
+                    , ApplicationConfigId = request.ApplicationConfigId, RoleId = roleId, CustomizeRoleId = customizeRoleId, IsMemberPointOnly = (roleId == (int)EnumType.UserRole.Buyer && request.ApplicationConfigId == 45) ? true : false };
                 var tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);
 
                 if (user.UserToken != null)
