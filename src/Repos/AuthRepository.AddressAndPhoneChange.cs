@@ -52,13 +52,13 @@ namespace Auth.API.Repos
                 if (totalMins > 5)
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1) {   // english
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "OTP code has expired. Please try again.";
                     }
-                    else if (request.Language == 2) {  //Myanmar
+                    else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "OTP code သက်တမ်းကုန်သွားပါပြီ။ နောက်တစ်ကြိမ် ကြိုးစားပါ။";
                     }
-                    else if (request.Language == 3) { // simply Chinese
+                    else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "OTP 代码已过期。请再试一次。";
                     }
                     response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -402,13 +402,13 @@ namespace Auth.API.Repos
                 if (operatorName == "Unknown")
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1) {    // english
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "Enter the right phone number";
                     }
-                    else if (request.Language == 2) { //Myanmar
+                    else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "မှန်ကန်သော ဖုန်းနံပါတ် ထည့်သွင်းပါ";
                     }
-                    else if (request.Language == 3) { // simply Chinese
+                    else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "输入正确的电话号码";
                     }                       
                     response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -421,12 +421,12 @@ namespace Auth.API.Repos
                 if (userDetail != null)
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1) {    // english
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "This phone number already have an account. Please enter new number.";
-                    } else if (request.Language == 2) { //Myanmar
+                    } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "ယခု ဖုန်းနံပါတ်ဖြင့် အခြားအကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ။" +
                         "\r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ";
-                    } else if (request.Language == 3) { // simply Chinese
+                    } else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "此电话号码已有帐户。请输入新号码";
                     }
                     response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -474,12 +474,12 @@ namespace Auth.API.Repos
                     if (userDetail != null)
                     {
                         response.StatusCode = 401;
-                        if (request.Language == 1) {    // english
+                        if (request.Language == (int)MultilingualConst.ENGLISH) {
                             response.Message = "This Email already has an account. Please enter new Email.";
-                        } else if (request.Language == 2) { // မြန်မာ
+                        } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                             response.Message = "ယခု အီးမေးလ်ဖြင့် အခြားအကောင့်ဖွင့်ထားပြီးပါပြီ။ " +
                                 "\r\n \r\n ကျေးဇူးပြု၍ အခြားအီးမေးလ် ထည့်ပါ";
-                        } else if (request.Language == 3) { // simply Chinese
+                        } else if (request.Language == (int)MultilingualConst.CHINESE) {
                             response.Message = "此电子邮件已有帐户。请输入新的电子邮件。";
                         }
                         response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -500,11 +500,11 @@ namespace Auth.API.Repos
                 else
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1) {    // english
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "Please enter the correct Email.";
-                    } else if (request.Language == 2) { // Myanmar
+                    } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "မှန်ကန်သော အီးမေးလ်ကို ထည့်သွင်းပါ";
-                    } else if (request.Language == 3) { // Chinese
+                    } else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "请输入正确的电子邮件。";
                     }
                     response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;

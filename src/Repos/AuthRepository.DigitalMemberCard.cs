@@ -50,17 +50,17 @@ namespace Auth.API.Repos
                     {
                         response.StatusCode = 400;
 
-                        if (request.Language == 1)
+                        if (request.Language == (int)MultilingualConst.ENGLISH)
                         {
                             response.Message = "Enter the right phone number";
                         }
 
-                        else if (request.Language == 2)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "မှန်ကန်သော ဖုန်းနံပါတ် ထည့်သွင်းပါ";
                         }
 
-                        else if (request.Language == 3)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "输入正确的电话号码";
                         }
@@ -75,17 +75,17 @@ namespace Auth.API.Repos
                     {
                         response.StatusCode = 400;
 
-                        if (request.Language == 1)
+                        if (request.Language == (int)MultilingualConst.ENGLISH)
                         {
                             response.Message = "This phone number already have an account. Please enter new number.";
                         }
 
-                        else if (request.Language == 2)
+                        else if (request.Language == (int)MultilingualConst.MYANMAR)
                         {
                             response.Message = "ယခု ဖုန်းနံပါတ်ဖြင့် အခြားအကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ။\r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ";
                         }
 
-                        else if (request.Language == 3)
+                        else if (request.Language == (int)MultilingualConst.CHINESE)
                         {
                             response.Message = "此电话号码已有帐户。请输入新号码";
                         }
@@ -226,17 +226,17 @@ namespace Auth.API.Repos
                 {
                     response.StatusCode = 400;
 
-                    if (request.Language == 1)
+                    if (request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "Enter the right phone number";
                     }
 
-                    else if (request.Language == 2)
+                    else if (request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "မှန်ကန်သော ဖုန်းနံပါတ် ထည့်သွင်းပါ";
                     }
 
-                    else if (request.Language == 3)
+                    else if (request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "输入正确的电话号码";
                     }

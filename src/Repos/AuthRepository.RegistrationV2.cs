@@ -62,15 +62,15 @@ namespace Auth.API.Repos
                 if (operatorName == "Unknown")
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1)
+                    if (request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "Enter the correct Phone Number!";
                     }
-                    else if (request.Language == 2)
+                    else if (request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "မှန်ကန်သော ဖုန်းနံပါတ် ထည့်သွင်းပါ";
                     }
-                    else if (request.Language == 3)
+                    else if (request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "输入正确的电话号码";
                     }
@@ -104,15 +104,15 @@ namespace Auth.API.Repos
                 else
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1)
+                    if (request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "Enter the correct Email.";
                     }
-                    else if (request.Language == 2)
+                    else if (request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "မှန်ကန်သော အီးမေးလ်ကို ထည့်သွင်းပါ";
                     }
-                    else if (request.Language == 3)
+                    else if (request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "输入正确的电子邮件";
                     }
@@ -130,45 +130,45 @@ namespace Auth.API.Repos
                 // "email". The facebook branch can only be reached from the phone lookup.
                 if (isEmail)
                 {
-                    if(request.Language == 1)
+                    if(request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "Email already registered. Please Login.";
                     }
-                    else if(request.Language == 2)
+                    else if(request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "ယခု အီးမေးလ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
                     }
-                    else if(request.Language == 3)
+                    else if(request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "邮箱已经注册。请登录。";
                     }
                 }
                 else if (user.LoginMethod == "facebook")
                 {
-                    if (request.Language == 1)
+                    if (request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "This Phone Number is linked with a Facebook account. Please login with Facebook account.";
                     }
-                    else if (request.Language == 2)
+                    else if (request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "ဤဖုန်းနံပါတ်သည် Facebook အကောင့်နှင့် ချိတ်ဆက်ထားပြီး ဖြစ်သဖြင့် Facebook account ဖြင့် လော့ဂ်အင်၀င်ပေးပါ။";
                     }
-                    else if (request.Language == 3)
+                    else if (request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "此电话号码与 Facebook 帐户相关联。请使用 Facebook 帐户登录。";
                     }
                 }
                 else
                 {
-                    if (request.Language == 1)
+                    if (request.Language == (int)MultilingualConst.ENGLISH)
                     {
                         response.Message = "Phone Number already registered. Please Login.";
                     }
-                    else if (request.Language == 2)
+                    else if (request.Language == (int)MultilingualConst.MYANMAR)
                     {
                         response.Message = "ယခု ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ Login ဝင်ပါ။";
                     }
-                    else if (request.Language == 3)
+                    else if (request.Language == (int)MultilingualConst.CHINESE)
                     {
                         response.Message = "电话号码已经注册。请登录。";
                     }

@@ -438,15 +438,15 @@ namespace Auth.API.Repos
                         string msg = "";
                         // Language 1 is English, 2 is Burmese and 3 is Chinese. Any other value
                         // leaves msg empty, and the response is still a 400.
-                        if (req.Language == 1)
+                        if (req.Language == (int)MultilingualConst.ENGLISH)
                         {
                             msg = "This phone number already have an account. Please enter new number.";
                         }
-                        else if (req.Language == 2)
+                        else if (req.Language == (int)MultilingualConst.MYANMAR)
                         {
                             msg = "ယခု ဖုန်းနံပါတ်ဖြင့် အခြားအကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ။\r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်ဖြင့် အကောင့်ဖွင့်ထားပြီးပါပြီ။ ကျေးဇူးပြု၍ အခြားဖုန်းနံပါတ် ထည့်ပါ";
                         }
-                        else if (req.Language == 3)
+                        else if (req.Language == (int)MultilingualConst.CHINESE)
                         {
                             msg = "此电话号码已有帐户。请输入新号码";
                         }

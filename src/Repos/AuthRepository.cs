@@ -85,11 +85,11 @@ namespace Auth.API.Repos
                 else
                 {
                     response.StatusCode = 401;
-                    if (request.Language == 1) {
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "Please enter the correct Email.";
-                    } else if (request.Language == 2) {
+                    } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "**မှန်ကန်သော အီးမေးလ်ကို ထည့်သွင်းပါ";
-                    } else if (request.Language == 3) {
+                    } else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "请输入正确的邮箱";
                     }
                     response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
@@ -101,27 +101,27 @@ namespace Auth.API.Repos
             {
                 response.StatusCode = 401;
                 if(isEmail) {
-                    if (request.Language == 1) {
+                    if (request.Language == (int)MultilingualConst.ENGLISH) {
                         response.Message = "Email is invalid. \r \n \r \n No account is linked to the email you entered. \r \n Please check again";
-                    } else if (request.Language == 2) {
+                    } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                         response.Message = "**အီးမေးလ်မှားယွင်းနေပါသည် \r\n \r\n သင်ထည့်သွင်းထားသော အီးမေးလ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ။ \r\n နောက်တစ်ခေါက်ထပ်မံ စစ်ဆေးပါ။";
-                    } else if (request.Language == 3) {
+                    } else if (request.Language == (int)MultilingualConst.CHINESE) {
                         response.Message = "电子邮件无效 \r\n \r\n 没有帐户与您输入的电子邮件相关联 \r\n 请再次检查";
                     }
                 }else{
                     if(request.ApplicationConfigId == 16){
-                        if (request.Language == 1) {
+                        if (request.Language == (int)MultilingualConst.ENGLISH) {
                             response.Message = "Invalid Phone Number \r\n Or \r\n  Haven't registered yet?  \r\n Please check again.";
                         }else {
                             response.Message = "**ဖုန်းနံပါတ် မှားယွင်းနေပါသည်။ \r\n သို့မဟုတ် \r\n Register မလုပ်ရသေးဘူးလား။ \r\n ထပ်မံ စစ်ဆေးပေးပါ။";
                         }
 
                     }else{
-                        if (request.Language == 1) {
+                        if (request.Language == (int)MultilingualConst.ENGLISH) {
                             response.Message = "**Invalid phone number \r \n \r \n No account is associated with the phone number you entered. \r \n Please check again.";
-                        } else if (request.Language == 2) {
+                        } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                             response.Message = "**ဖုန်းနံပါတ်မှားယွင်းနေပါသည် \r\n \r\n သင်ထည့်သွင်းထားသော ဖုန်းနံပါတ်နှင့် ချိတ်ဆက်ထားသော အကောင့်မရှိပါ။ \r\n နောက်တစ်ခေါက်ထပ်မံ စစ်ဆေးပါ။";
-                        } else if (request.Language == 3) {
+                        } else if (request.Language == (int)MultilingualConst.CHINESE) {
                             response.Message = "无效的电话号码 \r\n \r\n 没有帐户与您输入的电话号码相关联 \r\n 请再次检查";
                         }
                     }
@@ -134,11 +134,11 @@ namespace Auth.API.Repos
             if (user.LoginMethod == "facebook")
             {
                 response.StatusCode = 401;
-                if(request.Language == 1){
+                if(request.Language == (int)MultilingualConst.ENGLISH){
                     response.Message = "This Phone Number is linked with a Facebook account. Please login with Facebook account.";
-                }else if(request.Language == 2){
+                }else if(request.Language == (int)MultilingualConst.MYANMAR){
                     response.Message = "ဤဖုန်းနံပါတ်သည် Facebook အကောင့်နှင့် ချိတ်ဆက်ထားပြီး ဖြစ်သဖြင့် Facebook account ဖြင့် လော့ဂ်အင်၀င်ပေးပါ။";
-                }else if(request.Language == 3){
+                }else if(request.Language == (int)MultilingualConst.CHINESE){
                     response.Message = "此电话号码与 Facebook 帐户相关联。请使用 Facebook 帐户登录。";
                 }
                 return response;
@@ -147,11 +147,11 @@ namespace Auth.API.Repos
             if (user.LoginMethod == "apple")
             {
                 response.StatusCode = 401;
-                if(request.Language == 1){
+                if(request.Language == (int)MultilingualConst.ENGLISH){
                     response.Message = "This Phone Number is linked with a Apple ID. Please login with Apple ID.";
-                }else if(request.Language == 2){
+                }else if(request.Language == (int)MultilingualConst.MYANMAR){
                     response.Message = "ဤဖုန်းနံပါတ်သည် Apple ID နှင့် ချိတ်ဆက်ထားပြီး ဖြစ်သဖြင့် Apple ID ဖြင့် လော့ဂ်အင်၀င်ပေးပါ။";
-                }else if(request.Language == 3){
+                }else if(request.Language == (int)MultilingualConst.CHINESE){
                     response.Message = "此电话号码与 Apple 帐户相关联。请使用 Apple 帐户登录。";
                 }
                 return response;
@@ -160,11 +160,11 @@ namespace Auth.API.Repos
             if (!_Services.VerifyPasswordHash(request.Password,user.PasswordHash,user.PasswordSalt))
             {
                 response.StatusCode = 401;
-                if (request.Language == 1) {
+                if (request.Language == (int)MultilingualConst.ENGLISH) {
                     response.Message = "The password you entered is incorrect. \r \n Try again";
-                } else if (request.Language == 2) {
+                } else if (request.Language == (int)MultilingualConst.MYANMAR) {
                     response.Message = "** သင်ထည့်သွင်းထားသော စကားဝှက် မှားယွင်းနေပါသည်။ \r\n နောက်တစ်ခေါက်ထပ်မံ ကြိုးစားပါ။";
-                } else if (request.Language == 3) {
+                } else if (request.Language == (int)MultilingualConst.CHINESE) {
                     response.Message = "您输入密码不正确 \r \n 再试一次";
                 }
                 response.Message = isZawgyi ? Rabbit.Uni2Zg(response.Message) : response.Message;
