@@ -43,11 +43,6 @@ namespace Auth.API.Repos
             }
             else
             {
-                DateTime now = DateTime.Now;
-                DateTime createdDate = userVerificationCode.CreatedDate;
-
-                TimeSpan diff = now.Subtract(createdDate);
-
                 int totalMins = (int)DateTime.Now.Subtract(userVerificationCode.CreatedDate).TotalMinutes;
                 if (totalMins > 5)
                 {
@@ -321,11 +316,6 @@ namespace Auth.API.Repos
             }
             else
             {
-                DateTime now = DateTime.Now;
-                DateTime createdDate = userVerificationCode.CreatedDate;
-
-                TimeSpan diff = now.Subtract(createdDate);
-
                 int totalMins = (int)DateTime.Now.Subtract(userVerificationCode.CreatedDate).TotalMinutes;
                 if (totalMins > 5)
                 {

@@ -182,9 +182,9 @@ namespace Auth.API.Repos
         {
             // At most one sending setting is allowed per app and action type; a second one for the
             // same pair is refused with 409.
-            var SendingSetting = _context.SendingSetting.Where(x => x.ApplicationConfigId == request.ApplicationConfigId && x.SendingActionTypeId == request.SendingActionTypeId).FirstOrDefault();
+            var existingSetting = _context.SendingSetting.Where(x => x.ApplicationConfigId == request.ApplicationConfigId && x.SendingActionTypeId == request.SendingActionTypeId).FirstOrDefault();
 
-            if (SendingSetting != null)
+            if (existingSetting != null)
             {
                 return new ResponseStatus
                 {
@@ -193,7 +193,7 @@ namespace Auth.API.Repos
                 };
             }
 
-            var newsendingsetting = new Auth.API.Models.SendingSetting
+            var newsendingsetting = new SendingSetting
             {
                 ApplicationConfigId = request.ApplicationConfigId,
                 SendingActionTypeId = request.SendingActionTypeId,
@@ -250,12 +250,12 @@ namespace Auth.API.Repos
             var response = new ResponseStatus();
             // Each app is expected to have one FCM key row; the keys are used below without a null
             // check.
-            var FMCKeys = _context.FCMKey.Where(x => x.ApplicationConfigId == applicatinConfigId).SingleOrDefault();
+            var fcmKeys = _context.FCMKey.Where(x => x.ApplicationConfigId == applicatinConfigId).SingleOrDefault();
 
             // The seller and buyer keys are both passed along, with the user id used as both the
             // receiver and the related id.
-            var test = Helpers.Notification.SendFCMNotification(UserId, "Member Point", "You received point from seller."
-                   , UserId, "",1, 1, false, FMCKeys.Token_Key_Seller, FMCKeys.Sender_Id_Seller, FMCKeys.Token_Key_Buyer, FMCKeys.Sender_Id_Buyer);
+            Helpers.Notification.SendFCMNotification(UserId, "Member Point", "You received point from seller."
+                   , UserId, "",1, 1, false, fcmKeys.Token_Key_Seller, fcmKeys.Sender_Id_Seller, fcmKeys.Token_Key_Buyer, fcmKeys.Sender_Id_Buyer);
 
             // The response is returned with no status or message filled in, whatever the send
             // result was.
@@ -316,7 +316,7 @@ namespace Auth.API.Repos
 
             response.StatusCode = 200;
             response.Token = tokenResponse;
-            response.User = (userResponse);
+            response.User = userResponse;
             return response;
         }
 
@@ -331,10 +331,10 @@ namespace Auth.API.Repos
 
                 try
                 {
-                    response.getSellerAppAccess = (new GetSellerAppAccess
+                    response.getSellerAppAccess = new GetSellerAppAccess
                     {
                         IsMemberpointOnly = db_user.IsMemberPointOnly == null ? false : db_user.IsMemberPointOnly,
-                    });
+                    };
                 }
 
                 catch (Exception e)
@@ -468,7 +468,7 @@ namespace Auth.API.Repos
                 // Only active users of the Buyer user type can sign in here, even though the
                 // method serves outside sellers.
                 var userTypeId =(int)EnumType.UserType.Buyer;
-                if ((digitsOnly))
+                if (digitsOnly)
                 {
 
                     // A string made only of digits is treated as a phone number and must match

@@ -146,7 +146,7 @@ namespace Auth.API.Repos
                         {
                             response.StatusCode = 400;
 
-                            string msg = "The daily limit for SMS is ended.Please contact " + appConfig1.Name + "(" + appConfig1.PhoneNumber + ")."; ;
+                            string msg = "The daily limit for SMS is ended.Please contact " + appConfig1.Name + "(" + appConfig1.PhoneNumber + ").";
                             response.Message = msg;
 
                             var sellerIdList = _context.User
@@ -262,9 +262,7 @@ namespace Auth.API.Repos
             {
                 byte[] bytes = await client.GetByteArrayAsync(url);
 
-                var test = Convert.ToBase64String(bytes);
-
-                return test;
+                return Convert.ToBase64String(bytes);
             }
         }
 
@@ -282,8 +280,8 @@ namespace Auth.API.Repos
 
             if(digitalmembercard == null)
             {
-                var digitalmembercardid = await _context.ApplicationConfig.Where(x => x.Id == request.AppConfigId).FirstOrDefaultAsync();
-                digitalmembercardid.BgUrlForDigitalMemberCard = bgDigitalCard;
+                var appConfig = await _context.ApplicationConfig.Where(x => x.Id == request.AppConfigId).FirstOrDefaultAsync();
+                appConfig.BgUrlForDigitalMemberCard = bgDigitalCard;
 
                 await _context.SaveChangesAsync();
 
@@ -335,7 +333,6 @@ namespace Auth.API.Repos
             GetUserInfoForDigitalMemberCardResponse response = new GetUserInfoForDigitalMemberCardResponse();
 
             GetUserInfoResponse userInfo = await GetUserInfo(userId, applicatinConfigId, token);
-            var useridstring = userId.ToString();
             Userid user = new Userid() { UserId = userId };
 
             GetMyOwnPointRequest req = new GetMyOwnPointRequest()
@@ -416,7 +413,7 @@ namespace Auth.API.Repos
 
                 appConfig.IsWishList = request.IsShowWishListCount;
 
-                appConfig.ProjectVersion = request.Phase2 == false ? 1 : 2;
+                appConfig.ProjectVersion = request.Phase2 == false ? (int)ProjectVersion.Old : (int)ProjectVersion.New;
                 
                 _context.SaveChanges();
 

@@ -77,7 +77,6 @@ namespace Auth.API.Repos
 
             if (applicationConfigIdsForOTPAccess.Contains(request.ApplicationConfigId))
             {
-                var diff = DateTime.Now.Subtract(userVerificationCode.CreatedDate);
                 var totalMins = (int)DateTime.Now.Subtract(userVerificationCode.CreatedDate).TotalMinutes;
                 // Response for expired OTP
                 if (totalMins > 5){

@@ -116,7 +116,7 @@ namespace Auth.API.Repos
             // and refresh tokens.
             if (!string.IsNullOrEmpty(request.NewPassword))
             {
-                Auth.API.Context.Seed.CreatePasswordHash(request.NewPassword, out var passwordHash, out var passwordSalt);
+                Seed.CreatePasswordHash(request.NewPassword, out var passwordHash, out var passwordSalt);
                 user.UpdatedDate = DateTime.Now;
                 user.PasswordHash = passwordHash;
                 user.PasswordSalt = passwordSalt;

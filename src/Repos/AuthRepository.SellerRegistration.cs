@@ -254,7 +254,7 @@ namespace Auth.API.Repos
                     ApplicationConfigId = request.ApplicationConfigId,
                     RoleId =1,
                     PasswordReset = request.Name.Contains("NorberaTest") ? true : false,
-                    CustomizeRoleId = customizeRoleId == 0 ? 0 : (int?)customizeRoleId
+                    CustomizeRoleId = customizeRoleId == 0 ? 0 : customizeRoleId
                 };
 
                 TokenResponse tokenResponse = _Services.GenerateToken(user, AuthConst.TOKEN_SECRET, request.ApplicationConfigId);

@@ -50,7 +50,7 @@ namespace Auth.API.Repos
                 return response;
             }
 
-            var now = (DateTime.Now);
+            var now = DateTime.Now;
             var createdDate = userVerificationCode.CreatedDate;
             var diff = now.Subtract(createdDate);
 
@@ -495,9 +495,9 @@ namespace Auth.API.Repos
 
             return user;
         }
-        public async Task<GetCustomerCountResponse> GetCustomerCount(int ApplicationCofigId, string token, bool isTester)
+        public async Task<GetCustomerCountResponse> GetCustomerCount(int applicationConfigId, string token, bool isTester)
         {
-            var usercount = _context.User.Where(x => x.ApplicationConfigId == ApplicationCofigId && x.UserTypeId == (int)EnumType.UserType.Buyer && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Count();
+            var usercount = _context.User.Where(x => x.ApplicationConfigId == applicationConfigId && x.UserTypeId == (int)EnumType.UserType.Buyer && (isTester ? true : !x.Name.ToLower().StartsWith("norberatest"))).Count();
             var response = new GetCustomerCountResponse();
             response.UserCount = usercount;
             return response;

@@ -58,7 +58,7 @@ namespace Auth.API.Interfaces.Repos
         Task<GetBGImageForMemberCardResponse> GetBGImageForMemberCard(int AppConfigId);
         Task<GetBuyerCountResponse> GetBuyerCount(int applicationConfigId, string token);
         Task<GetBuyerDependOnDateResponse> GetBuyerDependOnDate(GetBuyerDependOnDateRequest request, bool isTester);
-        Task<GetCustomerCountResponse> GetCustomerCount(int ApplicationCofigId, string token, bool isTester);
+        Task<GetCustomerCountResponse> GetCustomerCount(int applicationConfigId, string token, bool isTester);
         Task<List<GetUserInfoResponse>> GetCustomerList(GetCustomerListRequest request, string token, bool isTester);
         Task<List<SearchUserByNameResponse>> SearchUserByRegNo(string RegNo, int applicationConfigId, string token);
         Task<GetFCMKeyResponse> GetFCMKey(int applicationConfigId);
