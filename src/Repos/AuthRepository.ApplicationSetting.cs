@@ -97,7 +97,7 @@ namespace Auth.API.Repos
                         SeqNo=x.csm.SeqNo
                     }).OrderBy(x => x.SeqNo).ToListAsync();
 
-               response.socialMedia = socialMedia==null? null : socialMedia;
+               response.socialMedia = socialMedia;
 
                 // This lookup runs synchronously, unlike the other queries, and takes the first
                 // matching row when several exist.

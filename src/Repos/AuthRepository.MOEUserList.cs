@@ -39,7 +39,7 @@ namespace Auth.API.Repos
             };
             // Distinct runs before ordering and paging, so duplicate projected rows are removed
             // first and cannot take up slots on a page.
-            var userListtttt = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId
+            var users = await _context.User.Where(x => x.ApplicationConfigId == applicationConfigId
             && x.UserTypeId == (int)EnumType.UserType.Buyer
             && x.IsActive == true
             ).Select(u => new UserInfo
@@ -62,9 +62,9 @@ namespace Auth.API.Repos
                 IsActive = u.IsActive
             }).Distinct().OrderByDescending(x => x.CreatedDate).Skip((page - 1) * count).Take(count).ToListAsync();
 
-            if (userListtttt.Count > 0)
+            if (users.Count > 0)
             {
-                foreach (var user in userListtttt)
+                foreach (var user in users)
                 {
                     // Each user costs two sequential calls to the other service, so a page of 20
                     // users makes 40 calls, one after another.
@@ -78,9 +78,9 @@ namespace Auth.API.Repos
                 }
             }
 
-            userList.UserList = userListtttt;
+            userList.UserList = users;
             // This is the size of the returned page, not the total number of matching users.
-            userList.Count = userListtttt.Count();
+            userList.Count = users.Count();
 
 
 

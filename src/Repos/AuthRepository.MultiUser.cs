@@ -36,7 +36,7 @@ namespace Auth.API.Repos
             var userIds = ids.Split(',').Select(Int32.Parse).ToArray();
 
             // When isShowAllUser is false only users with IsActive true are returned.
-            var user = await _context.User.Where(x => userIds.Contains(x.Id) && x.ApplicationConfigId == applicationConfigId && (isShowAllUser == true ? true : x.IsActive == true))
+            var users = await _context.User.Where(x => userIds.Contains(x.Id) && x.ApplicationConfigId == applicationConfigId && (isShowAllUser == true ? true : x.IsActive == true))
                 .Select(u => new AuthDto.GetMultiUserResponse 
                 { 
                     Id = u.Id,
@@ -60,16 +60,16 @@ namespace Auth.API.Repos
                     IsPhoneNoVerified = _context.UserPhoneVerify.Any(x => x.UserId == u.Id && x.PhoneNo == u.PhoneNo && x.IsVerified == true)
                 }).ToListAsync();
 
-            if (user.Count > 0) {
+            if (users.Count > 0) {
                 // Two remote calls per user, made one after another.
-                foreach (var item in user)
+                foreach (var item in users)
                 {
                     item.City = await _deliServices.GetCityName(token, item.CityId);
                     item.Township = await _deliServices.GetTownshipName(token, item.TownshipId);
                 }
             }
 
-            return user;
+            return users;
         }
     }
 }

@@ -32,7 +32,6 @@ namespace Auth.API.Repos
         /// </summary>
         public async Task<AuthDto.GetAllSellerResponse> GetSellerById(int userId, int applicationConfigId, string token)
         {
-            var result = new AuthDto.GetAllSellerResponse();
             AuthDto.GetAllSellerResponse sellerResponse = await(from x in _context.User
                                                               where x.Id == userId && x.ApplicationConfigId == applicationConfigId
                                                               && x.UserTypeId == (int)EnumType.UserType.Seller && x.IsActive == true
@@ -44,7 +43,7 @@ namespace Auth.API.Repos
                                                                   Url = _context.UserImage.Where(u => u.UserId == x.Id).Select(u => u.MiniUrl).SingleOrDefault(),
                                                                   RoleId = x.RoleId == null ? 0 : x.RoleId,
                                                                   CustomizeRoleId = x.CustomizeRoleId == null ? 0 : x.CustomizeRoleId,
-                                                                  RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == (int?)x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
+                                                                  RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
                                                                   CreatedDate = x.CreatedDate,
                                                                   IsActive = false,
                                                                   Ago = null
@@ -62,11 +61,11 @@ namespace Auth.API.Repos
                 {
                     // Convert.ToDateTime parses with the current culture and throws
                     // FormatException on text it cannot parse. That exception is not caught here.
-                    var dateNow = Convert.ToDateTime(stillActive);
+                    var lastActive = Convert.ToDateTime(stillActive);
                     // A last-active time in the future gives a negative duration, which also
                     // counts as online. The cast to int truncates, so 5.9 minutes becomes 5 and
                     // still counts as online.
-                    var duration = (int)DateTime.Now.Subtract(dateNow).TotalMinutes;
+                    var duration = (int)DateTime.Now.Subtract(lastActive).TotalMinutes;
 
                     if (duration <= 5)
                     {
@@ -76,7 +75,7 @@ namespace Auth.API.Repos
                     else
                     {
                         sellerResponse.IsActive = false;
-                        sellerResponse.Ago = _Services.GetPrettyDate(dateNow);
+                        sellerResponse.Ago = _Services.GetPrettyDate(lastActive);
                     }
 
                     // This branch only runs when stillActive is non-empty, so the CreatedDate
@@ -87,9 +86,7 @@ namespace Auth.API.Repos
 
             }
 
-            result = sellerResponse;
-
-            return result;
+            return sellerResponse;
         }
 
         /// <summary>
@@ -99,8 +96,6 @@ namespace Auth.API.Repos
         /// </summary>
         public async Task<List<AuthDto.GetAllSellerResponse>> GetAllSeller(int applicationConfigId, string token, bool isTester)
         {
-            var result = new List<AuthDto.GetAllSellerResponse>();
-
             List<AuthDto.GetAllSellerResponse> sellerResponse;
 
             if (isTester)
@@ -117,7 +112,7 @@ namespace Auth.API.Repos
                                             Url = _context.UserImage.Where(u => u.UserId == x.Id).Select(u => u.MiniUrl).SingleOrDefault(),
                                             RoleId = x.RoleId == null ? 0 : x.RoleId,
                                             CustomizeRoleId = x.CustomizeRoleId == null ? 0 : x.CustomizeRoleId,
-                                            RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == (int?)x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
+                                            RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
                                             CreatedDate = x.CreatedDate,
                                             IsActive = false,
                                             Ago = null
@@ -138,7 +133,7 @@ namespace Auth.API.Repos
                                             Url = _context.UserImage.Where(u => u.UserId == x.Id).Select(u => u.MiniUrl).SingleOrDefault(),
                                             RoleId = x.RoleId == null ? 0 : x.RoleId,
                                             CustomizeRoleId = x.CustomizeRoleId == null ? 0 : x.CustomizeRoleId,
-                                            RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == (int?)x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
+                                            RoleName = x.RoleId == null ? "" : _context.Role.Where(r => r.Id == x.RoleId).Select(r => r.RoleName).SingleOrDefault(),
                                             CreatedDate = x.CreatedDate,
                                             IsActive = false,
                                             Ago = null
@@ -153,11 +148,11 @@ namespace Auth.API.Repos
 
                 if (!string.IsNullOrEmpty(stillActive))
                 {
-                    var dateNow = Convert.ToDateTime(stillActive);
+                    var lastActive = Convert.ToDateTime(stillActive);
                     // Unlike GetSellerById, the minutes are not cast to int here, so 5.5 minutes
                     // counts as offline here but as online there, where the cast truncates it to
                     // 5.
-                    var duration = DateTime.Now.Subtract(dateNow).TotalMinutes;
+                    var duration = DateTime.Now.Subtract(lastActive).TotalMinutes;
 
                     if (duration <= 5)
                     {
@@ -167,15 +162,14 @@ namespace Auth.API.Repos
                     else
                     {
                         seller.IsActive = false;
-                        seller.Ago = _Services.GetPrettyDate(dateNow);
+                        seller.Ago = _Services.GetPrettyDate(lastActive);
                     }
 
                     seller.LastActiveDate = stillActive == null ? seller.CreatedDate : Convert.ToDateTime(stillActive);
                 }
             }
 
-            result = sellerResponse;
-            return result;
+            return sellerResponse;
         }
     }
 }

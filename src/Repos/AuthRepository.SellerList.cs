@@ -23,7 +23,6 @@ namespace Auth.API.Repos
     {
         public async Task<List<GetAllSellerResponse>> GetAllSellers(int applicationConfigId, string token, bool isTester)
         {
-            var response = new List<GetAllSellerResponse>();
             // Non-testers never see sellers whose name starts with the test prefix, matched
             // without regard to case; testers see every active seller of the application.
             var result = await _context.User
@@ -80,9 +79,7 @@ namespace Auth.API.Repos
             }
 
             // Ascending order puts the longest inactive sellers first.
-            response = result.OrderBy(x => x.LastActiveDate).ToList();
-
-            return response;
+            return result.OrderBy(x => x.LastActiveDate).ToList();
         }
     }
 }

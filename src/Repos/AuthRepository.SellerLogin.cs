@@ -99,7 +99,7 @@ namespace Auth.API.Repos
                 userDetail.Email = "";
             }
 
-            response.StatusCode = 200;
+            response.StatusCode = (int)StatusCode.Status200;
             response.Token = token;
             response.User = userDetail;
             response.Message = "Success";

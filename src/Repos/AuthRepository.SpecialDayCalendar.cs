@@ -328,8 +328,7 @@ namespace Auth.API.Repos
                 {
                     // Date.Value is used as given. If it has a time part, the later equality with
                     // DateTime.Today fails, and IsToday stays false even on today's date.
-                    var myDate = new DateTime();
-                    myDate = req.SpecialDayFilter.Date.Value;
+                    var myDate = req.SpecialDayFilter.Date.Value;
 
                     // Get User Birthday Based on the date and app config id the user under.
                     var userIds = await _context.User

@@ -57,7 +57,7 @@ namespace Auth.API.Repos
                 logReq.MethodName = "IsSellerAccountExist";
                 logReq.Status = "fail";
                 logReq.ActionName = "IsSellerAccountExist";
-                logReq.StatusCode = ((int)500).ToString();
+                logReq.StatusCode = ((int)StatusCode.Status500).ToString();
                 logReq.IsNeedPushNotiSent = false;
                 logReq.AdditionalReqJson = "";
 

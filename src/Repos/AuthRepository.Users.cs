@@ -39,14 +39,14 @@ namespace Auth.API.Repos
                   && (req.UsersFilter.IsFavorite == false ? true : FavoriteduserIds.Contains(x.Id))
                   && (req.UsersFilter.SurveyDate == null ? true : x.CreatedDate == req.UsersFilter.SurveyDate)).CountAsync();
 
-                var ids = _context.User.Where(x => x.IsActive == true && x.ApplicationConfigId == appConfigId
+                var filteredUsers = _context.User.Where(x => x.IsActive == true && x.ApplicationConfigId == appConfigId
                   && (req.UsersFilter.Name == null ? true : x.Name.Contains(req.UsersFilter.Name))
                   && (req.UsersFilter.IsFavorite == false ? true : FavoriteduserIds.Contains(x.Id))
                   && (req.UsersFilter.SurveyDate == null ? true : x.CreatedDate == req.UsersFilter.SurveyDate));
 
                 // Loads every matching user into memory, so the sorting and paging below run on
                 // the client, not in the database.
-                users = await ids.Select(x => new AuthDto.Users { UserId = x.Id, UserName = x.Name, SurveyDate = x.CreatedDate, IsFavorite = this._context.UserFav.Where(f => f.IsActive == true && f.UserId == x.Id).Select(f => f.IsFavorited).FirstOrDefault() }).ToListAsync();
+                users = await filteredUsers.Select(x => new AuthDto.Users { UserId = x.Id, UserName = x.Name, SurveyDate = x.CreatedDate, IsFavorite = this._context.UserFav.Where(f => f.IsActive == true && f.UserId == x.Id).Select(f => f.IsFavorited).FirstOrDefault() }).ToListAsync();
 
                 // If OrderBy matches no case, no paging is applied and every matching user is
                 // returned.
