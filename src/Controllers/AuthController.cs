@@ -181,11 +181,10 @@ namespace Auth.API.Controllers
 
                 var handler = new JwtSecurityTokenHandler();
                 var jsonToken = handler.ReadJwtToken(token);
-                var tokenS = jsonToken as JwtSecurityToken;
 
-                string jti = tokenS.Claims.First(claim => claim.Type == "nameid").Value;
+                string nameId = jsonToken.Claims.First(claim => claim.Type == "nameid").Value;
 
-                var userId = int.Parse(jti);
+                var userId = int.Parse(nameId);
 
                 var userFromRepo = await _repo.GetUserFromUserId(userId, request.ApplicationConfigId);
 
@@ -206,8 +205,7 @@ namespace Auth.API.Controllers
             }
             catch (Exception ex)
             {
-                var msg = ex.Message;
-                log.Error(msg);
+                log.Error(ex.Message);
                 return StatusCode(500);
             }
 
@@ -1766,7 +1764,7 @@ namespace Auth.API.Controllers
             try
             {
                 ImageUrlResponse img = new ImageUrlResponse();
-                img = await authServices.UploadToS3NoFixedSize((request.bgImageContent), (request.bgImageExtension), "DigitalMemberCard");
+                img = await authServices.UploadToS3NoFixedSize(request.bgImageContent, request.bgImageExtension, "DigitalMemberCard");
 
                 var response = await _repo.CreateAndUpdateDigitalMemberCard(request, img);
                 return Ok(response);
