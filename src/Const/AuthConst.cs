@@ -161,7 +161,6 @@ namespace Auth.API.Const
             XMLRetriever xmlRetriever = new XMLRetriever(configSettings);
 
             ENVIRONMENT = xmlRetriever.GetParameter(PARAM_APPLICATION + ".environment");
-            ENVIRONMENT = xmlRetriever.GetParameter(PARAM_APPLICATION + ".environment");
             TOKEN_SECRET = xmlRetriever.GetParameter(PARAM_APPLICATION + ".tokenSecret");
             // Double.Parse, int.Parse and bool.Parse take the current culture and fail on empty or
             // badly formatted values; bool needs "true" or "false" in any case.

@@ -42,7 +42,6 @@ namespace Auth.API.Context
                     // is stored as given.
                     user.Name = user.Name.ToLower();
                     user.PhoneNo = user.PhoneNo.ToLower();
-                    user.Email = user.Email;
                     context.User.Add(user);
                 }
                 context.SaveChanges();

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Caching.Memory;
@@ -34,7 +35,7 @@ namespace Auth.API.Helpers
                     return new int[1];
                 });
                 if (++count[0] > NoOfRequest)
-                    context.Result = new ContentResult { StatusCode = 429, Content = "Too many requests." };
+                    context.Result = new ContentResult { StatusCode = StatusCodes.Status429TooManyRequests, Content = "Too many requests." };
             }
         }
     }

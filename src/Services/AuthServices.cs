@@ -81,8 +81,8 @@ namespace Auth.API.Services
             //Create the Access token with Expired Time
             DateTime tokenIssueAt = DateTime.UtcNow;
             DateTime tokenExpireAt = tokenIssueAt.AddMinutes(Auth.API.Const.AuthConst.TOKEN_EXPIRATION_MINUTES);
-            Int64 epochDateTicks = 621355968000000000;
-            // Unix seconds of the expiry: 621355968000000000 is 1970-01-01 in .NET ticks, and
+            Int64 epochDateTicks = DateTime.UnixEpoch.Ticks;
+            // Unix seconds of the expiry: the ticks since DateTime.UnixEpoch (1970-01-01), and
             // dividing by 10,000,000 ticks per second gives seconds. The value starts from
             // DateTime.UtcNow, so it is the same whatever the server's time zone.
             long TokenExpiredAt = (tokenExpireAt.Ticks - epochDateTicks)/TimeSpan.TicksPerSecond;

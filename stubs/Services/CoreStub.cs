@@ -1,5 +1,5 @@
-// Stands in for each application's core backend (ApplicationConfig.ApiUrl, and the fixed
-// https://core.example/coreapi/ and .../coreapi_v2 addresses of OtherApplicationServices), all under /core/:
+// Stands in for each application's core backend (ApplicationConfig.ApiUrl, and the settings
+// Auth.coreApi and Auth.coreApiV2 that OtherApplicationServices reads), all under /core/:
 //   api/RoleAuthentication/IsAuthorizedUser, GetAuthSettingListByRoleId, UpdateRoleAuthentication
 //     - a permission table by role; the caller's role is read (unverified) from its bearer JWT: the
 //       primarysid claim (customize role id), else the role claim (user type);

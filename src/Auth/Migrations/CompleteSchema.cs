@@ -5,7 +5,7 @@ namespace Auth.Migrations
 {
     /// <summary>
     /// Creates the tables of AuthContext that InitialCreate does not, with the model's HasData rows
-    /// and the reference rows the jobs read.
+    /// and the reference rows the code reads.
     /// </summary>
     public partial class CompleteSchema : Migration
     {
@@ -367,7 +367,7 @@ namespace Auth.Migrations
                 column: "ReasonForDeleteUserId");
 
             // Seed data begins
-            // Reference rows that the jobs read and no route creates.
+            // Reference rows that the code reads and no route creates.
             migrationBuilder.InsertData(
                 table: "UserType",
                 columns: new[] { "Id", "Name", "Description" },
