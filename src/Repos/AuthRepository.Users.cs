@@ -52,21 +52,21 @@ namespace Auth.API.Repos
                 // returned.
                 switch (req.OrderBy)
                 {
-                    case (int)AuthDto.GetEnum.SurveyDateASC:
+                    case (int)AuthDto.GetUsersOrderBy.SurveyDateASC:
                         // Page numbers start at 1. For example, PageNumber 3 with PageSize 10
                         // skips 20 and takes users 21 to 30.
                         users = users.OrderBy(x => x.SurveyDate).Skip((req.PageNumber - 1) * req.PageSize).Take(req.PageSize).ToList();
                         break;
 
-                    case (int)AuthDto.GetEnum.SurveyDateDSC:
+                    case (int)AuthDto.GetUsersOrderBy.SurveyDateDSC:
                         users = users.OrderByDescending(x => x.SurveyDate).Skip((req.PageNumber - 1) * req.PageSize).Take(req.PageSize).ToList();
                         break;
 
-                    case (int)AuthDto.GetEnum.UserNameASC:
+                    case (int)AuthDto.GetUsersOrderBy.UserNameASC:
                         users = users.OrderBy(x => x.UserName).Skip((req.PageNumber - 1) * req.PageSize).Take(req.PageSize).ToList();
                         break;
 
-                    case (int)AuthDto.GetEnum.UserNameDSC:
+                    case (int)AuthDto.GetUsersOrderBy.UserNameDSC:
                         users = users.OrderByDescending(x => x.UserName).Skip((req.PageNumber - 1) * req.PageSize).Take(req.PageSize).ToList();
                         break;
                 }

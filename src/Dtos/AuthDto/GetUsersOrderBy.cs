@@ -3,7 +3,7 @@ namespace Auth.API.Dtos.AuthDto
     /// <summary>
     /// Sort orders of GetUsersRequest.OrderBy.
     /// </summary>
-    public enum GetEnum
+    public enum GetUsersOrderBy
     {
         SurveyDateASC = 1,
         SurveyDateDSC = 2,
